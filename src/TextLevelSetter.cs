@@ -1,0 +1,15 @@
+using TMPro;
+
+using UnityEngine;
+
+public class TextLevelSetter : MonoBehaviour {
+    public int offset;
+
+    /// <summary>
+    /// Shows currentLevel plus offset, recomputed each time the object is enabled.
+    /// </summary>
+    private void OnEnable() {
+        int val = GameManager.Instance.levelManager.currentLevel + offset;
+        GetComponent<TextMeshProUGUI>().text = val.ToString();
+    }
+}

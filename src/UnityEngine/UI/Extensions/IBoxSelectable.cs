@@ -1,0 +1,15 @@
+using UnityEngine;
+
+namespace UnityEngine.UI.Extensions
+{
+    /// <summary>
+    /// The lowercase transform matches Component.transform, so a MonoBehaviour satisfies it without
+    /// extra code.
+    /// </summary>
+    public interface IBoxSelectable
+    {
+        bool selected { get; set; }
+        bool preSelected { get; set; }
+        Transform transform { get; }
+    }
+}
