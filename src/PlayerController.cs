@@ -223,6 +223,7 @@ public class PlayerController : MonoBehaviour {
             }
 
             UpdateClosestTarget();
+            DrawFinishArrow();
 
             // Straying more than 100 units from the world origin counts as a death.
             if (_t.position.magnitude > 100f) {

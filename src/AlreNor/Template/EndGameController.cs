@@ -2,7 +2,6 @@ using UnityEngine;
 using AlreNor.Services.ExternalServices.Analytics;
 using AlreNor.Services.ExternalServices.Ads;
 using AlreNor.Services.DevTools.EventListener;
-using AlreNor.Services.DevTools.SoundManager;
 using AlreNor.Services.CustomUserData;
 using AlreNor.Tools.Extensions;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using AlreNor.Services.DevTools.SoundManager;
 using AlreNor.Tools.Extensions;
 using RSG;
 

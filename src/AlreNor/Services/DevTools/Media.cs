@@ -197,12 +197,10 @@ namespace AlreNor.Services.DevTools
         {
             //Execute Action
             action.Invoke()
-                .Then((_) => //When resolved
+                .Finally(() => //When settled
                 {
                     // The finished action is always at index 0 because only the head ever runs.
                     DOWNLOAD_POOL.RemoveAt(0);
-                    // Only a resolved download advances the queue; a rejected one stays at the
-                    // head and later entries are not started.
                     if (DOWNLOAD_POOL.Count > 0)
                         ContinuePool(DOWNLOAD_POOL[0]);
                 });

@@ -76,6 +76,9 @@ namespace AlreNor.Tools.Unity
 
         public static void WriteFile(string path, string content)
         {
+            string filePath = Application.streamingAssetsPath + "/" + path;
+            Directory.CreateDirectory(Path.GetDirectoryName(filePath));
+            File.WriteAllText(filePath, content);
         }
 
         public static IPromise<JSONArray> GetArray(string path)
@@ -103,7 +106,7 @@ namespace AlreNor.Tools.Unity
 
         public static void SaveArray(string path, JSONArray json)
         {
-            WriteFile(path, json);
+            WriteFile(path, json.ToString());
         }
 
         public static void SaveObject(string path, JSONObject json)

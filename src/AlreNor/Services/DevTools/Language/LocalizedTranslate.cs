@@ -24,9 +24,7 @@ namespace AlreNor.Services.DevTools.Language
         {
             _routeToBack = route;
             _translates = new Dictionary<string, WordTranslation>();
-            // Passing null here resolves false at once, so construction always falls through to
-            // the local file; the route is only used by retries from GetLocalized.
-            LoadBack(null).Then(res =>
+            LoadBack(route).Then(res =>
             {
                 if (!res)
                     LoadLocalFile(path);
@@ -82,7 +80,7 @@ namespace AlreNor.Services.DevTools.Language
             if (route == null)
                 return Promise<bool>.Resolved(false);
 
-            return WebRequest.PostRequest(route).Then(jsnode =>
+            return WebRequest.PostRequest(route, null).Then(jsnode =>
             {
                 var response = new APIResponse(jsnode.AsObject);
                 _backfailed = false;
@@ -106,13 +104,12 @@ namespace AlreNor.Services.DevTools.Language
                 var node = js[key].AsObject;
                 // Only the first child decides: an object mixing languages and sub-objects is
                 // treated by that child alone.
+                var rightKey = (string.IsNullOrEmpty(upperKey) ? string.Empty : upperKey+"_")+key;
                 if (node[0].IsObject)
                 {
-                    FillDictionary(node,key);
+                    FillDictionary(node,rightKey);
                     continue;
                 }
-
-                var rightKey = (string.IsNullOrEmpty(upperKey) ? string.Empty : upperKey+"_")+key;
 
                 // Add throws on duplicates, e.g. "a_b" reached both as a nested path and as a
                 // top-level key.

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using AlreNor.Libs.JSON;
 using AlreNor.Services.DevTools.Language;
-using AlreNor.Services.DevTools.Mail;
 using AlreNor.Services.GamingCloud;
 using AlreNor.Services.MetaGame;
 using AlreNor.Tools.NET;
@@ -71,7 +70,7 @@ namespace AlreNor.Services.DevTools.Request
                 
                 // int.Parse throws if the settings timeout is not numeric.
                 WebRequest.PostRequest(url, parameters, int.Parse(requestTimeout), file).Then(obj => ResolvePromise(url, obj, promise)).Catch(err => promise.Reject(err));
-            });
+            }).Catch(err => promise.Reject(err));
 
             return promise;
         }
@@ -108,7 +107,7 @@ namespace AlreNor.Services.DevTools.Request
                 string url = GetURL(route, prodServerURL, appSlug);
                 
                 WebRequest.PostRequest(url, parameters, int.Parse(requestTimeout), file).Then(obj => ResolvePromise(url, obj, promise, true)).Catch(err => promise.Reject(err));
-            });
+            }).Catch(err => promise.Reject(err));
 
             return promise;
         }

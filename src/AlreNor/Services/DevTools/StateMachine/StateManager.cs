@@ -109,7 +109,7 @@ namespace AlreNor.Services.DevTools.StateMachine
 
         public string[] GetDataKeys()
         {
-            string[] res = new string[]{};
+            List<string> res = new List<string>();
             string dataKeys = "DataKeys : ";
             foreach (var key in _sharedData.Keys)
             {
@@ -118,7 +118,7 @@ namespace AlreNor.Services.DevTools.StateMachine
             }
 
             Debug.Log(dataKeys);
-            return res;
+            return res.ToArray();
         }
 
         #endregion

@@ -4,7 +4,6 @@ using AlreNor.Services.DevTools.Cache;
 using AlreNor.Services.ExternalServices.Ads.GDPR;
 using AlreNor.Services.ExternalServices.Analytics;
 using AlreNor.Services.Security;
-using AlreNor.Services.Sounds;
 using AlreNor.Tools;
 using RSG;
 using System;

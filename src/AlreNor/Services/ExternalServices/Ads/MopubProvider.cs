@@ -308,7 +308,7 @@ namespace AlreNor.Services.ExternalServices.Ads
 		public void SetGPDRConsent(GDPRConsentType type)
 		{
 			Debug.Log("GDPR: Setting consent to " + type);
-			if(type == GDPRConsentType.Granted)
+			if(type == GDPRConsentType.Accepted)
             {
 				MoPubAndroid.PartnerApi.GrantConsent();
             }else if(type == GDPRConsentType.Denied)
@@ -324,7 +324,7 @@ namespace AlreNor.Services.ExternalServices.Ads
 			// Any status other than Consented or Denied maps to Undefined.
 			MoPubBase.Consent.Status status = MoPubAndroid.CurrentConsentStatus;
 			return status == MoPubBase.Consent.Status.Consented ?
-				GDPRConsentType.Granted : status == MoPubBase.Consent.Status.Denied ? GDPRConsentType.Denied : GDPRConsentType.Undefined;
+				GDPRConsentType.Accepted : status == MoPubBase.Consent.Status.Denied ? GDPRConsentType.Denied : GDPRConsentType.Unknown;
 		}
 
 		public void ShowGPDRPopUp(Transform onCanvas, bool force = false)
@@ -380,7 +380,7 @@ namespace AlreNor.Services.ExternalServices.Ads
 		public void onConsentChanged(MoPubBase.Consent.Status oldValue, MoPubBase.Consent.Status newValue, bool canCollect)
 		{
 			var gDPRConsentType = newValue == MoPubBase.Consent.Status.Consented ?
-				GDPRConsentType.Granted : newValue == MoPubBase.Consent.Status.Denied ? GDPRConsentType.Denied : GDPRConsentType.Undefined;
+				GDPRConsentType.Accepted : newValue == MoPubBase.Consent.Status.Denied ? GDPRConsentType.Denied : GDPRConsentType.Unknown;
 			AnalyticsCenter.SendGDPRStatusChangedEvent(gDPRConsentType);
 			// Reload both ad types so the next requests run under the new consent.
 			LoadInterstitial();

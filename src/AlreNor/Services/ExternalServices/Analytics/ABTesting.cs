@@ -65,9 +65,7 @@ namespace AlreNor.Services.ExternalServices.Analytics
 				}
 				else if (!Instance.AbGroups.TryGetValue(key, out group))
 				{
-					// Count is the number of keys in abConfig, and the int overload excludes the
-					// upper bound. With 4 keys the group is 0, 1 or 2.
-					group = Random.Range(0, abConfig.Count - 1);
+					group = Random.Range(0, abConfig["CONFIGS"].Count);
 					Instance.AbGroups[key] = group;
 				}
 

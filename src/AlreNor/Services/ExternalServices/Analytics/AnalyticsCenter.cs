@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using AlreNor.Libs.JSON;
-using AlreNor.Services.DevTools.Logger;
 using AlreNor.Tools.Extensions;
 using AlreNor.Tools.Unity;
 using UnityEngine.Analytics;
@@ -124,7 +123,7 @@ namespace AlreNor.Services.ExternalServices.Analytics
 
             // Goes to Tenjin directly, whatever providersMask says. The mask only filters the IAP
             // event below.
-            _instance.tenjinProvider.TenjinInstance.Transaction(productId, currencyCode, quantity, unitPrice, null, receipt, signature);
+            _instance.tenjinProvider.TenjinInstance.Transaction(productId, currencyCode, quantity, unitPrice, transactionId, receipt, signature);
 
             Dictionary<string, object> param = new Dictionary<string, object>
             {
@@ -205,15 +204,14 @@ namespace AlreNor.Services.ExternalServices.Analytics
                 parameters = new Dictionary<string, object>();
             }
 
-            // The same parameters dictionary goes to every selected provider, and
-            // FacebookAnalytics edits it in place (removes "value", adds "name"). Providers later
-            // in the enumeration may therefore see changed contents.
+            // Each selected provider gets its own copy: FacebookAnalytics edits it in place
+            // (removes "value", adds "name").
             foreach (KeyValuePair<PROVIDERS, IAnalyticsProvider> provider in _instance._providers)
             {
                 // Skips providers whose bit is absent. For example, mask UNITY|FACEBOOK = 3 skips
                 // GAME_ANALYTICS (32).
                 if ((providersMask & provider.Key) == 0) continue;
-                provider.Value.SendEvent(key, parameters);
+                provider.Value.SendEvent(key, new Dictionary<string, object>(parameters));
             }
         }
 

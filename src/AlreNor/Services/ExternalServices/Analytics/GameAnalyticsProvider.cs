@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using GameAnalyticsSDK;
-using AlreNor.Services.DevTools.Logger;
 using UnityEngine;
 using UnityEngine.Analytics;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using AlreNor.Services.DevTools.Logger;
 using UnityEngine;
 using UnityEngine.Analytics;
 

@@ -50,10 +50,10 @@ namespace AlreNor.Services.GameTools.PatternSpawner
                 return Promise<PatternController>.Rejected(new SystemException("No difficulty level founded for difficulty : " + difficulty));
 
             HeightPosition position =  last == null ? 
-                HeightPosition.TOP | HeightPosition.CENTER | HeightPosition.BOTTOM
+                HeightPosition.Low | HeightPosition.Mid | HeightPosition.High
             : last.exitPositions;
 
-            HeightPosition patternType = HeightPosition.TOP | HeightPosition.CENTER | HeightPosition.BOTTOM;
+            HeightPosition patternType = HeightPosition.Low | HeightPosition.Mid | HeightPosition.High;
 
             List<int> indexes = new List<int>();
 

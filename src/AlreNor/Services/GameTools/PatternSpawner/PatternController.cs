@@ -11,10 +11,10 @@ namespace AlreNor.Services.GameTools.PatternSpawner
     {
 
         [EnumFlag]
-        public HeightPosition entryPositions = HeightPosition.TOP | HeightPosition.CENTER | HeightPosition.BOTTOM;
+        public HeightPosition entryPositions = HeightPosition.Low | HeightPosition.Mid | HeightPosition.High;
 
         [EnumFlag]
-        public HeightPosition exitPositions = HeightPosition.TOP | HeightPosition.CENTER | HeightPosition.BOTTOM;
+        public HeightPosition exitPositions = HeightPosition.Low | HeightPosition.Mid | HeightPosition.High;
 
         public Transform EndObject;
 

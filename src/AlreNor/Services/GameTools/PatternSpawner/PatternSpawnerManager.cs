@@ -60,7 +60,7 @@ namespace AlreNor.Services.GameTools.PatternSpawner
 
             switch (selectionType)
             {
-                case PICKER_TYPE.DIFFICULTY_PICKER:
+                case PICKER_TYPE.DIFFICULTY:
                     picker = DifficultyPicker;
                     break;
             }

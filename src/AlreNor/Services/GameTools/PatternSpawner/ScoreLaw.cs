@@ -83,8 +83,8 @@ namespace AlreNor.Services.GameTools.PatternSpawner
         internal List<ProbabiltyDefinition> Probabilities;
 
         /// <summary>
-        /// Weighted pick. With weights 1 and 3, max is 4 and selected is 0..4; values 0 and 1 give
-        /// the first entry and 2..4 the second, so the first entry is favoured by one extra slot.
+        /// Weighted pick. With weights 1 and 3, max is 4 and selected is 0..3; value 0 gives
+        /// the first entry and 1..3 the second.
         /// </summary>
         internal int GetRandomDifficulty()
         {
@@ -94,14 +94,12 @@ namespace AlreNor.Services.GameTools.PatternSpawner
                 max += item.Weight;
             }
 
-            // The upper bound of the int Range overload is exclusive, so max+1 makes max itself
-            // reachable.
-            int selected = UnityEngine.Random.Range(0, max+1);
+            int selected = UnityEngine.Random.Range(0, max);
 
             foreach (var item in Probabilities)
             {
                 selected -= item.Weight;
-                if (selected <= 0)
+                if (selected < 0)
                     return item.Difficulty;
             }
 

@@ -144,8 +144,7 @@ namespace AlreNor.Services.MetaGame.Achievements
                 // Keys missing from the catalogue are skipped instead of failing the whole batch.
                 foreach (string key in achievementsJson.Keys)
                 {
-                    Achievement item = catalogue.Achievements[key];
-                    if (item == null)
+                    if (!catalogue.Achievements.TryGetValue(key, out Achievement item))
                     {
                         UnityEngine.Debug.Log("Achievement not found with key : "+key);
                         continue;
@@ -224,7 +223,7 @@ namespace AlreNor.Services.MetaGame.Achievements
                     return shopCatalogue.AddProductQuantity(prize);
                 }).Then(shopProduct =>
                 {
-                    return new AchievementReward(shopProduct, user);
+                    return new AchievementReward(new List<ShopProduct> { shopProduct }, user);
                 });
             });
         }

@@ -1,9 +1,7 @@
 using AlreNor.Services.DevTools;
 using AlreNor.Services.DevTools.Cache;
-using AlreNor.Services.DevTools.Http;
 using AlreNor.Libs.JSON;
 using AlreNor.Services.MetaGame.Achievements.Model;
-using AlreNor.Services.User;
 using RSG;
 
 namespace AlreNor.Services.MetaGame.Achievements {

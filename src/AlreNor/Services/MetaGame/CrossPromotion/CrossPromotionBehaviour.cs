@@ -4,7 +4,6 @@ using AlreNor.Services.ExternalServices.Analytics;
 using AlreNor.Tools.Extensions;
 using UnityEngine;
 using UnityEngine.UI;
-using ApplicationManager = AlreNor.Core.ApplicationManager;
 
 namespace AlreNor.Services.MetaGame.CrossPromotion
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using AlreNor.Services.PopUp;
 using AlreNor.Services.DevTools.Request;
 using RSG;
 using AlreNor.Services.DevTools;

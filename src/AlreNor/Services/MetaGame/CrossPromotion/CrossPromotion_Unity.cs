@@ -1,11 +1,9 @@
 using AlreNor.Libs.JSON;
 using System;
-using AlreNor.Tools.ZCoroutine;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using UnityEngine.Networking;
-using AlreNor.Services.PopUp;
 using AlreNor.Services.DevTools.Request;
 using AlreNor.Services.DevTools;
 using RSG;

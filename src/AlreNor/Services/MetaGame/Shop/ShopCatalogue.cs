@@ -4,14 +4,9 @@ using System.Collections.Generic;
 using RSG;
 using System.Linq;
 using AlreNor.Services.DevTools.Cache;
-using AlreNor.Services.DevTools.Saves.Protect;
 using AlreNor.Services.MetaGame.Shop.Model;
-using AlreNor.Services.MetaGame.Utils;
-using AlreNor.Services.Privileges;
 using AlreNor.Tools.Extensions;
 using UnityEngine;
-using AlreNor.Tools.Files;
-using AlreNor.Tools.HTTP;
 using AlreNor.Tools.Unity;
 
 namespace AlreNor.Services.MetaGame.Shop

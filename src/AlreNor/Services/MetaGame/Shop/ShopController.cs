@@ -4,7 +4,6 @@ using AlreNor.Services.ExternalServices.Analytics;
 using AlreNor.Services.GamingCloud;
 using AlreNor.Services.MetaGame.Money;
 using AlreNor.Services.MetaGame.Shop.Model;
-using AlreNor.Services.User;
 using RSG;
 using System;
 using System.Collections.Generic;
@@ -126,7 +125,7 @@ namespace AlreNor.Services.MetaGame.Shop
             // in the catch handler below.
             IPromise<bool> bought = Promise<bool>.Rejected(new Exception("IAP is not supported"));
 
-            Analytics.GameEvents.TryBuy(shopProduct.ProductId);
+            GameEvents.TryBuy(shopProduct.ProductId);
 
             if (currency == CURRENCY.IAP)
             {
@@ -144,7 +143,7 @@ namespace AlreNor.Services.MetaGame.Shop
 
             return bought.Then(succeeded =>
             {
-                Analytics.GameEvents.Bought(shopProduct.ProductId);
+                GameEvents.Bought(shopProduct.ProductId);
 
                 // Quantity is added locally as soon as the payment resolves; the server call below
                 // is not waited on, and its list is merged into the catalogue by Reconciliation
@@ -172,7 +171,7 @@ namespace AlreNor.Services.MetaGame.Shop
             })
             .Catch(err =>
             {
-                Analytics.GameEvents.FailBuy(shopProduct.ProductId, err.Message);
+                GameEvents.FailBuy(shopProduct.ProductId, err.Message);
                 return Promise<ShopProduct>.Rejected(err);
             });
         }
@@ -186,7 +185,7 @@ namespace AlreNor.Services.MetaGame.Shop
         {
             IPromise<bool> bought = Promise<bool>.Rejected(new Exception("IAP is not supported"));
 
-            Analytics.GameEvents.TryBuy(shopProduct.ProductId);
+            GameEvents.TryBuy(shopProduct.ProductId);
 
             if (currency == CURRENCY.IAP)
             {
@@ -202,7 +201,7 @@ namespace AlreNor.Services.MetaGame.Shop
 
 			return bought.Then(succeeded =>
 			{
-				Analytics.GameEvents.Bought(shopProduct.ProductId);
+				GameEvents.Bought(shopProduct.ProductId);
 
 				var sendParams = new JSONObject();
 				sendParams.Add("category_id", shopProduct.CategoryId);
@@ -219,7 +218,7 @@ namespace AlreNor.Services.MetaGame.Shop
 			})
 				.Catch(err =>
 				{
-					Analytics.GameEvents.FailBuy(shopProduct.ProductId, err.Message);
+					GameEvents.FailBuy(shopProduct.ProductId, err.Message);
 					return Promise<List<ShopProduct>>.Rejected(err);
 				});
 		}

@@ -5,7 +5,6 @@ using AlreNor.Libs.JSON;
 using AlreNor.Services.MetaGame.Shop.Model;
 using UnityEngine;
 using AlreNor.Services.UI.Model;
-using AlreNor.Services.Analytics;
 
 namespace AlreNor.Services.MetaGame.Achievements.Model {
 	public class AchievementThreshold : JSONBasedClass, IProgressor{

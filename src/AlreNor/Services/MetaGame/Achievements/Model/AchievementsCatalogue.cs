@@ -2,15 +2,13 @@ using System.Collections.Generic;
 using AlreNor.Services.DevTools.Cache;
 using AlreNor.Tools.Extensions;
 using AlreNor.Libs.JSON;
-using AlreNor.Services.Analytics;
 using AlreNor.Services.MetaGame.Shop.Model;
-using AlreNor.Services.Memory;
 using AlreNor.Tools.Unity;
 using AlreNor.Services.UI.Model;
 
 namespace AlreNor.Services.MetaGame.Achievements.Model {
 	public class AchievementsCatalogue: JSONBasedClass {
-		public const string FILE_PATH = "shop_catalogue.json";
+		public const string FILE_PATH = "achievements.json";
 		private const string CACHE_KEY = "ACHIEVEMENTS";
 		public readonly Dictionary<string, Achievement> Achievements;
 

@@ -1,0 +1,192 @@
+// Replacement for the RSG promise library (non-generic promise): settles once, chains Then/Catch/Finally.
+using System;
+using System.Collections.Generic;
+
+namespace RSG
+{
+    public interface IPromise
+    {
+        IPromise Then(Action onResolved);
+        IPromise<U> Then<U>(Func<IPromise<U>> onResolved);
+        IPromise Catch(Action<Exception> onRejected);
+        IPromise Finally(Action onComplete);
+        void Done();
+    }
+
+    /// <summary>Arguments of Promise.UnhandledException.</summary>
+    public class ExceptionEventArgs : EventArgs
+    {
+        public ExceptionEventArgs(Exception exception)
+        {
+            Exception = exception;
+        }
+
+        public Exception Exception { get; private set; }
+    }
+
+    public class Promise : IPromise
+    {
+        /// <summary>Raised by Done() for a rejection nobody handled.</summary>
+        public static event EventHandler<ExceptionEventArgs> UnhandledException;
+
+        private bool _settled;
+        private Exception _error;
+        private List<Action> _handlers = new List<Action>();
+
+        public void Resolve()
+        {
+            Settle(null);
+        }
+
+        public void Reject(Exception ex)
+        {
+            Settle(ex ?? new Exception("Rejected without an exception"));
+        }
+
+        private void Settle(Exception error)
+        {
+            if (_settled)
+            {
+                throw new InvalidOperationException("The promise is already " + (_error == null ? "resolved" : "rejected"));
+            }
+            _settled = true;
+            _error = error;
+            List<Action> handlers = _handlers;
+            _handlers = null;
+            foreach (Action handler in handlers)
+            {
+                handler();
+            }
+        }
+
+        /// <summary>Runs one of the two now when settled, else when it settles.</summary>
+        private void OnSettled(Action onResolved, Action<Exception> onRejected)
+        {
+            Action run = () =>
+            {
+                if (_error == null)
+                    onResolved();
+                else
+                    onRejected(_error);
+            };
+            if (_settled)
+                run();
+            else
+                _handlers.Add(run);
+        }
+
+        public IPromise Then(Action onResolved)
+        {
+            Promise result = new Promise();
+            OnSettled(() => Run(result, onResolved), result.Reject);
+            return result;
+        }
+
+        public IPromise<U> Then<U>(Func<IPromise<U>> onResolved)
+        {
+            Promise<U> result = new Promise<U>();
+            OnSettled(() =>
+            {
+                try
+                {
+                    onResolved().Then(result.Resolve).Catch(result.Reject);
+                }
+                catch (Exception ex)
+                {
+                    result.Reject(ex);
+                }
+            }, result.Reject);
+            return result;
+        }
+
+        public IPromise Catch(Action<Exception> onRejected)
+        {
+            Promise result = new Promise();
+            OnSettled(result.Resolve, ex => Run(result, () => onRejected(ex)));
+            return result;
+        }
+
+        public IPromise Finally(Action onComplete)
+        {
+            Promise result = new Promise();
+            OnSettled(() => Run(result, onComplete), ex =>
+            {
+                try
+                {
+                    onComplete();
+                }
+                catch (Exception thrown)
+                {
+                    ex = thrown;
+                }
+                result.Reject(ex);
+            });
+            return result;
+        }
+
+        public void Done()
+        {
+            OnSettled(() => { }, ex => PropagateUnhandledException(this, ex));
+        }
+
+        /// <summary>Runs the action, then resolves result; rejects it with what the action throws.</summary>
+        private static void Run(Promise result, Action action)
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception ex)
+            {
+                result.Reject(ex);
+                return;
+            }
+            result.Resolve();
+        }
+
+        internal static void PropagateUnhandledException(object sender, Exception ex)
+        {
+            EventHandler<ExceptionEventArgs> handler = UnhandledException;
+            if (handler != null)
+                handler(sender, new ExceptionEventArgs(ex));
+        }
+
+        public static IPromise Resolved()
+        {
+            Promise promise = new Promise();
+            promise.Resolve();
+            return promise;
+        }
+
+        public static IPromise Rejected(Exception ex)
+        {
+            Promise promise = new Promise();
+            promise.Reject(ex);
+            return promise;
+        }
+
+        /// <summary>Resolves when every promise has resolved; rejects with the first rejection.</summary>
+        public static IPromise All(IEnumerable<IPromise> promises)
+        {
+            Promise result = new Promise();
+            List<IPromise> list = new List<IPromise>(promises);
+            int remaining = list.Count;
+            if (remaining == 0)
+                result.Resolve();
+            foreach (IPromise promise in list)
+            {
+                promise.Then(() =>
+                {
+                    remaining--;
+                    if (remaining == 0 && !result._settled)
+                        result.Resolve();
+                }).Catch(ex =>
+                {
+                    if (!result._settled)
+                        result.Reject(ex);
+                });
+            }
+            return result;
+        }
+    }
+}

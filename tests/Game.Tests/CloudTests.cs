@@ -1,0 +1,214 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using AlreNor;
+using AlreNor.Libs.JSON;
+using AlreNor.Services.DevTools;
+using AlreNor.Services.DevTools.Request;
+using AlreNor.Services.GameTools;
+using AlreNor.Services.GamingCloud;
+using AlreNor.Services.MetaGame;
+using AlreNor.Services.MetaGame.Achievements;
+using AlreNor.Services.MetaGame.CrossPromotion;
+using AlreNor.Services.MetaGame.HubApps;
+using AlreNor.Services.Security;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// The SDK's jobs that talk to the backend stand-in (seeded from stubs/Server/seed.json).
+/// </summary>
+public class CloudTests
+{
+    private const string RewardRoute = "/api/signed/ads/reward/video/create";
+
+    [Fact]
+    public void S13_IOName_FromFileAndBackend()
+    {
+        TestHost.Fresh();
+        File.WriteAllText(Path.Combine(StandIn.StreamingAssetsPath, "names.json"), "[\"Zed\"]");
+        IOName.Init("names.json");
+        TestHost.Run(() => false, 0.1f);
+        Assert.Equal("Zed", TestHost.Await(IOName.GetRandomName()));
+
+        var names = TestHost.Await(IOName.GetRandomUsernames("Otto", "Ma", 4));
+        Assert.InRange(names.Count, 1, 4);
+        Assert.DoesNotContain(names, name => name == "Bot" || name == "Otto" || name.StartsWith("Ma"));
+    }
+
+    [Fact]
+    public void S16_GamingCloud_SettingsApplicationAndBuildTeam()
+    {
+        TestHost.Fresh();
+        var settings = TestHost.Await(WorkspaceSettings.Get());
+        Assert.Equal("http://127.0.0.1:3000", settings.ProdServerURL);
+        TestHost.Await(settings.Save(new JSONObject { { "requestTimeout", 20 } }));
+        TestHost.Restart();
+        Assert.Equal(20, TestHost.Await(WorkspaceSettings.Get()).RequestTimeout);
+
+        var app = TestHost.Await(ApplicationController.GetSelectedApplication());
+        Assert.Equal("grapple", app.Slug);
+        Assert.Equal(1000001, app.GetAndroidVersionCode());
+        Assert.True(TestHost.Await(BuildTeam.FindBuildTeam(settings.BuildTeamName).LoadApplication()));
+        Assert.Contains("app_identifier(\"com.peldelix.grapple\")", File.ReadAllText("fastlane/Appfile"));
+        Assert.Contains("app_name: \"Grapple\"", File.ReadAllText("fastlane/Fastfile"));
+        Directory.Delete("fastlane", true);
+    }
+
+    [Fact]
+    public void S16_GamingCloud_MembersOrganizationsApplications()
+    {
+        TestHost.Fresh();
+        // The shipped application is selected before any member session (admin calls then go to its slug).
+        TestHost.Await(ApplicationController.GetSelectedApplication());
+        string id = Guid.NewGuid().ToString("N").Substring(0, 8), mail = "ann" + id + "@studio.example";
+        string orgSlug = "org-" + id, appSlug = "app-" + id;
+
+        TestHost.Await(MemberController.Create(mail, "pw", "Ann", "Lee"));
+        Assert.True(MemberController.IsSessionOpen);
+        Assert.Equal(orgSlug, TestHost.Await(OrganizationController.Create("Ann Games", orgSlug)).Slug);
+        Assert.Equal(orgSlug, TestHost.Await(ApplicationController.Create("Ann Run", appSlug, orgSlug)).OrgSlug);
+        Assert.Equal(appSlug, TestHost.Await(MemberController.GetApplications())[orgSlug].Applications.Single().Slug);
+
+        // Init replaces name, slug and organization too, so the update carries the whole record.
+        var record = new JSONObject { { "name", "Ann Run" }, { "slug", appSlug }, { "orgSlug", orgSlug }, { "versionNumber", "1.2.3" }, { "buildNumber", 4 } };
+        var updated = TestHost.Await(ApplicationController.UpdateApplication(record, null));
+        Assert.Equal(appSlug, updated.Slug);
+        Assert.Equal(1020304, updated.GetAndroidVersionCode());
+
+        ApplicationController.DeselectApplication();
+        Assert.Null(ApplicationController.Application);
+        Assert.ThrowsAny<Exception>(() => TestHost.Await(ApplicationController.GetSelectedApplication()));
+
+        MemberController.LogOut();
+        Assert.False(MemberController.IsSessionOpen);
+        Assert.Throws<AlreNorError>(() => TestHost.Await(MemberController.GetApplications()));
+        Assert.Equal(ERROR_STATUS.UNKNOWN_ERROR, Assert.Throws<AlreNorError>(() => TestHost.Await(MemberController.Login(mail, "wrong"))).Code);
+        TestHost.Await(MemberController.Login(mail, "pw"));
+        Assert.True(MemberController.IsSessionOpen);
+
+        // A token the backend does not know logs the member out.
+        MemberController.SESSION.Open(new JSONObject { { "id", MemberController.SESSION.Id }, { "token", "stale" } });
+        Assert.Equal(ERROR_STATUS.WRONG_TOKEN, Assert.Throws<AlreNorError>(() => TestHost.Await(MemberController.GetApplications())).Code);
+        Assert.False(MemberController.IsSessionOpen);
+    }
+
+    [Fact]
+    public void S17_Achievements_ValuesRewardsAndClaims()
+    {
+        TestHost.Fresh();
+        var all = TestHost.Await(AchievementsController.GetAll());
+        Assert.Equal(new[] { "deaths", "hooks", "levels_cleared" }, all.Achievements.Keys.OrderBy(key => key).ToArray());
+
+        Assert.False(TestHost.Await(AchievementsController.IncrementUserValue("levels_cleared", 3)));
+        Assert.True(TestHost.Await(AchievementsController.IncrementUserValue("levels_cleared", 3)));
+        // The backend's action token for the reached threshold arrives on its own.
+        Assert.True(TestHost.Run(() => TestHost.Await(AchievementsController.GetOne("levels_cleared")).Thresholds[0].ActionToken != null));
+        Assert.Equal("slowmo", TestHost.Await(AchievementsController.ClaimReward("levels_cleared")).Products.Single().ProductId);
+        Assert.ThrowsAny<Exception>(() => TestHost.Await(AchievementsController.ClaimReward("levels_cleared")));
+        Assert.True(TestHost.Run(() =>
+        {
+            var fromServer = TestHost.Await(AchievementsController.GetAll(true)).Achievements["levels_cleared"];
+            return fromServer.UserValue == 6 && fromServer.Thresholds[0].ActionToken == null;
+        }));
+
+        Assert.Equal("shield", TestHost.Await(AchievementsController.SetUserValueAndClaim("deaths", 10)).Products.Single().ProductId);
+        Assert.True(TestHost.Await(AchievementsController.SetMultipleUserValues(new JSONObject { { "hooks", 150 }, { "unknown", 1 } })));
+
+        var forged = new JSONObject { { "action_id", "ACHIEVEMENT_hooks" }, { "action_token", "forged" } };
+        Assert.Equal(ERROR_STATUS.UNKNOWN_ERROR, Assert.Throws<AlreNorError>(() => TestHost.Await(RequestHandler.Post("/achievements/claim", forged))).Code);
+    }
+
+    [Fact]
+    public void S18_CrossPromotion_PromotionAndBanner()
+    {
+        TestHost.Fresh();
+        var banner = TestHost.Await(CrossPromotionManager.GetPromotion(CROSSPROMOTION_TYPE.BANNER));
+        Assert.Equal("rope-run", banner.Slug);
+        Assert.Equal("https://links.example/rope-run", banner.Links.GetURL());
+        Assert.Equal(640, banner.PromotionMedia.Width);
+        // The platform picks among the applications that have a media for the format.
+        Assert.Equal("sky-jump", TestHost.Await(CrossPromotionManager.GetPromotion(CROSSPROMOTION_TYPE.HUB_FEATURE, "web")).Slug);
+
+        var go = new GameObject("Banner");
+        go.SetActive(false);
+        var image = go.AddComponent<Image>();
+        var button = go.AddComponent<Button>();
+        var component = go.AddComponent<CrossPromotionBanner>();
+        Set(component, "AdsType", CROSSPROMOTION_TYPE.BANNER);
+        Set(component, "Image", image);
+        Set(component, "Button", button);
+        go.SetActive(true);
+        Assert.True(TestHost.Run(() => image.enabled && image.sprite != null));
+        button.onClick.Invoke();
+        Assert.Contains(TestHost.Logs, line => line.Contains("https://links.example/rope-run"));
+    }
+
+    [Fact]
+    public void S19_Friendship_SearchAndFacebookFriends()
+    {
+        TestHost.Fresh();
+        Assert.Throws<AlreNorError>(() => TestHost.Await(Friendship.SearchAlreNorUser("ad")));
+        TestHost.Await(SDK.Init());
+        // Ada and Adam.
+        Assert.Equal(2, TestHost.Await(Friendship.SearchAlreNorUser("ad")).Count);
+
+        var imported = TestHost.Await(Friendship.ImportAllFacebookFriends(true));
+        Assert.Contains("Hugo", imported.Data["friends"].ToString());
+        Assert.Contains("Lea", imported.Data["friends"].ToString());
+        var added = TestHost.Await(Friendship.AddFacebookFriend("100000000000099", false));
+        Assert.Equal(4, added.Data["facebook_ids"].AsArray.Count);
+        Assert.Equal(2, added.Data["friends"].AsArray.Count);
+    }
+
+    [Fact]
+    public void S20_HubApps_ThisAppOthersAndLink()
+    {
+        TestHost.Fresh();
+        Assert.Equal("grapple", TestHost.Await(GlobalAppManager.GetThisApp()).Slug);
+        var others = TestHost.Await(GlobalAppManager.GetOtherApps());
+        Assert.Contains(others, app => app.Slug == "rope-run");
+        Assert.DoesNotContain(others, app => app.Slug == "grapple");
+
+        var go = new GameObject("Line");
+        var icon = go.AddComponent<Image>();
+        var button = go.AddComponent<Button>();
+        var line = go.AddComponent<AppLineBehaviour>();
+        Set(line, "Icon", icon);
+        Set(line, "button", button);
+        line.Init(others.Single(app => app.Slug == "sky-jump"));
+        Assert.True(TestHost.Run(() => icon.sprite != null));
+        button.onClick.Invoke();
+        Assert.Contains(TestHost.Logs, entry => entry.Contains("https://games.example/sky-jump"));
+    }
+
+    [Fact]
+    public void S29_ActionToken_RecordedOnceWithFreshToken()
+    {
+        TestHost.Fresh();
+        var token = new ActionToken(ACTION_ID.DISPLAY_REWARDED.ToString());
+        var recorded = TestHost.Await(DataLoader.GetOne<ActionToken>(RewardRoute, "action_token", token.ToJSON(), null));
+        Assert.Equal(token.action_token, recorded.action_token);
+        Assert.Equal("DISPLAY_REWARDED", recorded.action_id);
+        Assert.True(recorded.date > 0);
+        Assert.NotEqual(token.action_token, new ActionToken(ACTION_ID.DISPLAY_REWARDED.ToString()).action_token);
+
+        var reused = Assert.Throws<AlreNorError>(() => TestHost.Await(DataLoader.GetOne<ActionToken>(RewardRoute, "action_token", token.ToJSON(), null)));
+        Assert.Equal(ERROR_STATUS.UNKNOWN_ERROR, reused.Code);
+    }
+
+    /// <summary>
+    /// Fills a serialized field, as a scene file would.
+    /// </summary>
+    private static void Set(object target, string name, object value)
+    {
+        FieldInfo field = null;
+        for (var type = target.GetType(); field == null; type = type.BaseType)
+        {
+            field = type.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+        }
+        field.SetValue(target, value);
+    }
+}

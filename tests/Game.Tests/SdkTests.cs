@@ -1,0 +1,250 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using AlreNor.Libs.JSON;
+using AlreNor.Services.CustomUserData;
+using AlreNor.Services.DevTools;
+using AlreNor.Services.DevTools.Cache;
+using AlreNor.Services.DevTools.Language;
+using AlreNor.Services.DevTools.Request;
+using AlreNor.Services.ExternalServices.Analytics;
+using AlreNor.Services.GameTools.PatternSpawner;
+using AlreNor.Services.GamingCloud;
+using AlreNor.Services.MetaGame;
+using AlreNor.Services.MetaGame.Achievements;
+using AlreNor.Tools.Facebook;
+using RSG;
+using UnityEngine;
+using Xunit;
+
+public class SdkTests
+{
+    public SdkTests()
+    {
+        TestHost.Fresh();
+    }
+
+    private static bool Logged(string text)
+    {
+        lock (TestHost.Logs)
+            return TestHost.Logs.Any(l => l != null && l.Contains(text));
+    }
+
+    [Fact]
+    public void S2_Requests_SendSessionAndRejectWithServerError()
+    {
+        var profile = TestHost.Await(RequestHandler.Post("/user/get/profile"));
+        Assert.Equal(Session.Instance.Id, (string)profile.Data["profile"]["id"]);
+
+        // A token the server does not know closes the player session.
+        Session.Instance.Open(new JSONObject { { "id", Session.Instance.Id }, { "token", "stale" } });
+        var error = Assert.IsType<AlreNorError>(Record.Exception(() => TestHost.Await(RequestHandler.Post("/user/get/profile"))));
+        Assert.Equal(ERROR_STATUS.WRONG_TOKEN, error.Code);
+        Assert.False(Session.Instance.IsOpen);
+
+        // The same for a member: admin calls log out.
+        MemberController.SESSION.Open(new JSONObject { { "id", "nobody" }, { "token", "stale" } });
+        error = Assert.IsType<AlreNorError>(Record.Exception(() => TestHost.Await(RequestHandler.PostAsAdmin("/admin/application/get"))));
+        Assert.Equal(ERROR_STATUS.WRONG_TOKEN, error.Code);
+        Assert.False(MemberController.IsSessionOpen);
+    }
+
+    [Fact]
+    public void S2_RequestsPool_KeepsRequestsAcrossRestartAndFlushes()
+    {
+        TestHost.Await(AlreNor.SDK.Init());
+        var data = new JSONObject { { "custom_user_data", new JSONObject { { "default", new JSONObject { { "level", 7 } } } } } };
+        new RequestsPool().AddRequest(new APIRequest("/custom_user_data/send", data));
+        TestHost.Run(() => false, 0.1f);
+
+        TestHost.Restart();
+        Assert.True(TestHost.Await(new RequestsPool().Flush()));
+        Assert.Empty(DataCache.GetList<APIRequest>("POOLED_REQUESTS", false) ?? new List<APIRequest>());
+
+        UserDataSaver.SetInt("level", 1);
+        Assert.True(TestHost.Await(UserDataSaver.Pull()));
+        Assert.Equal(7, UserDataSaver.GetInt("level"));
+    }
+
+    [Fact]
+    public void RequestHandler_RejectsWhenInitFails()
+    {
+        // Nothing listens on this loopback address, so the SDK cannot create its account.
+        File.WriteAllText(Path.Combine(StandIn.StreamingAssetsPath, "workspace_settings.json"),
+            "[{\"environment\": \"LOCAL\", \"localIP\": \"127.0.0.2\", \"requestTimeout\": 2}]");
+
+        Assert.IsNotType<TimeoutException>(Record.Exception(() => TestHost.Await(RequestHandler.Post("/user/get/profile"))));
+    }
+
+    [Fact]
+    public void S3_UserData_CachedRestoredPulledAndPushed()
+    {
+        UserDataSaver.SetInt("coins", 5);
+        UserDataSaver.SetString("name", "Ada");
+        UserDataSaver.Cache();
+        TestHost.Run(() => false, 0.1f);
+
+        TestHost.Restart();
+        Assert.Equal(5, UserDataSaver.GetInt("coins"));
+        Assert.Equal("Ada", UserDataSaver.GetString("name"));
+        Assert.Equal(3, UserDataSaver.GetInt("missing", 3));
+
+        TestHost.Await(UserDataSaver.Push());
+        UserDataSaver.SetInt("coins", 9);
+        Assert.True(TestHost.Await(UserDataSaver.Pull()));
+        Assert.Equal(5, UserDataSaver.GetInt("coins"));
+    }
+
+    [Fact]
+    public void S4_Localization_LoadsRouteAndFallsBack()
+    {
+        var file = Path.Combine(StandIn.PersistentDataPath, "translations.json");
+        File.WriteAllText(file, "{\"status\": 1, \"data\": {\"menu\": {\"play\": {\"title\": {\"en\": \"Play\", \"fr\": \"Jouer\"}}}, \"quit\": {\"en\": \"Quit\"}}}");
+
+        LocalizedTranslate.Init(new Uri(file).AbsoluteUri);
+        Assert.True(TestHost.Run(() => LocalizedTranslate.GetLocalized("quit", "en") == "Quit"));
+
+        Assert.Equal("Jouer", LocalizedTranslate.GetLocalized("menu_play_title", "fr"));
+        Assert.Equal("Play", LocalizedTranslate.GetLocalized("menu_play_title", "de"));
+        Assert.Equal("unknown_key", LocalizedTranslate.GetLocalized("unknown_key", "fr"));
+    }
+
+    [Fact]
+    public void S11_Analytics_ReachesEveryProviderAndCountsAttempts()
+    {
+        AnalyticsCenter.SendEvent("bonus", new Dictionary<string, object> { { "value", 5f } });
+        Assert.True(TestHost.Run(() => Logged("GameAnalytics: Design bonus 5")));
+        Assert.True(Logged("Facebook: LogAppEvent bonus sum=5"));
+        Assert.True(Logged("Analytics.CustomEvent bonus"));
+
+        AnalyticsCenter.SendShowPage("Shop");
+        AnalyticsCenter.PrintAds(AnalyticsCenter.ADS_TYPE.Rewarded, "Skip");
+        AnalyticsCenter.SendTransaction("no_ads", "EUR", 1, 2.99, "tx-42");
+        Assert.True(TestHost.Run(() => Logged("Analytics.CustomEvent PRINT_ADS")));
+        Assert.True(Logged("Analytics.CustomEvent SHOW_PAGE"));
+        Assert.True(Logged("Tenjin: Transaction no_ads 1 x 2.99 EUR tx-42"));
+
+        GameEvents.StartGame(GAME_TYPE.STAGE, 4);
+        GameEvents.EndGame(GAME_TYPE.STAGE, COMPLETION_STATUS.FAIL, 0, false, "Saw", 4);
+        GameEvents.EndGame(GAME_TYPE.STAGE, COMPLETION_STATUS.FAIL, 0, false, "Saw", 4);
+        Assert.True(TestHost.Run(() => Logged("Design stage attempt:4 2")));
+
+        TestHost.Restart();
+        GameEvents.EndGame(GAME_TYPE.STAGE, COMPLETION_STATUS.COMPLETE, 0, false, "Saw", 4);
+        GameEvents.EndGame(GAME_TYPE.STAGE, COMPLETION_STATUS.COMPLETE, 0, false, "Saw", 4);
+        Assert.True(TestHost.Run(() => Logged("Design stage attempt:4 3") && Logged("Design stage retry:4 1")));
+    }
+
+    [Fact]
+    public void S12_ABTesting_PicksAmongConfigsAndKeepsTheGroup()
+    {
+        var seen = new HashSet<int>();
+        for (int i = 0; i < 20 && seen.Count < 2; i++)
+        {
+            TestHost.Fresh();
+            var config = TestHost.Await(ABTesting.GetMyConfig("hook_tuning"));
+            seen.Add((int)config["hook"]["force"]);
+            TestHost.Run(() => false, 0.05f);
+
+            TestHost.Restart();
+            Assert.Equal((int)config["hook"]["force"], (int)TestHost.Await(ABTesting.GetMyConfig("hook_tuning"))["hook"]["force"]);
+        }
+
+        Assert.Equal(new HashSet<int> { 10, 14 }, seen);
+    }
+
+    [Fact]
+    public void S24_FacebookLogin_GivesProfileWithToken()
+    {
+        var profile = TestHost.Await(FbWraper.Instance.LogIn());
+        Assert.NotNull((string)profile["id"]);
+        Assert.NotNull((string)profile["access_token"]);
+
+        FbWraper.Instance.Logout();
+        Assert.False(Facebook.Unity.FB.IsLoggedIn);
+    }
+
+    [Fact]
+    public void ScoreLaw_GivesEachEntryExactlyItsWeight()
+    {
+        var level = Create("ProbabilitiesDefinition");
+        var probabilities = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(Type("ProbabiltyDefinition")));
+        foreach (var (difficulty, weight) in new[] { (1, 0), (2, 1) })
+        {
+            var entry = Create("ProbabiltyDefinition");
+            Set(entry, "Difficulty", difficulty);
+            Set(entry, "Weight", weight);
+            probabilities.Add(entry);
+        }
+        Set(level, "Probabilities", probabilities);
+        var levels = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(level.GetType()));
+        levels.Add(level);
+        var law = new ScoreLaw();
+        Set(law, "DifficultyLevels", levels);
+        Set(law, "DebugProbability", Create("DebugProbability"));
+
+        var picker = new RecordingPicker();
+        for (int i = 0; i < 20; i++)
+            law.GetRandomPattern(picker, new Dictionary<string, object> { { PatternSpawnerManager.SCORE_KEY, 0f } });
+
+        Assert.All(picker.Difficulties, d => Assert.Equal(2, d));
+    }
+
+    [Fact]
+    public void Achievements_SetMultipleSkipsUnknownKeysAndSavesItsOwnFile()
+    {
+        var all = TestHost.Await(AchievementsSDK.GetAll(false));
+        var key = all.Achievements.Keys.First();
+
+        TestHost.Await(AchievementsController.SetMultipleUserValues(new JSONObject { { "no_such_achievement", 3 }, { key, 1 } }));
+
+        Assert.True(File.Exists(Path.Combine(StandIn.StreamingAssetsPath, "achievements.json")));
+        Assert.False(File.Exists(Path.Combine(StandIn.StreamingAssetsPath, "shop_catalogue.json")));
+    }
+
+    [Fact]
+    public void Media_QueueMovesOnAfterAFailedDownload()
+    {
+        var png = Path.Combine(StandIn.PersistentDataPath, "icon.png");
+        File.WriteAllBytes(png, new byte[] { 137, 80, 78, 71, 13, 10, 26, 10, 0, 0, 0, 13, 73, 72, 68, 82, 0, 0, 0, 2, 0, 0, 0, 3 });
+
+        var failed = Media.GetSprite(new Uri(Path.Combine(StandIn.PersistentDataPath, "missing.png")).AbsoluteUri);
+        var sprite = TestHost.Await(Media.GetSprite(new Uri(png).AbsoluteUri));
+
+        Assert.Equal(2, sprite.texture.width);
+        Assert.ThrowsAny<Exception>(() => TestHost.Await(failed));
+    }
+
+    private static Type Type(string name)
+    {
+        return typeof(ScoreLaw).Assembly.GetType("AlreNor.Services.GameTools.PatternSpawner." + name);
+    }
+
+    private static object Create(string name)
+    {
+        return Activator.CreateInstance(Type(name), true);
+    }
+
+    private static void Set(object target, string field, object value)
+    {
+        target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
+    }
+
+    private class RecordingPicker : IPatternPicker
+    {
+        public readonly List<int> Difficulties = new List<int>();
+
+        public IPromise<PatternController> GetRandomPattern(Dictionary<string, object> parameters, PatternController last = null)
+        {
+            Difficulties.Add((int)parameters[PatternSpawnerManager.DIFFICULTY_KEY]);
+            return Promise<PatternController>.Resolved(null);
+        }
+
+        public IPromise<PatternController> GetSpecificPattern(Dictionary<string, object> parameters)
+        {
+            return Promise<PatternController>.Resolved(null);
+        }
+    }
+}
