@@ -102,15 +102,16 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        private bool _enabled = true;
+        // Kept inverted so that components made without a constructor start enabled.
+        private bool _disabled;
 
         public bool enabled
         {
-            get { return _enabled; }
+            get { return !_disabled; }
             set
             {
-                if (_enabled == value) return;
-                _enabled = value;
+                if (_disabled != value) return;
+                _disabled = !value;
                 if (destroyed || !gameObject.activeInHierarchy) return;
                 if (value)
                 {
@@ -126,7 +127,7 @@ namespace UnityEngine
 
         internal override bool EnabledSelf
         {
-            get { return _enabled; }
+            get { return !_disabled; }
         }
     }
 

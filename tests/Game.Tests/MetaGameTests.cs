@@ -196,7 +196,9 @@ public class MetaGameTests
         popup.CloseButton = Add<Button>("Close", popup);
         popup.ClaimButton = Add<Button>("Claim", popup);
 
-        var prefab = Add<CustomAchievementComponent>("Entry");
+        var assets = Node("Prefabs"); // a prefab is an asset, not a live scene object: it never starts
+        assets.SetActive(false);
+        var prefab = Add<CustomAchievementComponent>("Entry", assets.transform);
         prefab.Name = Add<Text>("Name", prefab);
         prefab.ProgressBar = Node("Bar", prefab.gameObject);
         prefab.ProgressBar.AddComponent<ProgressBarComponent>().ProgressText = Add<Text>("Label", prefab.ProgressBar.transform);
@@ -206,7 +208,7 @@ public class MetaGameTests
         list.AchievementPrefab = prefab.gameObject;
         list.Popup = popup;
 
-        var setterPrefab = Add<CustomAchievementSetterComponent>("Setter");
+        var setterPrefab = Add<CustomAchievementSetterComponent>("Setter", assets.transform);
         setterPrefab.Name = Add<Text>("Name", setterPrefab);
         setterPrefab.ValueField = Add<InputField>("Value", setterPrefab);
         setterPrefab.SetButton = Add<Button>("Set", setterPrefab);

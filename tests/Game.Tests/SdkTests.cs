@@ -129,7 +129,8 @@ public class SdkTests
         GameEvents.StartGame(GAME_TYPE.STAGE, 4);
         GameEvents.EndGame(GAME_TYPE.STAGE, COMPLETION_STATUS.FAIL, 0, false, "Saw", 4);
         GameEvents.EndGame(GAME_TYPE.STAGE, COMPLETION_STATUS.FAIL, 0, false, "Saw", 4);
-        Assert.True(TestHost.Run(() => Logged("Design stage attempt:4 2")));
+        Assert.True(Logged("Design stage attempt:4 2"));
+        TestHost.Run(() => false, 0.1f);
 
         TestHost.Restart();
         GameEvents.EndGame(GAME_TYPE.STAGE, COMPLETION_STATUS.COMPLETE, 0, false, "Saw", 4);

@@ -12,8 +12,8 @@ namespace AlreNor.Services.DevTools
     /// <summary>
     /// Loads JSON-based objects from, in order: the DataCache entry at cacheKey (unless
     /// forceReset), the backend (the result is response.Data[dataKey], or all of Data when dataKey
-    /// is null, then cached under cacheKey), and, when the backend fails and filePath is given,
-    /// that StreamingAssets file.
+    /// is null), and, when the backend fails and filePath is given, that StreamingAssets file; the
+    /// result is then cached under cacheKey.
     /// </summary>
     public static class DataLoader
     {
@@ -66,14 +66,14 @@ namespace AlreNor.Services.DevTools
                 : RequestHandler.Post(path, data, needSDKInitialized, file);
 
             return request
-                .Then(response =>
+                .Then(response => build(dataKey == null ? response.Data : response.Data[dataKey]))
+                .Catch(error => readFile == null ? Promise<R>.Rejected(error) : readFile())
+                .Then(result =>
                 {
-                    R result = build(dataKey == null ? response.Data : response.Data[dataKey]);
                     if (cacheKey != null)
                         DataCache.Cache(cacheKey, result, -1, TIME_UNIT.Milliseconds, false);
                     return result;
-                })
-                .Catch(error => readFile == null ? Promise<R>.Rejected(error) : readFile());
+                });
         }
     }
 }

@@ -64,7 +64,7 @@ namespace AlreNor.Services.MetaGame.Achievements.Model{
 
 		/// <summary>
 		/// Returns the first threshold that still holds a token or is not yet reached. If every one
-		/// is reached and holds no token, it returns the last. An empty list makes Last() throw.
+		/// is reached and holds no token, it returns the last. An empty list gives null.
 		/// </summary>
 		public AchievementThreshold GetNextThreshold() {
 			foreach(var threshold in Thresholds) {
