@@ -21,7 +21,7 @@ public class GameManager : MonoBehaviour
     private void Start()
     {
         levelManager.LoadLevel();
-        // Shown over the loaded level, so the menu's prop is not left in the main scene the load unloaded.
+        // Shown after the load, so the prop the menu's BalancingPlayerManager spawns is not unloaded with the main scene.
         uiManager.mainMenuCanvas.SetActive(true);
     }
 }

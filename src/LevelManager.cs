@@ -47,11 +47,6 @@ public class LevelManager : MonoBehaviour
     {
         // The scene is in place one frame after LoadScene.
         yield return null;
-        // The zoom ZoomOnPlayer left behind goes back to the one captured from the first player.
-        if (PlayerController.camera != null)
-        {
-            PlayerController.camera.orthographicSize = PlayerController.initialCameraZoom;
-        }
         cameraBoundariesSetter.SetCameraBoundaries();
     }
 }

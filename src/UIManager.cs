@@ -27,11 +27,11 @@ public class UIManager : MonoBehaviour
 
     private void Update()
     {
-        PlayerController player = PlayerController.player;
-        if (!updateProgressBar || player == null)
+        if (!updateProgressBar)
         {
             return;
         }
+        PlayerController player = PlayerController.player;
         float start = player.startingPos.x;
         float end = player.finishLine.transform.position.x;
         progressBar.fillAmount = Math.Clamp((player._t.position.x - start) / (end - start), 0f, 1f);
@@ -78,7 +78,6 @@ public class UIManager : MonoBehaviour
         {
             if (rewarded)
             {
-                GameManager.Instance.analyticsManager.SendEnd(true);
                 NextLevel();
             }
         });

@@ -30,7 +30,7 @@ namespace Facebook.Unity
             return JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Facebook", "graph.json")));
         }
 
-        public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
+        public static void Init(InitDelegate onInitComplete, HideUnityDelegate onHideUnity)
         {
             Debug.Log("Facebook: Init");
             IsInitialized = true;
@@ -42,10 +42,10 @@ namespace Facebook.Unity
             Debug.Log("Facebook: ActivateApp");
         }
 
-        public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
+        public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
         {
             JsonNode graph = Graph();
-            Debug.Log("Facebook: LogInWithReadPermissions " + string.Join(",", permissions ?? Enumerable.Empty<string>()) + " as " + graph["me"]["id"]);
+            Debug.Log("Facebook: LogInWithReadPermissions " + string.Join(",", permissions) + " as " + graph["me"]["id"]);
             IsLoggedIn = true;
             AccessToken token = new AccessToken((string)graph["access_token"]);
             callback?.Invoke(Answer(new JsonObject { ["access_token"] = token.TokenString }, token));
@@ -58,7 +58,7 @@ namespace Facebook.Unity
         }
 
         /// <summary>Answers "me" and "me/friends" (data array) with the fields asked ("id,name" when none are).</summary>
-        public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback = null, IDictionary<string, string> formData = null)
+        public static void API(string query, HttpMethod method, FacebookDelegate<IGraphResult> callback, IDictionary<string, string> formData)
         {
             Debug.Log("Facebook: API " + method + " " + query);
             string[] parts = query.Split('?');
@@ -90,7 +90,9 @@ namespace Facebook.Unity
             foreach (string field in fields)
             {
                 if (record[field] != null)
+                {
                     picked[field] = record[field].DeepClone();
+                }
             }
             return picked;
         }
@@ -106,7 +108,7 @@ namespace Facebook.Unity
             };
         }
 
-        public static void LogAppEvent(string logEvent, float? valueToSum = null, Dictionary<string, object> parameters = null)
+        public static void LogAppEvent(string logEvent, float? valueToSum, Dictionary<string, object> parameters)
         {
             string values = parameters == null ? "" : string.Join(", ", parameters.Select(p => p.Key + "=" + p.Value));
             Debug.Log("Facebook: LogAppEvent " + logEvent + (valueToSum.HasValue ? " sum=" + valueToSum.Value : "") + " {" + values + "}");

@@ -4,7 +4,7 @@ using UnityEngine;
 
 public static class MoPubAndroid
 {
-    private static readonly Dictionary<string, bool> _banners = new Dictionary<string, bool>();
+    private static readonly Dictionary<string, bool> Banners = new Dictionary<string, bool>();
 
     public static bool IsSdkInitialized { get; private set; }
 
@@ -40,7 +40,7 @@ public static class MoPubAndroid
         Debug.Log("MoPub: LoadBannerPluginsForAdUnits " + string.Join(", ", adUnitIds));
     }
 
-    public static void RequestInterstitialAd(string adUnitId, string keywords = "", string userDataKeywords = "")
+    public static void RequestInterstitialAd(string adUnitId, string keywords, string userDataKeywords)
     {
         Debug.Log("MoPub: RequestInterstitialAd " + adUnitId);
         MoPubManager.InterstitialLoaded(adUnitId);
@@ -53,14 +53,14 @@ public static class MoPubAndroid
     }
 
     /// <summary>The mediation settings are not read (callers pass null).</summary>
-    public static void RequestRewardedVideo(string adUnitId, object mediationSettings = null, string keywords = null,
-        string userDataKeywords = null, double latitude = 99999, double longitude = 99999, string customerId = null)
+    public static void RequestRewardedVideo(string adUnitId, object mediationSettings, string keywords,
+        string userDataKeywords, double latitude, double longitude, string customerId)
     {
         Debug.Log("MoPub: RequestRewardedVideo " + adUnitId);
         MoPubManager.RewardedVideoLoaded(adUnitId);
     }
 
-    public static void ShowRewardedVideo(string adUnitId, string customData = null)
+    public static void ShowRewardedVideo(string adUnitId, string customData)
     {
         Debug.Log("MoPub: ShowRewardedVideo " + adUnitId);
         MoPubManager.RewardedVideoShown(adUnitId);
@@ -69,28 +69,30 @@ public static class MoPubAndroid
     public static void CreateBanner(string adUnitId, MoPubBase.AdPosition position)
     {
         Debug.Log("MoPub: CreateBanner " + adUnitId + " at " + position);
-        _banners[adUnitId] = true;
+        Banners[adUnitId] = true;
         MoPubManager.BannerLoaded(adUnitId);
     }
 
     public static void ShowBanner(string adUnitId, bool shouldShow)
     {
         Debug.Log("MoPub: ShowBanner " + adUnitId + " " + shouldShow);
-        if (_banners.ContainsKey(adUnitId))
-            _banners[adUnitId] = shouldShow;
+        if (Banners.ContainsKey(adUnitId))
+        {
+            Banners[adUnitId] = shouldShow;
+        }
     }
 
     /// <summary>Host query (not MoPub API): whether the banner of this ad unit is created and showing.</summary>
     public static bool IsBannerShown(string adUnitId)
     {
         bool shown;
-        return _banners.TryGetValue(adUnitId, out shown) && shown;
+        return Banners.TryGetValue(adUnitId, out shown) && shown;
     }
 
     public static void DestroyBanner(string adUnitId)
     {
         Debug.Log("MoPub: DestroyBanner " + adUnitId);
-        _banners.Remove(adUnitId);
+        Banners.Remove(adUnitId);
     }
 
     public static void LoadConsentDialog()

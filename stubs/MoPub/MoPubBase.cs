@@ -39,14 +39,12 @@ public class MoPubBase
         }
     }
 
+    /// <summary>Serialized field types only; no value is named.</summary>
     public enum BannerType
     {
-        Size320x50
     }
 
     public enum AdPosition
     {
-        BottomCenter,
-        TopCenter
     }
 }

@@ -85,17 +85,7 @@ namespace RSG
         public IPromise<U> Then<U>(Func<IPromise<U>> onResolved)
         {
             Promise<U> result = new Promise<U>();
-            OnSettled(() =>
-            {
-                try
-                {
-                    onResolved().Then(result.Resolve).Catch(result.Reject);
-                }
-                catch (Exception ex)
-                {
-                    result.Reject(ex);
-                }
-            }, result.Reject);
+            OnSettled(() => Promise<U>.Chain(result, onResolved), result.Reject);
             return result;
         }
 
@@ -130,7 +120,7 @@ namespace RSG
         }
 
         /// <summary>Runs the action, then resolves result; rejects it with what the action throws.</summary>
-        private static void Run(Promise result, Action action)
+        internal static void Run(Promise result, Action action)
         {
             try
             {
@@ -142,6 +132,19 @@ namespace RSG
                 return;
             }
             result.Resolve();
+        }
+
+        /// <summary>Settles result like the promise the handler returns; rejects it with what the handler throws.</summary>
+        internal static void Chain(Promise result, Func<IPromise> next)
+        {
+            try
+            {
+                next().Then(result.Resolve).Catch(result.Reject);
+            }
+            catch (Exception ex)
+            {
+                result.Reject(ex);
+            }
         }
 
         internal static void PropagateUnhandledException(object sender, Exception ex)

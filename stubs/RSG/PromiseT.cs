@@ -68,7 +68,7 @@ namespace RSG
         }
 
         /// <summary>Settles result like the promise the handler returns; rejects it with what the handler throws.</summary>
-        private static void Chain<R>(Promise<R> result, Func<IPromise<R>> next)
+        internal static void Chain(Promise<T> result, Func<IPromise<T>> next)
         {
             try
             {
@@ -99,7 +99,7 @@ namespace RSG
         public IPromise<U> Then<U>(Func<T, IPromise<U>> onResolved)
         {
             Promise<U> result = new Promise<U>();
-            OnSettled(v => Chain(result, () => onResolved(v)), result.Reject);
+            OnSettled(v => Promise<U>.Chain(result, () => onResolved(v)), result.Reject);
             return result;
         }
 
@@ -113,36 +113,14 @@ namespace RSG
         public IPromise Then(Func<T, IPromise> onResolved)
         {
             Promise result = new Promise();
-            OnSettled(v =>
-            {
-                try
-                {
-                    onResolved(v).Then(result.Resolve).Catch(result.Reject);
-                }
-                catch (Exception ex)
-                {
-                    result.Reject(ex);
-                }
-            }, result.Reject);
+            OnSettled(v => Promise.Chain(result, () => onResolved(v)), result.Reject);
             return result;
         }
 
         public IPromise Then(Action<T> onResolved)
         {
             Promise result = new Promise();
-            OnSettled(v =>
-            {
-                try
-                {
-                    onResolved(v);
-                }
-                catch (Exception ex)
-                {
-                    result.Reject(ex);
-                    return;
-                }
-                result.Resolve();
-            }, result.Reject);
+            OnSettled(v => Promise.Run(result, () => onResolved(v)), result.Reject);
             return result;
         }
 
@@ -163,19 +141,7 @@ namespace RSG
         public IPromise Catch(Action<Exception> onRejected)
         {
             Promise result = new Promise();
-            OnSettled(v => result.Resolve(), ex =>
-            {
-                try
-                {
-                    onRejected(ex);
-                }
-                catch (Exception thrown)
-                {
-                    result.Reject(thrown);
-                    return;
-                }
-                result.Resolve();
-            });
+            OnSettled(v => result.Resolve(), ex => Promise.Run(result, () => onRejected(ex)));
             return result;
         }
 

@@ -3,12 +3,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Web;
 
 namespace Server
 {
@@ -18,39 +18,34 @@ namespace Server
         private const int UNKNOWN_ERROR = 0;
         private const int WRONG_TOKEN = 2;
 
+        private const string Prefix = "http://127.0.0.1:3000/";
+
         // Fields every client request carries besides the caller's own.
-        private static readonly string[] SessionFields = { "deviceId", "app_version", "language", "device", "id", "token", "Fill" };
+        private static readonly string[] SessionFields = { "deviceId", "app_version", "language", "device", "id", "token" };
 
         private readonly JsonObject _state;
         private readonly Dictionary<string, byte[]> _files = new Dictionary<string, byte[]>();
         private readonly Dictionary<string, Func<Call, JsonObject>> _routes = new Dictionary<string, Func<Call, JsonObject>>();
         private HttpListener _listener;
-        private string _base;
 
         /// <summary>
-        /// Loads the seed (null: seed.json beside this assembly); every later change stays in memory.
+        /// Loads seed.json (beside this assembly); every later change stays in memory.
         /// </summary>
-        public BackendServer(string seedPath = null)
+        public BackendServer()
         {
-            seedPath = seedPath ?? Path.Combine(Path.GetDirectoryName(typeof(BackendServer).Assembly.Location), "seed.json");
-            _state = JsonNode.Parse(File.ReadAllText(seedPath)).AsObject();
+            _state = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json"))).AsObject();
             foreach (var file in Obj(_state, "files"))
             {
                 _files[file.Key] = Convert.FromBase64String(Str(file.Value));
-            }
-            foreach (var player in Players)
-            {
-                InitPlayer(player.Value.AsObject());
             }
             AddPlayerRoutes();
             AddAdminRoutes();
         }
 
-        public void Start(string prefix = "http://127.0.0.1:3000/")
+        public void Start()
         {
-            _base = prefix.TrimEnd('/');
             _listener = new HttpListener();
-            _listener.Prefixes.Add(prefix);
+            _listener.Prefixes.Add(Prefix);
             _listener.Start();
             var listener = _listener;
             new Thread(() => Listen(listener)) { IsBackground = true }.Start();
@@ -110,31 +105,28 @@ namespace Server
             }
         }
 
+        /// <summary>
+        /// POST "/(app slug or api)/(route)" answers the envelope; GET "/files/(path)" serves a seeded or uploaded file.
+        /// URLs are kept relative ("/files/...") and answered absolute.
+        /// </summary>
         private void Handle(HttpListenerContext context)
         {
-            // "/<app slug or api>/<route...>"
             string[] segments = context.Request.Url.AbsolutePath.Split('/', 3);
             string route = "/" + (segments.Length > 2 ? segments[2] : "");
             byte[] body;
-            string type = "application/json";
             lock (_state)
             {
-                if (context.Request.HttpMethod == "GET")
+                if (context.Request.HttpMethod != "GET")
                 {
-                    // Uploaded and seeded files (icons, medias, asset bundles).
-                    if (segments[1] != "files" || !_files.TryGetValue(route.Substring(1), out body))
-                    {
-                        context.Response.StatusCode = 404;
-                        body = new byte[0];
-                    }
-                    type = "application/octet-stream";
+                    string json = Answer(segments[1], route, ReadForm(context.Request)).ToJsonString();
+                    body = Encoding.UTF8.GetBytes(json.Replace("\"/files/", "\"" + Prefix + "files/"));
                 }
-                else
+                else if (segments[1] != "files" || !_files.TryGetValue(route.Substring(1), out body))
                 {
-                    body = Encoding.UTF8.GetBytes(Answer(segments[1], route, ReadForm(context.Request)).ToJsonString());
+                    context.Response.StatusCode = 404;
+                    body = new byte[0];
                 }
             }
-            context.Response.ContentType = type;
             context.Response.OutputStream.Write(body, 0, body.Length);
             context.Response.Close();
         }
@@ -147,7 +139,7 @@ namespace Server
                 {
                     throw new ApiError(UNKNOWN_ERROR, "Unknown route " + route + ".");
                 }
-                call.App = App(prefix == "api" ? Str(_state["default_app"]) : prefix);
+                call.App = prefix == "api" ? null : App(prefix);
                 Authenticate(route, call);
                 return new JsonObject { ["status"] = 1, ["data"] = handler(call) };
             }
@@ -160,8 +152,8 @@ namespace Server
         }
 
         /// <summary>
-        /// Admin routes (and any call from the editor) need the member's id and token; player routes the
-        /// player's id and token, or a known device when the session sent none; public routes nothing.
+        /// Calls from the editor need the member's id and token (but creating or logging in a member); player
+        /// calls the player's id and token, or a known device when the session sent none; public routes nothing.
         /// </summary>
         private void Authenticate(string route, Call call)
         {
@@ -170,25 +162,26 @@ namespace Server
             {
                 return;
             }
-            if (route.StartsWith("/admin/") || call.S("device") == "editor")
+            if (call.S("device") == "editor")
             {
-                call.Member = id == null ? null : Obj(_state, "members")[id] as JsonObject;
+                call.Member = Obj(_state, "members")[id ?? ""] as JsonObject;
                 if (call.Member == null || token == null || Str(call.Member["token"]) != token)
                 {
                     throw new ApiError(WRONG_TOKEN, "Wrong member id or token.");
                 }
-                return;
             }
-            if (id != null || token != null)
+            else if (id != null || token != null)
             {
-                call.Player = id == null ? null : Players[id] as JsonObject;
+                call.Player = Players[id ?? ""] as JsonObject;
                 if (call.Player == null || Str(call.Player["token"]) != token)
                 {
                     throw new ApiError(WRONG_TOKEN, "Wrong player id or token.");
                 }
-                return;
             }
-            call.Player = ByDevice(call.S("deviceId")) ?? throw new ApiError(UNKNOWN_ERROR, "Unknown player.");
+            else
+            {
+                call.Player = ByDevice(call.S("deviceId")) ?? throw new ApiError(UNKNOWN_ERROR, "Unknown player.");
+            }
         }
 
         /// <summary>
@@ -200,7 +193,7 @@ namespace Server
             var body = new MemoryStream();
             request.InputStream.CopyTo(body);
             string contentType = request.ContentType ?? "";
-            var fields = new List<KeyValuePair<string, string>>();
+            var fields = new List<(string, string)>();
             if (contentType.StartsWith("multipart/form-data"))
             {
                 string boundary = "--" + contentType.Split("boundary=")[1].Split(';')[0].Trim('"');
@@ -220,27 +213,27 @@ namespace Server
                     }
                     else
                     {
-                        fields.Add(new KeyValuePair<string, string>(Param(head, "name"), Encoding.UTF8.GetString(content)));
+                        fields.Add((Param(head, "name"), Encoding.UTF8.GetString(content)));
                     }
                 }
             }
             else
             {
-                foreach (string pair in Encoding.UTF8.GetString(body.ToArray()).Split('&', StringSplitOptions.RemoveEmptyEntries))
+                var query = HttpUtility.ParseQueryString(Encoding.UTF8.GetString(body.ToArray()));
+                foreach (string key in query)
                 {
-                    string[] keyValue = pair.Split('=', 2);
-                    fields.Add(new KeyValuePair<string, string>(Decode(keyValue[0]), keyValue.Length > 1 ? Decode(keyValue[1]) : ""));
+                    fields.Add((key, query[key]));
                 }
             }
-            foreach (var field in fields)
+            foreach (var (key, value) in fields)
             {
                 try
                 {
-                    call.F[field.Key] = JsonNode.Parse(field.Value);
+                    call.F[key] = JsonNode.Parse(value);
                 }
                 catch (JsonException)
                 {
-                    call.F[field.Key] = field.Value;
+                    call.F[key] = value;
                 }
             }
             return call;
@@ -255,8 +248,6 @@ namespace Server
             return match.Success ? match.Groups[1].Value : null;
         }
 
-        private static string Decode(string text) => Uri.UnescapeDataString(text.Replace('+', ' '));
-
         #endregion Transport
 
         #region State
@@ -265,7 +256,7 @@ namespace Server
 
         private JsonObject App(string slug)
         {
-            return (slug == null ? null : Obj(_state, "applications")[slug] as JsonObject) ?? throw new ApiError(UNKNOWN_ERROR, "Unknown application " + slug + ".");
+            return Obj(_state, "applications")[slug ?? ""] as JsonObject ?? throw new ApiError(UNKNOWN_ERROR, "Unknown application " + slug + ".");
         }
 
         private JsonObject ByDevice(string deviceId)
@@ -280,20 +271,12 @@ namespace Server
             return null;
         }
 
-        private void InitPlayer(JsonObject player)
-        {
-            if (player["wallets"] == null)
-            {
-                player["wallets"] = Obj(_state, "starting_wallets").DeepClone();
-            }
-        }
-
         /// <summary>
-        /// The SelfUser shape: id, username and one balance per lower-case currency name.
+        /// The player's balances by lower-case currency name, the starting ones until the first change.
         /// </summary>
-        private static JsonObject Profile(JsonObject player)
+        private JsonObject Wallets(JsonObject player)
         {
-            return new JsonObject { ["id"] = Str(player["id"]), ["username"] = Str(player["username"]), ["wallets"] = player["wallets"].DeepClone() };
+            return (player["wallets"] ??= Obj(_state, "starting_wallets").DeepClone()).AsObject();
         }
 
         /// <summary>
@@ -305,31 +288,37 @@ namespace Server
         }
 
         /// <summary>
-        /// The caller's fields without the session ones.
+        /// The SelfUser shape: a User with one balance per currency.
         /// </summary>
-        private static JsonObject Body(Call call, params string[] skipped)
+        private JsonObject Profile(JsonObject player)
         {
-            var body = new JsonObject();
-            foreach (var field in call.F)
-            {
-                if (Array.IndexOf(SessionFields, field.Key) < 0 && Array.IndexOf(skipped, field.Key) < 0)
-                {
-                    body[field.Key] = field.Value?.DeepClone();
-                }
-            }
-            return body;
+            JsonObject profile = UserView(player);
+            profile["wallets"] = Wallets(player).DeepClone();
+            return profile;
         }
 
         /// <summary>
-        /// Keeps an uploaded file and answers its absolute URL.
+        /// Copies the caller's fields, but the session ones, the skipped ones and nulls, onto the target.
+        /// </summary>
+        private static void Merge(JsonObject target, Call call, params string[] skipped)
+        {
+            foreach (var field in call.F)
+            {
+                if (field.Value != null && Array.IndexOf(SessionFields, field.Key) < 0 && Array.IndexOf(skipped, field.Key) < 0)
+                {
+                    target[field.Key] = field.Value.DeepClone();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Keeps an uploaded file and answers its URL.
         /// </summary>
         private string Store(string path, byte[] bytes)
         {
             _files[path] = bytes;
-            return Abs("/files/" + path);
+            return "/files/" + path;
         }
-
-        private string Abs(string url) => url != null && url.StartsWith("/") ? _base + url : url;
 
         private static JsonObject Obj(JsonObject parent, string key)
         {
@@ -347,8 +336,6 @@ namespace Server
         private static bool Bool(JsonNode node) => node is JsonValue value && value.TryGetValue(out bool flag) && flag;
 
         private static string NewToken() => Guid.NewGuid().ToString("N");
-
-        private static string Sha256(string text) => Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(text))).ToLowerInvariant();
 
         #endregion State
     }

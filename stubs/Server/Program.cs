@@ -6,10 +6,9 @@ namespace Server
 {
     internal static class Program
     {
-        private static void Main(string[] args)
+        private static void Main()
         {
-            var server = new BackendServer(args.Length > 0 ? args[0] : null);
-            server.Start();
+            new BackendServer().Start();
             Console.WriteLine("Backend stand-in listening on http://127.0.0.1:3000/ (Ctrl+C to stop)");
             Thread.Sleep(Timeout.Infinite);
         }

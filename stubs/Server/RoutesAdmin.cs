@@ -45,9 +45,9 @@ namespace Server
             {
                 throw new ApiError(UNKNOWN_ERROR, "Mail missing or already used.");
             }
-            JsonObject created = Body(c);
-            created["id"] = "m-" + NewToken().Substring(0, 12);
-            Obj(_state, "members")[Str(created["id"])] = created;
+            string id = "m-" + NewToken().Substring(0, 12);
+            var created = new JsonObject { ["id"] = id, ["mail"] = mail, ["password"] = c.S("password") };
+            Obj(_state, "members")[id] = created;
             return Session(created);
         }
 
@@ -69,16 +69,10 @@ namespace Server
         private JsonObject Memberships(Call c)
         {
             var memberships = new JsonObject();
-            foreach (var org in Obj(_state, "organizations").Where(org => IsMember(c.Member, org.Key)).ToList())
+            foreach (var org in Obj(_state, "organizations").Where(org => IsMember(c.Member, org.Key)))
             {
                 var apps = Obj(_state, "applications").Where(app => Str(app.Value["orgSlug"]) == org.Key).Select(app => (JsonNode)AppView(app.Value.AsObject()));
-                memberships[org.Key] = new JsonObject
-                {
-                    ["name"] = Str(org.Value["name"]),
-                    ["slug"] = org.Key,
-                    ["icon_url"] = Abs(Str(org.Value["icon_url"])),
-                    ["applications"] = new JsonArray(apps.ToArray())
-                };
+                memberships[org.Key] = new JsonObject { ["name"] = Str(org.Value["name"]), ["slug"] = org.Key, ["applications"] = new JsonArray(apps.ToArray()) };
             }
             return new JsonObject { ["memberships"] = memberships };
         }
@@ -90,9 +84,8 @@ namespace Server
             {
                 throw new ApiError(UNKNOWN_ERROR, "Organization slug missing or already used.");
             }
-            var org = new JsonObject { ["name"] = c.S("name"), ["slug"] = slug, ["members"] = new JsonArray { Str(c.Member["id"]) } };
-            Obj(_state, "organizations")[slug] = org;
-            return new JsonObject { ["organization"] = org.DeepClone() };
+            Obj(_state, "organizations")[slug] = new JsonObject { ["name"] = c.S("name"), ["members"] = new JsonArray { Str(c.Member["id"]) } };
+            return new JsonObject();
         }
 
         #endregion Members and organizations
@@ -101,7 +94,7 @@ namespace Server
 
         private JsonObject GetApplication(Call c)
         {
-            return new JsonObject { ["application"] = AppView(c.S("appSlug") == null ? c.App : App(c.S("appSlug"))) };
+            return new JsonObject { ["application"] = AppView(App(c.S("appSlug"))) };
         }
 
         private JsonObject CreateApplication(Call c)
@@ -111,13 +104,12 @@ namespace Server
             {
                 throw new ApiError(UNKNOWN_ERROR, "Not a member of " + orgSlug + ".");
             }
-            if (string.IsNullOrEmpty(slug) || slug == "api" || slug == "files" || Obj(_state, "applications")[slug] != null)
+            if (string.IsNullOrEmpty(slug) || Obj(_state, "applications")[slug] != null)
             {
                 throw new ApiError(UNKNOWN_ERROR, "Application slug missing or already used.");
             }
-            var app = new JsonObject { ["name"] = c.S("name"), ["slug"] = slug, ["orgSlug"] = orgSlug, ["modules"] = new JsonObject() };
-            Obj(_state, "applications")[slug] = app;
-            return new JsonObject { ["application"] = AppView(app) };
+            Obj(_state, "applications")[slug] = new JsonObject { ["name"] = c.S("name"), ["slug"] = slug, ["orgSlug"] = orgSlug };
+            return new JsonObject();
         }
 
         /// <summary>
@@ -130,10 +122,7 @@ namespace Server
             {
                 throw new ApiError(UNKNOWN_ERROR, "Not a member of " + Str(app["orgSlug"]) + ".");
             }
-            foreach (var field in Body(c, "slug", "orgSlug", "organization").Where(field => field.Value != null).ToList())
-            {
-                app[field.Key] = field.Value.DeepClone();
-            }
+            Merge(app, c, "slug", "orgSlug", "organization");
             if (c.File != null)
             {
                 app["icon_url"] = Store("apps/" + c.S("slug") + "/" + c.FileName, c.File);
@@ -144,14 +133,6 @@ namespace Server
         #endregion Applications
 
         #region Shop admin
-
-        private static void Merge(JsonObject target, JsonObject values)
-        {
-            foreach (var field in values.Where(field => field.Value != null).ToList())
-            {
-                target[field.Key] = field.Value.DeepClone();
-            }
-        }
 
         private JsonObject SaveCategory(Call c, bool create)
         {
@@ -164,7 +145,7 @@ namespace Server
                 }
                 Catalogue(c.App)[categoryId] = new JsonObject { ["products"] = new JsonObject() };
             }
-            Merge(Category(c.App, categoryId), Body(c, "products", "category_id"));
+            Merge(Category(c.App, categoryId), c, "products", "category_id");
             return new JsonObject { ["category"] = CategoryView(c.App, categoryId, null) };
         }
 
@@ -173,7 +154,7 @@ namespace Server
         /// </summary>
         private JsonObject SaveProduct(Call c, bool create)
         {
-            string categoryId = c.S("category_id") ?? "product_packs", productId = c.S("product_id");
+            string categoryId = c.S("category_id"), productId = c.S("product_id");
             JsonObject products = Obj(Category(c.App, categoryId), "products");
             if (create)
             {
@@ -184,7 +165,7 @@ namespace Server
                 products[productId] = new JsonObject();
             }
             JsonObject product = Product(c.App, categoryId, productId);
-            Merge(product, Body(c, "category_id", "product_id", "quantity", "activated", "category", "sku"));
+            Merge(product, c, "category_id", "product_id", "quantity", "activated", "category", "sku");
             if (c.File != null)
             {
                 product["icon_url"] = Store("shop/" + categoryId + "/" + productId + "/" + c.FileName, c.File);
@@ -212,11 +193,8 @@ namespace Server
                 var asset = new JsonObject { ["source_type"] = c.S("source_type") };
                 if (c.File != null)
                 {
-                    asset["url"] = Store("shop/" + categoryId + "/" + productId + "/" + assetId + Path.GetExtension(c.FileName), c.File);
-                    if (c.S("source_type") == "assetbundle")
-                    {
-                        asset["url_assetbundle"] = Str(asset["url"]);
-                    }
+                    string url = Store("shop/" + categoryId + "/" + productId + "/" + assetId + Path.GetExtension(c.FileName), c.File);
+                    asset[c.S("source_type") == "assetbundle" ? "url_assetbundle" : "url"] = url;
                 }
                 assets[assetId] = asset;
             }

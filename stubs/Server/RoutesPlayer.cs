@@ -2,6 +2,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using System.Text.Json.Nodes;
 
 namespace Server
@@ -26,7 +28,7 @@ namespace Server
             _routes["/achievements/get"] = c => new JsonObject { ["achievements"] = AchievementsView(c.App, c.Player) };
             _routes["/achievements/send"] = c => SendValues(c, new JsonObject { [c.S("key") ?? ""] = c.I("value") }, Bool(c.F["increment"]), false);
             _routes["/achievements/send/claim"] = c => SendValues(c, new JsonObject { [c.S("key") ?? ""] = c.I("value") }, Bool(c.F["increment"]), true);
-            _routes["/achievements/send/multiple"] = c => SendValues(c, c.F["data"] as JsonObject ?? new JsonObject(), false, false);
+            _routes["/achievements/send/multiple"] = c => SendValues(c, c.F["data"].AsObject(), false, false);
             _routes["/achievements/claim"] = Claim;
             _routes["/api/signed/ads/reward/video/create"] = RecordActionToken;
             _routes["/liveops/get"] = c => new JsonObject { ["value"] = Obj(_state, "liveops")[c.S("key") ?? ""]?.DeepClone() };
@@ -41,8 +43,7 @@ namespace Server
         #region Account
 
         /// <summary>
-        /// One account per device: a known device gets its account back, a new one gets the starting wallets
-        /// and the content of the application's starting pack.
+        /// One account per device: a known device gets its account back, a new one the application's starting pack.
         /// </summary>
         private JsonObject CreateAnonymous(Call c)
         {
@@ -52,16 +53,11 @@ namespace Server
             if (isNew)
             {
                 string id = "p-" + NewToken().Substring(0, 12);
-                player = new JsonObject { ["id"] = id, ["token"] = NewToken(), ["deviceId"] = deviceId, ["team"] = c.F["team"]?.DeepClone(), ["username"] = "Player" + (Players.Count + 1) };
-                InitPlayer(player);
+                player = new JsonObject { ["id"] = id, ["token"] = NewToken(), ["deviceId"] = deviceId, ["username"] = "Player" + (Players.Count + 1) };
                 Players[id] = player;
-                string pack = Str(c.App["modules"]?["shop"]?["starting_inventory"]);
-                if (pack != null)
+                if (Str(c.App?["modules"]?["shop"]?["starting_inventory"]) is string pack)
                 {
-                    foreach (JsonNode item in Product(c.App, "product_packs", pack)["content"].AsArray())
-                    {
-                        Grant(c.App, player, Str(item["category_id"]), Str(item["product_id"]), Int(item["quantity"]), new JsonArray());
-                    }
+                    GrantContent(c.App, player, Product(c.App, "product_packs", pack), 1, new JsonArray());
                 }
             }
             return new JsonObject { ["id"] = Str(player["id"]), ["token"] = Str(player["token"]), ["new_user"] = isNew };
@@ -70,9 +66,9 @@ namespace Server
         private JsonObject GetUserData(Call c)
         {
             JsonObject stored = Obj(c.Player, "custom_user_data"), answer = new JsonObject();
-            foreach (JsonNode id in c.F["containers_id"] as JsonArray ?? new JsonArray())
+            foreach (JsonNode id in c.F["containers_id"].AsArray())
             {
-                if (stored[Str(id) ?? ""] != null)
+                if (stored[Str(id)] != null)
                 {
                     answer[Str(id)] = stored[Str(id)].DeepClone();
                 }
@@ -83,31 +79,29 @@ namespace Server
         private JsonObject SendUserData(Call c)
         {
             JsonObject stored = Obj(c.Player, "custom_user_data");
-            foreach (var module in c.F["custom_user_data"] as JsonObject ?? new JsonObject())
+            foreach (var module in c.F["custom_user_data"].AsObject())
             {
                 stored[module.Key] = module.Value?.DeepClone();
             }
-            return new JsonObject { ["custom_user_data"] = stored.DeepClone() };
+            return new JsonObject();
         }
 
         /// <summary>
-        /// Earn (sign 1) or pay (sign -1); the amount key, when sent, must be Encryption.Encrypt(amount, timestamp).
+        /// Earn (sign 1) or pay (sign -1) a positive amount, without overdraft; the amount key must be
+        /// Encryption.Encrypt(amount, timestamp), the lower-case hex SHA-256 of "amount:timestamp".
         /// </summary>
         private JsonObject Transaction(Call c, string currency, int sign)
         {
             int amount = c.I("amount");
-            if (c.F["timestamp"] is JsonValue time && time.TryGetValue(out long timestamp) && c.S("amountKey") != Sha256(amount + ":" + timestamp))
-            {
-                throw new ApiError(UNKNOWN_ERROR, "Wrong amount key.");
-            }
-            JsonObject wallets = Obj(c.Player, "wallets");
+            string key = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(amount + ":" + c.F["timestamp"]))).ToLowerInvariant();
+            JsonObject wallets = Wallets(c.Player);
             int balance = Int(wallets[currency]) + sign * amount;
-            if (amount <= 0 || balance < 0)
+            if (c.S("amountKey") != key || amount <= 0 || balance < 0)
             {
-                throw new ApiError(UNKNOWN_ERROR, "Wrong amount for " + currency + ".");
+                throw new ApiError(UNKNOWN_ERROR, "Wrong amount or amount key for " + currency + ".");
             }
             wallets[currency] = balance;
-            return new JsonObject { ["transaction"] = new JsonObject { ["balance"] = balance, ["amount"] = sign * amount, ["currency"] = currency, ["source"] = c.I("source") } };
+            return new JsonObject { ["transaction"] = new JsonObject { ["balance"] = balance } };
         }
 
         #endregion Account
@@ -126,9 +120,12 @@ namespace Server
             return Obj(Category(app, categoryId), "products")[productId ?? ""] as JsonObject ?? throw new ApiError(UNKNOWN_ERROR, "Unknown product " + productId + ".");
         }
 
-        private static JsonObject Owned(JsonObject player, JsonObject app, string categoryId, string productId)
+        /// <summary>
+        /// What the player holds of a category, by product id: quantity and activated.
+        /// </summary>
+        private static JsonObject Owned(JsonObject player, JsonObject app, string categoryId)
         {
-            return Obj(Obj(Obj(Obj(player, "inventory"), Str(app["slug"])), categoryId), productId);
+            return Obj(Obj(Obj(player, "inventory"), Str(app["slug"])), categoryId);
         }
 
         /// <summary>
@@ -139,29 +136,22 @@ namespace Server
             var meta = (JsonObject)Category(app, categoryId).DeepClone();
             meta.Remove("products");
             meta["category_id"] = categoryId;
-            if (meta["icon_url"] != null)
-            {
-                meta["icon_url"] = Abs(Str(meta["icon_url"]));
-            }
             return meta;
         }
 
         /// <summary>
-        /// A product's definition with the player's quantity and activation (none for admin).
+        /// A product's definition with its assets (the client needs the key), and the player's quantity and
+        /// activation (none for admin).
         /// </summary>
         private JsonObject ProductView(JsonObject app, string categoryId, string productId, JsonObject player)
         {
             var view = (JsonObject)Product(app, categoryId, productId).DeepClone();
-            JsonObject owned = player == null ? new JsonObject() : Owned(player, app, categoryId, productId);
+            JsonObject owned = player == null ? new JsonObject() : Obj(Owned(player, app, categoryId), productId);
             view["category_id"] = categoryId;
             view["product_id"] = productId;
             view["quantity"] = Int(owned["quantity"]);
             view["activated"] = Bool(owned["activated"]);
-            view["icon_url"] = Abs(Str(view["icon_url"]));
-            foreach (string key in new[] { "prices", "assets", "custom" })
-            {
-                view[key] = view[key] ?? new JsonObject();
-            }
+            view["assets"] ??= new JsonObject();
             view["category"] = CategoryMeta(app, categoryId);
             return view;
         }
@@ -181,9 +171,9 @@ namespace Server
         private JsonObject CatalogueView(JsonObject app, JsonObject player)
         {
             var view = new JsonObject();
-            foreach (string categoryId in Catalogue(app).Select(category => category.Key).ToList())
+            foreach (var category in Catalogue(app))
             {
-                view[categoryId] = CategoryView(app, categoryId, player);
+                view[category.Key] = CategoryView(app, category.Key, player);
             }
             return view;
         }
@@ -193,32 +183,33 @@ namespace Server
         /// </summary>
         private void Grant(JsonObject app, JsonObject player, string categoryId, string productId, int quantity, JsonArray into)
         {
-            JsonObject product = Product(app, categoryId, productId), owned = Owned(player, app, categoryId, productId);
+            JsonObject product = Product(app, categoryId, productId), owned = Obj(Owned(player, app, categoryId), productId);
             owned["quantity"] = Int(owned["quantity"]) + quantity;
             into.Add(ProductView(app, categoryId, productId, player));
             if (categoryId == "product_packs")
             {
-                foreach (JsonNode item in product["content"] as JsonArray ?? new JsonArray())
-                {
-                    Grant(app, player, Str(item["category_id"]), Str(item["product_id"]), Int(item["quantity"]) * quantity, into);
-                }
+                GrantContent(app, player, product, quantity, into);
+            }
+        }
+
+        private void GrantContent(JsonObject app, JsonObject player, JsonObject pack, int quantity, JsonArray into)
+        {
+            foreach (JsonNode item in pack["content"] as JsonArray ?? new JsonArray())
+            {
+                Grant(app, player, Str(item["category_id"]), Str(item["product_id"]), Int(item["quantity"]) * quantity, into);
             }
         }
 
         private JsonObject Buy(Call c)
         {
             string categoryId = c.S("category_id"), productId = c.S("product_id"), currency = c.S("currency") ?? "";
-            int quantity = Math.Max(1, c.I("quantity"));
+            int quantity = c.I("quantity");
             JsonNode price = Product(c.App, categoryId, productId)["prices"]?[currency];
-            if (price == null)
-            {
-                throw new ApiError(UNKNOWN_ERROR, "No price in " + currency + " for " + productId + ".");
-            }
-            JsonObject wallets = Obj(c.Player, "wallets");
+            JsonObject wallets = Wallets(c.Player);
             int balance = Int(wallets[currency]) - Int(price) * quantity;
-            if (balance < 0)
+            if (price == null || balance < 0)
             {
-                throw new ApiError(UNKNOWN_ERROR, "Not enough " + currency + ".");
+                throw new ApiError(UNKNOWN_ERROR, "No price in or not enough " + currency + " for " + productId + ".");
             }
             wallets[currency] = balance;
             var products = new JsonArray();
@@ -232,14 +223,13 @@ namespace Server
         private JsonObject Activate(Call c)
         {
             string categoryId = c.S("category_id"), productId = c.S("product_id");
-            Product(c.App, categoryId, productId);
-            JsonObject owned = Owned(c.Player, c.App, categoryId, productId);
+            JsonObject owned = Obj(Owned(c.Player, c.App, categoryId), productId);
             if (Int(owned["quantity"]) < 1)
             {
                 throw new ApiError(UNKNOWN_ERROR, "Product not owned.");
             }
             int rule = Int(Category(c.App, categoryId)["multiActivations"]);
-            foreach (var other in Obj(Obj(Obj(c.Player, "inventory"), Str(c.App["slug"])), categoryId))
+            foreach (var other in Owned(c.Player, c.App, categoryId))
             {
                 if (other.Key == productId || !Bool(other.Value["activated"]) || rule == 1)
                 {
@@ -255,17 +245,18 @@ namespace Server
             return new JsonObject { ["product"] = ProductView(c.App, categoryId, productId, c.Player) };
         }
 
+        /// <summary>
+        /// Uses up one of the product.
+        /// </summary>
         private JsonObject Use(Call c)
         {
             string categoryId = c.S("category_id"), productId = c.S("product_id");
-            Product(c.App, categoryId, productId);
-            JsonObject owned = Owned(c.Player, c.App, categoryId, productId);
-            int quantity = c.F["quantity"] == null ? 1 : c.I("quantity");
-            if (Int(owned["quantity"]) < quantity)
+            JsonObject owned = Obj(Owned(c.Player, c.App, categoryId), productId);
+            if (Int(owned["quantity"]) < 1)
             {
-                throw new ApiError(UNKNOWN_ERROR, "Not enough " + productId + ".");
+                throw new ApiError(UNKNOWN_ERROR, "No " + productId + " left.");
             }
-            owned["quantity"] = Int(owned["quantity"]) - quantity;
+            owned["quantity"] = Int(owned["quantity"]) - 1;
             return new JsonObject { ["product"] = ProductView(c.App, categoryId, productId, c.Player) };
         }
 
@@ -275,9 +266,12 @@ namespace Server
 
         private JsonObject Achievements(JsonObject app) => Obj(Obj(_state, "achievements"), Str(app["slug"]));
 
-        private static JsonObject AchievementState(JsonObject player, JsonObject app, string id)
+        /// <summary>
+        /// The player's state per achievement id: value, and the thresholds crossed by index.
+        /// </summary>
+        private static JsonObject AchievementStates(JsonObject player, JsonObject app)
         {
-            return Obj(Obj(Obj(player, "achievements"), Str(app["slug"])), id);
+            return Obj(Obj(player, "achievements"), Str(app["slug"]));
         }
 
         /// <summary>
@@ -289,7 +283,7 @@ namespace Server
             foreach (var definition in Achievements(app))
             {
                 var achievement = (JsonObject)definition.Value.DeepClone();
-                JsonObject state = player == null ? new JsonObject() : AchievementState(player, app, definition.Key);
+                JsonObject state = player == null ? new JsonObject() : Obj(AchievementStates(player, app), definition.Key);
                 achievement["user_value"] = Int(state["value"]);
                 var thresholds = achievement["thresholds"].AsArray();
                 for (int i = 0; i < thresholds.Count; i++)
@@ -299,10 +293,6 @@ namespace Server
                     {
                         thresholds[i]["actionToken"] = new JsonObject { ["action_id"] = Str(issued["action_id"]), ["action_token"] = Str(issued["action_token"]) };
                     }
-                    if (thresholds[i]["prize"] is JsonObject prize)
-                    {
-                        prize["icon_url"] = Abs(Str(prize["icon_url"]));
-                    }
                 }
                 view[definition.Key] = achievement;
             }
@@ -311,7 +301,7 @@ namespace Server
 
         /// <summary>
         /// Sets (or adds to) the values; each threshold crossed for the first time gets an action token, or with
-        /// claim its prize at once. Unknown ids are refused for a single value and skipped in a batch.
+        /// claim its prize at once. Unknown ids are skipped.
         /// </summary>
         private JsonObject SendValues(Call c, JsonObject values, bool increment, bool claim)
         {
@@ -321,24 +311,21 @@ namespace Server
             {
                 if (Achievements(c.App)[value.Key] is not JsonObject definition)
                 {
-                    if (values.Count == 1)
-                    {
-                        throw new ApiError(UNKNOWN_ERROR, "Unknown achievement " + value.Key + ".");
-                    }
                     continue;
                 }
-                JsonObject state = AchievementState(c.Player, c.App, value.Key);
+                JsonObject state = Obj(AchievementStates(c.Player, c.App), value.Key), issuedAll = Obj(state, "thresholds");
                 int old = Int(state["value"]), now = increment ? old + Int(value.Value) : Int(value.Value);
                 state["value"] = now;
                 var thresholds = definition["thresholds"].AsArray();
                 for (int i = 0; i < thresholds.Count; i++)
                 {
                     int threshold = Int(thresholds[i]["value"]);
-                    JsonObject issued = Obj(Obj(state, "thresholds"), i.ToString());
-                    if (old >= threshold || threshold > now || issued.Count > 0)
+                    if (old >= threshold || threshold > now || issuedAll[i.ToString()] != null)
                     {
                         continue;
                     }
+                    var issued = new JsonObject();
+                    issuedAll[i.ToString()] = issued;
                     if (claim)
                     {
                         issued["claimed"] = true;
@@ -353,7 +340,7 @@ namespace Server
                 }
             }
             var userValues = new JsonObject();
-            foreach (var state in Obj(Obj(c.Player, "achievements"), Str(c.App["slug"])))
+            foreach (var state in AchievementStates(c.Player, c.App))
             {
                 userValues[state.Key] = Int(state.Value["value"]);
             }
@@ -373,11 +360,11 @@ namespace Server
         private JsonObject Claim(Call c)
         {
             string token = c.S("action_token");
-            foreach (var achievement in Obj(Obj(c.Player, "achievements"), Str(c.App["slug"])))
+            foreach (var achievement in AchievementStates(c.Player, c.App))
             {
                 foreach (var issued in Obj(achievement.Value.AsObject(), "thresholds"))
                 {
-                    if (token == null || Str(issued.Value["action_token"]) != token || Bool(issued.Value["claimed"]) || Str(issued.Value["action_id"]) != c.S("action_id"))
+                    if (Str(issued.Value["action_token"]) != token || Bool(issued.Value["claimed"]) || Str(issued.Value["action_id"]) != c.S("action_id"))
                     {
                         continue;
                     }
@@ -405,7 +392,7 @@ namespace Server
             {
                 ["action_token"] = token,
                 ["action_id"] = c.S("action_id"),
-                ["data"] = (c.F["data"] as JsonObject ?? new JsonObject()).DeepClone(),
+                ["data"] = c.F["data"]?.DeepClone(),
                 ["date"] = (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds()
             };
             return new JsonObject { ["action_token"] = recorded[token].DeepClone() };
@@ -416,26 +403,17 @@ namespace Server
         #region Social and promotion
 
         /// <summary>
-        /// Random names from the seeded pool and the players' names, never "Bot" nor the excluded ones.
+        /// Up to limit names of the seeded pool, in random order, but the excluded one(s) and those with the
+        /// excluded prefix.
         /// </summary>
         private JsonObject Usernames(Call c)
         {
-            var excluded = new List<string> { "Bot" };
             JsonNode exclude = c.F["exclude"];
-            if (Str(exclude) is string text && text.StartsWith("["))
-            {
-                exclude = JsonNode.Parse(text);
-            }
-            foreach (JsonNode name in exclude as JsonArray ?? new JsonArray { Str(exclude) })
-            {
-                excluded.Add(Str(name));
-            }
+            var excluded = exclude is JsonArray list ? list.Select(Str).ToList() : new List<string> { Str(exclude) };
             string prefix = c.S("excludePrefix");
-            int limit = c.F["limit"] == null ? 50 : c.I("limit");
-            var names = (_state["usernames"] as JsonArray ?? new JsonArray()).Select(Str)
-                .Concat(Players.Select(player => Str(player.Value["username"])))
-                .Where(name => !string.IsNullOrEmpty(name) && !excluded.Contains(name) && (string.IsNullOrEmpty(prefix) || !name.StartsWith(prefix)))
-                .Distinct().OrderBy(name => Random.Shared.Next()).Take(limit);
+            var names = _state["usernames"].AsArray().Select(Str)
+                .Where(name => !excluded.Contains(name) && (prefix == null || !name.StartsWith(prefix)))
+                .OrderBy(name => Random.Shared.Next()).Take(c.I("limit"));
             return new JsonObject { ["usernames"] = new JsonArray(names.Select(name => (JsonNode)name).ToArray()) };
         }
 
@@ -445,8 +423,7 @@ namespace Server
             var users = new JsonArray();
             foreach (var player in Players)
             {
-                string name = Str(player.Value["username"]);
-                if (player.Value != c.Player && name != null && name.StartsWith(prefix, StringComparison.OrdinalIgnoreCase))
+                if (player.Value != c.Player && Str(player.Value["username"]).StartsWith(prefix, StringComparison.OrdinalIgnoreCase))
                 {
                     users.Add(UserView(player.Value.AsObject()));
                 }
@@ -461,12 +438,10 @@ namespace Server
         private JsonObject AddFacebook(Call c, bool befriend)
         {
             // The ids come as a JSON string holding the array's JSON text.
-            JsonNode ids = c.F["facebook_ids"];
-            ids = Str(ids) is string text ? JsonNode.Parse(text) : ids;
             JsonObject known = Obj(c.Player, "facebook_friends"), friends = Obj(c.Player, "friends");
-            foreach (JsonNode id in ids as JsonArray ?? new JsonArray())
+            foreach (JsonNode id in JsonNode.Parse(c.S("facebook_ids")).AsArray())
             {
-                known[Str(id) ?? ""] = true;
+                known[Str(id)] = true;
                 foreach (var other in Players)
                 {
                     if (befriend && other.Value != c.Player && Str(other.Value["facebook_id"]) == Str(id))
@@ -481,22 +456,13 @@ namespace Server
         }
 
         /// <summary>
-        /// The Application shape, also read as a cross-promotion model: organization, absolute icon and medias.
+        /// The Application shape, also read as a cross-promotion model: the record with its organization.
         /// </summary>
         private JsonObject AppView(JsonObject app)
         {
             var view = (JsonObject)app.DeepClone();
             string orgSlug = Str(app["orgSlug"]);
             view["organization"] = new JsonObject { ["name"] = Str(Obj(_state, "organizations")[orgSlug ?? ""]?["name"]), ["slug"] = orgSlug };
-            view["modules"] = view["modules"] ?? new JsonObject();
-            if (view["icon_url"] != null)
-            {
-                view["icon_url"] = Abs(Str(view["icon_url"]));
-            }
-            foreach (var media in view["cross_promotion"]?["medias"] as JsonObject ?? new JsonObject())
-            {
-                media.Value["url"] = Abs(Str(media.Value["url"]));
-            }
             return view;
         }
 
@@ -514,22 +480,13 @@ namespace Server
         }
 
         /// <summary>
-        /// The applications of the organization named (or slugged) by the prefix.
+        /// The applications of the organization named by the prefix.
         /// </summary>
         private JsonObject Hub(Call c)
         {
-            string prefix = c.S("prefix") ?? "";
-            var apps = new JsonArray();
-            foreach (var app in Obj(_state, "applications"))
-            {
-                string orgSlug = Str(app.Value["orgSlug"]);
-                JsonNode org = Obj(_state, "organizations")[orgSlug ?? ""];
-                if (string.Equals(orgSlug, prefix, StringComparison.OrdinalIgnoreCase) || string.Equals(Str(org?["name"]), prefix, StringComparison.OrdinalIgnoreCase))
-                {
-                    apps.Add(AppView(app.Value.AsObject()));
-                }
-            }
-            return new JsonObject { ["applications"] = apps };
+            var apps = Obj(_state, "applications").Select(app => AppView(app.Value.AsObject()))
+                .Where(app => Str(app["organization"]["name"]) == c.S("prefix"));
+            return new JsonObject { ["applications"] = new JsonArray(apps.ToArray()) };
         }
 
         #endregion Social and promotion

@@ -21,7 +21,9 @@ namespace UnityEngine.UI.Extensions
             Debug.Log("VRInputModule: submit " + obj.name);
             Button button = obj.GetComponent<Button>();
             if (button != null)
+            {
                 button.onClick.Invoke();
+            }
         }
     }
 }

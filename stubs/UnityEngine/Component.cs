@@ -55,11 +55,6 @@ namespace UnityEngine
             return _gameObject.GetComponentsInChildren<T>(includeInactive);
         }
 
-        public void SendMessage(string methodName, object value = null)
-        {
-            _gameObject.SendMessage(methodName, value);
-        }
-
         #region Messages
 
         private static readonly Dictionary<KeyValuePair<Type, string>, MethodInfo> Methods = new Dictionary<KeyValuePair<Type, string>, MethodInfo>();
@@ -140,16 +135,5 @@ namespace UnityEngine
             coroutine.Resume();
             return coroutine;
         }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            routine.Stop();
-        }
-
-        public void StopAllCoroutines()
-        {
-            StandIn.StopCoroutines(this);
-        }
-
     }
 }

@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 
 namespace UnityEngine
 {
@@ -23,13 +24,10 @@ namespace UnityEngine
     {
     }
 
-    /// <summary>Base of the asynchronous operations (web requests, asset bundle loads): a coroutine yielding one waits until isDone.</summary>
+    /// <summary>What UnityWebRequest.SendWebRequest returns: a coroutine yielding it waits until the call is done.</summary>
     public class AsyncOperation : YieldInstruction
     {
-        public virtual bool isDone
-        {
-            get { return true; }
-        }
+        internal Task task;
     }
 
     /// <summary>A coroutine yielding one waits while keepWaiting is true.</summary>
@@ -72,9 +70,8 @@ namespace UnityEngine
         {
             if (Done || _waitFor is WaitForEndOfFrame || Time.frameCount <= _yieldFrame) return false;
             if (_waitFor is WaitForSeconds) return Time.time >= _resumeTime;
-            if (_waitFor is AsyncOperation operation) return operation.isDone;
+            if (_waitFor is AsyncOperation operation) return operation.task.IsCompleted;
             if (_waitFor is CustomYieldInstruction instruction) return !instruction.keepWaiting;
-            if (_waitFor is Coroutine other) return other.Done;
             return true;
         }
 

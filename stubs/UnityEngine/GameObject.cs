@@ -12,31 +12,18 @@ namespace UnityEngine
         internal bool dontDestroyOnLoad;
         private bool _activeSelf = true;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
-        public GameObject(string name, params Type[] components)
+        public GameObject(string name)
         {
             this.name = name;
             var t = new Transform();
             t.ResetEngineState(this);
-            this.components.Add(t);
+            components.Add(t);
             StandIn.objects.Add(this);
-            foreach (Type type in components)
-            {
-                AddComponent(type);
-            }
         }
 
         public Transform transform
         {
             get { return (Transform)components[0]; }
-        }
-
-        public GameObject gameObject
-        {
-            get { return this; }
         }
 
         public bool activeSelf

@@ -103,7 +103,8 @@ namespace UnityEngine
 
         private static GameObject CopyHierarchy(GameObject source, Dictionary<Object, Object> map)
         {
-            var copy = new GameObject(source.name, source.transform.GetType());
+            var copy = new GameObject(source.name);
+            if (source.transform is RectTransform) copy.AddComponent<RectTransform>();
             copy.activeSelf = source.activeSelf;
             map[source] = copy;
             Transform from = source.transform, to = copy.transform;
@@ -184,7 +185,6 @@ namespace UnityEngine
             foreach (GameObject go in StandIn.objects)
             {
                 if (!go.activeInHierarchy) continue;
-                if (go is T self) found.Add(self);
                 foreach (Component c in go.components)
                 {
                     if (c is T t) found.Add(t);

@@ -3,31 +3,25 @@ namespace UnityEngine
 {
     public enum ForceMode2D
     {
-        Force,
         Impulse
     }
 
     public enum RigidbodyType2D
     {
         Dynamic,
-        Kinematic,
-        Static
+        Kinematic
     }
 
     public class Rigidbody2D : Component
     {
         public Vector2 velocity;
         public float angularVelocity;
-        public float mass = 1f;
         public RigidbodyType2D bodyType;
 
-        public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force)
+        /// <summary>An impulse adds force / mass to the velocity (mass 1).</summary>
+        public void AddForce(Vector2 force, ForceMode2D mode)
         {
-            // With no simulation only an impulse changes anything: it adds force / mass to the velocity.
-            if (mode == ForceMode2D.Impulse)
-            {
-                velocity = velocity + force * (1f / mass);
-            }
+            velocity = velocity + force;
         }
     }
 

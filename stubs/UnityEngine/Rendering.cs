@@ -1,4 +1,5 @@
 // Stand-in for UnityEngine's renderers, materials, particles, Animator and AudioClip (data only, no rendering).
+using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 
@@ -27,22 +28,20 @@ namespace UnityEngine
                 Vector3 p = transform.position;
                 Vector3 c = camera.transform.position;
                 Vector3 scale = transform.localScale;
-                float halfWidth = Mathf.Abs(size.x * scale.x) / 2f;
-                float halfHeight = Mathf.Abs(size.y * scale.y) / 2f;
+                float halfWidth = Math.Abs(size.x * scale.x) / 2f;
+                float halfHeight = Math.Abs(size.y * scale.y) / 2f;
                 float viewHalfHeight = camera.orthographicSize;
                 float viewHalfWidth = viewHalfHeight * Screen.width / Screen.height;
-                return Mathf.Abs(p.x - c.x) <= halfWidth + viewHalfWidth && Mathf.Abs(p.y - c.y) <= halfHeight + viewHalfHeight;
+                return Math.Abs(p.x - c.x) <= halfWidth + viewHalfWidth && Math.Abs(p.y - c.y) <= halfHeight + viewHalfHeight;
             }
         }
     }
 
     public class LineRenderer : Renderer
     {
-        public Vector3[] positions = new Vector3[0];
-
+        /// <summary>Nothing draws or reads the line.</summary>
         public void SetPositions(Vector3[] positions)
         {
-            this.positions = (Vector3[])positions.Clone();
         }
     }
 

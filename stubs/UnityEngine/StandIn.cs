@@ -15,23 +15,13 @@ namespace UnityEngine
         internal static bool pointerOverUI;
 
         /// <summary>What Application.streamingAssetsPath answers (default: "StreamingAssets" beside the running assembly).</summary>
-        public static string StreamingAssetsPath { get; set; } = DefaultStreamingAssetsPath;
+        public static string StreamingAssetsPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
 
         /// <summary>What Application.persistentDataPath answers (default: "PersistentData" beside the running assembly).</summary>
-        public static string PersistentDataPath { get; set; } = DefaultPersistentDataPath;
+        public static string PersistentDataPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "PersistentData");
 
         /// <summary>What Application.version answers.</summary>
         public static string Version { get; set; } = "1.0.0";
-
-        private static string DefaultStreamingAssetsPath
-        {
-            get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); }
-        }
-
-        private static string DefaultPersistentDataPath
-        {
-            get { return Path.Combine(AppContext.BaseDirectory, "PersistentData"); }
-        }
 
         /// <summary>One frame: time, Start, Update, coroutines, LateUpdate, end-of-frame coroutines, then the destroys due.</summary>
         public static void Step(float deltaTime)
@@ -102,7 +92,7 @@ namespace UnityEngine
             scenes[name] = build;
         }
 
-        /// <summary>Destroys every object; resets time, input, pointer-over-UI, scenes, paths and version.</summary>
+        /// <summary>Destroys every object; resets time, input, pointer-over-UI and scenes.</summary>
         public static void Reset()
         {
             foreach (GameObject go in objects.ToArray())
@@ -120,9 +110,6 @@ namespace UnityEngine
             Input.held = Input.down = Input.up = false;
             Input.mousePosition = Vector3.zero;
             pointerOverUI = false;
-            StreamingAssetsPath = DefaultStreamingAssetsPath;
-            PersistentDataPath = DefaultPersistentDataPath;
-            Version = "1.0.0";
         }
 
         private static void SendToStarted(List<Component> components, string message)

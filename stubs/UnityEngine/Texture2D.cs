@@ -1,13 +1,7 @@
 // Stand-in for UnityEngine's Texture2D, Sprite, AssetBundle and Caching (bytes kept, no decoding).
 namespace UnityEngine
 {
-    public class Texture : Object
-    {
-        public int width { get; protected set; }
-        public int height { get; protected set; }
-    }
-
-    public class Texture2D : Texture
+    public class Texture2D : Object
     {
         private byte[] _png = new byte[0];
 
@@ -16,6 +10,9 @@ namespace UnityEngine
             this.width = width;
             this.height = height;
         }
+
+        public int width { get; private set; }
+        public int height { get; private set; }
 
         /// <summary>Reads width and height from a PNG header (IHDR) and keeps the bytes; false for other data.</summary>
         public bool LoadImage(byte[] data)

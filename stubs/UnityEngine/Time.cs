@@ -3,8 +3,6 @@ namespace UnityEngine
 {
     public static class Time
     {
-        private static float _timeScale = 1f;
-
         public static float time { get; internal set; }
 
         public static float deltaTime { get; internal set; }
@@ -19,10 +17,6 @@ namespace UnityEngine
 
         public static int frameCount { get; internal set; }
 
-        public static float timeScale
-        {
-            get { return _timeScale; }
-            set { _timeScale = value; }
-        }
+        public static float timeScale { get; set; } = 1f;
     }
 }

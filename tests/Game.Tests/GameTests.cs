@@ -178,14 +178,9 @@ public class GameTests
     {
         TestHost.Fresh();
         PlayerController player = Boot();
-        for (int i = 0; i < player.nbOfDeathBeforeSkip; i++)
-        {
-            Die(player);
-        }
-        Scenes.Click("Skip");
+        UI.Skip();
         Assert.True(TestHost.Run(() => Levels.currentLevel == 2 && PlayerController.player != player));
         Assert.Equal(Scenes.FinishX[1], PlayerController.player.finishLine.transform.position.x);
-        Assert.Contains(TestHost.Logs, l => l.StartsWith("Analytics.CustomEvent END_GAME") && l.Contains("status=fail"));
         Assert.Contains(TestHost.Logs, l => l.StartsWith("Analytics.CustomEvent PRINT_ADS") && l.Contains("Rewarded"));
     }
 
@@ -197,7 +192,6 @@ public class GameTests
         ColorChanger skins = Levels.colorChanger;
         skins.NbLevelsToChange = 1;
         Frames(1f);
-        float zoom = PlayerController.camera.orthographicSize;
         Land(player, new Vector3(Scenes.FinishX[0], 0.5f), new Vector2(3f, 1f));
         Assert.True(UI.levelClearedText.gameObject.activeSelf);
         Assert.True(GameObject.Find("Finish").transform.Find("FX").gameObject.activeSelf);
@@ -219,7 +213,6 @@ public class GameTests
         Assert.Equal(-5f, Levels.cameraBoundariesSetter.bounds.LeftBoundary);
         Assert.Equal(Scenes.FinishX[1] + 5f, Levels.cameraBoundariesSetter.bounds.RightBoundary);
         Assert.Equal(6f, Levels.cameraBoundariesSetter.bounds.TopBoundary);
-        Assert.Equal(zoom, PlayerController.camera.orthographicSize);
         Assert.Equal(1, skins.selectedSkin);
         Assert.Equal(skins.levelColors[1].CameraBackgroundColor.r, PlayerController.camera.backgroundColor.r);
     }

@@ -7,6 +7,7 @@ using AlreNor.Services.CustomUserData;
 using AlreNor.Services.DevTools.Event;
 using AlreNor.Services.GamingCloud;
 using AlreNor.Services.MetaGame;
+using AlreNor.Services.MetaGame.Achievements;
 using AlreNor.Services.MetaGame.Money;
 using AlreNor.Services.MetaGame.Shop;
 using AlreNor.Services.UI.Model;
@@ -195,6 +196,7 @@ public class MetaGameTests
         popup.Description = Add<Text>("Description", popup);
         popup.CloseButton = Add<Button>("Close", popup);
         popup.ClaimButton = Add<Button>("Claim", popup);
+        popup.RewardIcon = Add<Image>("Reward", popup);
 
         var assets = Node("Prefabs"); // a prefab is an asset, not a live scene object: it never starts
         assets.SetActive(false);
@@ -231,9 +233,19 @@ public class MetaGameTests
         CustomAchievementSetterComponent row = null;
         Assert.True(TestHost.Run(() => (row = setters.AchievementSettersContainer.GetComponentsInChildren<CustomAchievementSetterComponent>()
             .FirstOrDefault(s => s.Name.text == "Climber")) != null));
+        StandIn.Step(1f / 60); // the row's Start adds its click listener
         row.ValueField.text = "5";
         row.SetButton.onClick.Invoke();
-        Assert.True(TestHost.Run(() => climber.Achievement.UserValue == 5));
+        var catalogue = TestHost.Await(AchievementsController.GetAll(false));
+        Assert.True(TestHost.Run(() => catalogue.Achievements[climber.Achievement.Id].GetNextThreshold().IsComplete));
+
+        // Reopening the list shows the reached threshold, which the popup claims.
+        list.Init();
+        TestHost.Run(() => false, 0.1f);
+        climber = list.AchievementsContainer.GetComponentsInChildren<CustomAchievementComponent>().Single(e => e.Name.text == "Climber");
+        climber.GetComponent<Button>().onClick.Invoke();
+        popup.ClaimButton.onClick.Invoke();
+        Assert.True(TestHost.Run(() => !popup.gameObject.activeSelf));
     }
 
     [Fact]

@@ -3,15 +3,9 @@ namespace UnityEngine.EventSystems
 {
     public class EventSystem : MonoBehaviour
     {
-        private static EventSystem _current;
+        public static EventSystem current { get; } = new EventSystem();
 
-        public static EventSystem current
-        {
-            get { return _current ?? (_current = new EventSystem()); }
-            set { _current = value; }
-        }
-
-        public bool IsPointerOverGameObject(int pointerId = -1)
+        public bool IsPointerOverGameObject()
         {
             return StandIn.pointerOverUI;
         }

@@ -74,21 +74,6 @@ namespace UnityEngine.Networking
         }
     }
 
-    public class UnityWebRequestAsyncOperation : AsyncOperation
-    {
-        private readonly Task _task;
-
-        internal UnityWebRequestAsyncOperation(Task task)
-        {
-            _task = task;
-        }
-
-        public override bool isDone
-        {
-            get { return _task.IsCompleted; }
-        }
-    }
-
     public class UnityWebRequest : IDisposable
     {
         private readonly string _url;
@@ -139,10 +124,10 @@ namespace UnityEngine.Networking
             get { return new DownloadHandler { data = Done == null ? null : Done.Bytes }; }
         }
 
-        public UnityWebRequestAsyncOperation SendWebRequest()
+        public AsyncOperation SendWebRequest()
         {
             _task = HttpCall.Start(_url, _form, timeout);
-            return new UnityWebRequestAsyncOperation(_task);
+            return new AsyncOperation { task = _task };
         }
 
         public void Dispose()

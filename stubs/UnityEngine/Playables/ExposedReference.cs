@@ -1,22 +1,19 @@
-// Stand-in for UnityEngine's ExposedReference<T> and IExposedPropertyTable (names resolved by the graph's resolver).
+// Stand-in for UnityEngine's ExposedReference<T> and IExposedPropertyTable (no resolver: the default value).
 namespace UnityEngine
 {
+    /// <summary>A graph's resolver; the stand-in's graphs have none.</summary>
     public interface IExposedPropertyTable
     {
-        Object GetReferenceValue(string id, out bool idValid);
     }
 
     public struct ExposedReference<T> where T : Object
     {
-        public string exposedName;
         public Object defaultValue;
 
-        /// <summary>The resolver's value for exposedName when it has one, else defaultValue.</summary>
+        /// <summary>With no resolver to look the name up in, the default value.</summary>
         public T Resolve(IExposedPropertyTable resolver)
         {
-            bool valid = false;
-            Object value = resolver == null ? null : resolver.GetReferenceValue(exposedName, out valid);
-            return (valid ? value : defaultValue) as T;
+            return defaultValue as T;
         }
     }
 }

@@ -50,12 +50,10 @@ namespace UnityEngine.Playables
     public struct PlayableGraph
     {
         private List<PlayableNode> _nodes;
-        // One slot shared by every copy of the struct, so SetResolver on a copy reaches the graph.
-        private IExposedPropertyTable[] _resolver;
 
         public static PlayableGraph Create()
         {
-            return new PlayableGraph { _nodes = new List<PlayableNode>(), _resolver = new IExposedPropertyTable[1] };
+            return new PlayableGraph { _nodes = new List<PlayableNode>() };
         }
 
         internal PlayableNode Add(PlayableBehaviour behaviour, int inputCount)
@@ -78,25 +76,18 @@ namespace UnityEngine.Playables
             return new Playable(_nodes.FindAll(node => !node.HasOutput)[index]);
         }
 
+        /// <summary>None: no director binds names in the stand-in.</summary>
         public IExposedPropertyTable GetResolver()
         {
-            return _resolver[0];
-        }
-
-        public void SetResolver(IExposedPropertyTable resolver)
-        {
-            _resolver[0] = resolver;
+            return null;
         }
 
         /// <summary>Calls OnGraphStart on every behaviour.</summary>
         public void Play()
         {
-            foreach (PlayableNode node in _nodes.ToArray())
+            foreach (PlayableNode node in _nodes)
             {
-                if (node.Behaviour != null)
-                {
-                    node.Behaviour.OnGraphStart(new Playable(node));
-                }
+                node.Behaviour.OnGraphStart(new Playable(node));
             }
         }
 
@@ -107,12 +98,9 @@ namespace UnityEngine.Playables
             {
                 node.Time += deltaTime;
             }
-            foreach (PlayableNode node in _nodes.ToArray())
+            foreach (PlayableNode node in _nodes)
             {
-                if (node.Behaviour != null)
-                {
-                    node.Behaviour.ProcessFrame(new Playable(node), new FrameData(), null);
-                }
+                node.Behaviour.ProcessFrame(new Playable(node), new FrameData(), null);
             }
         }
     }
@@ -142,15 +130,15 @@ namespace UnityEngine.Playables
             _node = node;
         }
 
-        public static ScriptPlayable<T> Create(PlayableGraph graph, int inputCount = 0)
+        public static ScriptPlayable<T> Create(PlayableGraph graph, int inputCount)
         {
             return new ScriptPlayable<T>(graph.Add(new T(), inputCount));
         }
 
         /// <summary>The behaviour is a copy of the template.</summary>
-        public static ScriptPlayable<T> Create(PlayableGraph graph, T template, int inputCount = 0)
+        public static ScriptPlayable<T> Create(PlayableGraph graph, T template)
         {
-            return new ScriptPlayable<T>(graph.Add(template == null ? new T() : template.Copy(), inputCount));
+            return new ScriptPlayable<T>(graph.Add(template.Copy(), 0));
         }
 
         public T GetBehaviour()

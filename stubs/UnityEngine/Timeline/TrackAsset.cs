@@ -39,10 +39,7 @@ namespace UnityEngine.Timeline
             return _clips;
         }
 
-        public virtual Playable CreateTrackMixer(PlayableGraph graph, GameObject go, int inputCount)
-        {
-            return new Playable(graph.Add(null, inputCount));
-        }
+        public abstract Playable CreateTrackMixer(PlayableGraph graph, GameObject go, int inputCount);
 
         /// <summary>The track's mixer with each clip's playable connected to its input, in clip order.</summary>
         public override Playable CreatePlayable(PlayableGraph graph, GameObject owner)

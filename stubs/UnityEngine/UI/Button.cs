@@ -6,14 +6,10 @@ namespace UnityEngine.UI
 {
     public class Button : MonoBehaviour
     {
-        public class ButtonClickedEvent : UnityEvent
-        {
-        }
-
         // Listeners added at run time are not copied by Instantiate, as in Unity.
-        private static readonly ConditionalWeakTable<Button, ButtonClickedEvent> Events = new ConditionalWeakTable<Button, ButtonClickedEvent>();
+        private static readonly ConditionalWeakTable<Button, UnityEvent> Events = new ConditionalWeakTable<Button, UnityEvent>();
 
-        public ButtonClickedEvent onClick
+        public UnityEvent onClick
         {
             get { return Events.GetOrCreateValue(this); }
         }

@@ -179,11 +179,6 @@ namespace AlreNor.Libs.JSON
             return new JSONNumber(value);
         }
 
-        public static implicit operator JSONNode(double value)
-        {
-            return new JSONNumber(value);
-        }
-
         public static implicit operator JSONNode(bool value)
         {
             return new JSONBool(value);

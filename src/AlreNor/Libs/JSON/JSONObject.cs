@@ -70,7 +70,7 @@ namespace AlreNor.Libs.JSON
             return values.ContainsKey(key);
         }
 
-        public IEnumerator GetEnumerator()
+        IEnumerator IEnumerable.GetEnumerator()
         {
             return values.GetEnumerator();
         }

@@ -71,7 +71,7 @@ namespace AlreNor.Services.DevTools
                 .Then(result =>
                 {
                     if (cacheKey != null)
-                        DataCache.Cache(cacheKey, result, -1, TIME_UNIT.Milliseconds, false);
+                        DataCache.Cache(cacheKey, result, -1, false);
                     return result;
                 });
         }

@@ -12,7 +12,7 @@ namespace AlreNor.Services.DevTools
     /// </summary>
     public class Sequence
     {
-        private readonly List<Func<IEnumerator>> _steps = new List<Func<IEnumerator>>();
+        private readonly List<IEnumerator> _steps = new List<IEnumerator>();
 
         public static Sequence Create()
         {
@@ -24,7 +24,7 @@ namespace AlreNor.Services.DevTools
         /// </summary>
         public Sequence AddDelay(float seconds)
         {
-            return Add(() => Delay(seconds));
+            return Add(Delay(seconds));
         }
 
         /// <summary>
@@ -32,17 +32,17 @@ namespace AlreNor.Services.DevTools
         /// </summary>
         public Sequence AddRealTimeDelay(float seconds)
         {
-            return Add(() => RealTimeDelay(seconds));
+            return Add(RealTimeDelay(seconds));
         }
 
         public Sequence AddFrameDelay(int frames)
         {
-            return Add(() => FrameDelay(frames));
+            return Add(FrameDelay(frames));
         }
 
         public Sequence AddAction(Action action)
         {
-            return Add(() => Call(action));
+            return Add(Call(action));
         }
 
         /// <summary>
@@ -53,7 +53,7 @@ namespace AlreNor.Services.DevTools
             MainThreadExecutor.ExecuteCoroutine(Play(delay));
         }
 
-        private Sequence Add(Func<IEnumerator> step)
+        private Sequence Add(IEnumerator step)
         {
             _steps.Add(step);
             return this;
@@ -64,11 +64,10 @@ namespace AlreNor.Services.DevTools
             if (delay > 0)
                 yield return new WaitForSeconds(delay);
 
-            foreach (Func<IEnumerator> step in _steps)
+            foreach (IEnumerator step in _steps)
             {
-                IEnumerator waits = step();
-                while (waits.MoveNext())
-                    yield return waits.Current;
+                while (step.MoveNext())
+                    yield return step.Current;
             }
         }
 

@@ -53,15 +53,12 @@ namespace AlreNor.Services.MetaGame
 
         public override JSONObject ToJSON()
         {
-            JSONObject session = new JSONObject { { "deviceId", DeviceId } };
-
-            if (Id != null)
-                session["id"] = Id;
-
-            if (Token != null)
-                session["token"] = Token;
-
-            return session;
+            return new JSONObject
+            {
+                { "deviceId", DeviceId },
+                { "id", Id },
+                { "token", Token }
+            };
         }
 
         /// <summary>

@@ -19,7 +19,7 @@ namespace AlreNor.Tools.Unity
         /// <summary>
         /// True on the thread that made the host, and before any host exists.
         /// </summary>
-        internal static bool IsMainThread => _host == null || Thread.CurrentThread.ManagedThreadId == _mainThreadId;
+        private static bool IsMainThread => _host == null || Thread.CurrentThread.ManagedThreadId == _mainThreadId;
 
         /// <summary>
         /// Starts the coroutine at once on the main thread; from another thread, in the next Update.
@@ -37,8 +37,7 @@ namespace AlreNor.Tools.Unity
         /// </summary>
         public static void ExecuteInUpdate(Action action)
         {
-            if (IsMainThread)
-                _ = Host;
+            _ = Host;
             Actions.Enqueue(action);
         }
 

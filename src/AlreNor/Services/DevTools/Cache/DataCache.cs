@@ -90,38 +90,30 @@ namespace AlreNor.Services.DevTools.Cache
 
         public static void CacheOne<T>(string key, T value, long duration = -1, TIME_UNIT unit = TIME_UNIT.Milliseconds, bool saveNow = false) where T : JSONBasedClass
         {
-            Cache(key, value, duration, unit, saveNow);
+            Cache(key, value, duration, saveNow);
         }
 
         public static void CacheJSONObject(string key, JSONObject json, long duration = -1, TIME_UNIT unit = TIME_UNIT.Milliseconds, bool saveNow = false)
         {
-            Cache(key, json, duration, unit, saveNow);
+            Cache(key, json, duration, saveNow);
         }
 
         public static void CacheValue(string key, JSONNode value, long duration = -1, TIME_UNIT unit = TIME_UNIT.Milliseconds, bool saveNow = false)
         {
-            Cache(key, value, duration, unit, saveNow);
+            Cache(key, value, duration, saveNow);
         }
 
         public static void CacheList<T>(string key, List<T> list, long duration = -1, TIME_UNIT unit = TIME_UNIT.Milliseconds, bool saveNow = false) where T : JSONBasedClass
         {
-            Cache(key, list, duration, unit, saveNow);
+            Cache(key, list, duration, saveNow);
         }
 
         /// <summary>
         /// Stores a JSONNode, a JSONBasedClass, or a list or string-keyed dictionary of them.
         /// </summary>
-        internal static void Cache(string key, object value, long duration, TIME_UNIT unit, bool saveNow)
+        internal static void Cache(string key, object value, long duration, bool saveNow)
         {
-            long unitMilliseconds = unit switch
-            {
-                TIME_UNIT.Seconds => 1000L,
-                TIME_UNIT.Minutes => 60000L,
-                TIME_UNIT.Hours => 3600000L,
-                TIME_UNIT.Days => 86400000L,
-                _ => 1L
-            };
-            Entries[key] = new Entry { Value = value, Expiry = duration < 0 ? -1 : GetTimeStamp() + duration * unitMilliseconds };
+            Entries[key] = new Entry { Value = value, Expiry = duration < 0 ? -1 : GetTimeStamp() + duration };
             if (saveNow)
                 Save();
             else

@@ -5,10 +5,6 @@ namespace AlreNor.Services.DevTools.Cache
     /// </summary>
     public enum TIME_UNIT
     {
-        Milliseconds,
-        Seconds,
-        Minutes,
-        Hours,
-        Days
+        Milliseconds
     }
 }

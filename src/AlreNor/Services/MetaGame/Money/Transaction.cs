@@ -13,10 +13,5 @@ namespace AlreNor.Services.MetaGame.Money
         {
             Balance = json["balance"].AsInt;
         }
-
-        public override JSONObject ToJSON()
-        {
-            return new JSONObject { { "balance", Balance } };
-        }
     }
 }

@@ -87,8 +87,7 @@ namespace AlreNor.Services.MetaGame.Shop
                 : Promise<ShopProduct>.Rejected(new Exception("Unknown shop product: " + categoryId + "/" + productId)));
         }
 
-        public static IPromise<T> GetProduct<T>(string categoryId, string productId, bool isAdmin)
-            where T : ShopProduct, new()
+        public static IPromise<T> GetProduct<T>(string categoryId, string productId, bool isAdmin) where T : ShopProduct
         {
             return GetProduct(categoryId, productId, isAdmin).Then(product => (T)product);
         }

@@ -22,14 +22,8 @@ namespace AlreNor.Services.MetaGame.Shop.Unity
             GetProducts().Then(products =>
             {
                 foreach (ShopProduct product in products)
-                    InitProduct(product);
+                    Instantiate(ProductPrefab, ProductsContainer.transform).GetComponent<ShopProductComponent>().Init(product);
             });
-        }
-
-        protected virtual void InitProduct(ShopProduct product)
-        {
-            var instance = Instantiate(ProductPrefab, ProductsContainer.transform);
-            instance.GetComponent<ShopProductComponent>().Init(product);
         }
 
         protected abstract IPromise<List<ShopProduct>> GetProducts();
