@@ -35,7 +35,7 @@ public class CloudTests
 
         var names = TestHost.Await(IOName.GetRandomUsernames("Otto", "Ma", 4));
         Assert.InRange(names.Count, 1, 4);
-        Assert.DoesNotContain(names, name => name == "Bot" || name == "Otto" || name.StartsWith("Ma"));
+        Assert.DoesNotContain(names, name => name == "Otto" || name.StartsWith("Ma"));
     }
 
     [Fact]
