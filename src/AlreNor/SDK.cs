@@ -90,7 +90,8 @@ namespace AlreNor
 		/// <returns>The server response in the promise.</returns>
         public static IPromise<JSONNode> Ping()
         {
-            return WebRequest.PostRequest("https://api.gamestudio.example", new JSONObject(), 5000, null);
+            // The server comes from the workspace settings, so a LOCAL workspace pings this machine.
+            return WorkspaceSettings.Get().Then(settings => WebRequest.PostRequest(settings.ProdServerURL, new JSONObject(), 5000, null));
         }
 
         /// <summary>

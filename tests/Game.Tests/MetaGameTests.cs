@@ -65,9 +65,7 @@ public class MetaGameTests
         Assert.Equal(id, Session.Instance.Id);
         Assert.Equal(id, TestHost.Await(Account.ReloadMyself()).Id);
 
-        var settled = false;
-        SDK.Ping().Then(_ => settled = true).Catch(_ => settled = true);
-        Assert.True(TestHost.Run(() => settled, 30));
+        Assert.True(TestHost.Await(SDK.Ping())["status"] != null);
     }
 
     [Fact]
