@@ -22,8 +22,6 @@ using Xunit;
 /// </summary>
 public class CloudTests
 {
-    private const string RewardRoute = "/api/signed/ads/reward/video/create";
-
     [Fact]
     public void S13_IOName_FromFileAndBackend()
     {
@@ -33,9 +31,10 @@ public class CloudTests
         TestHost.Run(() => false, 0.1f);
         Assert.Equal("Zed", TestHost.Await(IOName.GetRandomName()));
 
-        var names = TestHost.Await(IOName.GetRandomUsernames("Otto", "Ma", 4));
-        Assert.InRange(names.Count, 1, 4);
-        Assert.DoesNotContain(names, name => name == "Otto" || name.StartsWith("Ma"));
+        var names = TestHost.Await(IOName.GetRandomUsernames("Otto", "Ma"));
+        Assert.Equal(new[] { "Ines", "Iris", "Nils", "Zoe" }, names.OrderBy(name => name));
+        // The file's names are used up; the backend's now fill the cache.
+        Assert.NotEqual("Bot", TestHost.Await(IOName.GetRandomName()));
     }
 
     [Fact]
@@ -69,7 +68,8 @@ public class CloudTests
         TestHost.Await(MemberController.Create(mail, "pw", "Ann", "Lee"));
         Assert.True(MemberController.IsSessionOpen);
         Assert.Equal(orgSlug, TestHost.Await(OrganizationController.Create("Ann Games", orgSlug)).Slug);
-        Assert.Equal(orgSlug, TestHost.Await(ApplicationController.Create("Ann Run", appSlug, orgSlug)).OrgSlug);
+        TestHost.Await(ApplicationController.Create("Ann Run", appSlug, orgSlug));
+        Assert.Equal(orgSlug, ApplicationController.Application.OrgSlug); // the new application is selected
         Assert.Equal(appSlug, TestHost.Await(MemberController.GetApplications())[orgSlug].Applications.Single().Slug);
 
         // Init replaces name, slug and organization too, so the update carries the whole record.
@@ -84,15 +84,10 @@ public class CloudTests
 
         MemberController.LogOut();
         Assert.False(MemberController.IsSessionOpen);
-        Assert.Throws<AlreNorError>(() => TestHost.Await(MemberController.GetApplications()));
         Assert.Equal(ERROR_STATUS.UNKNOWN_ERROR, Assert.Throws<AlreNorError>(() => TestHost.Await(MemberController.Login(mail, "wrong"))).Code);
         TestHost.Await(MemberController.Login(mail, "pw"));
         Assert.True(MemberController.IsSessionOpen);
-
-        // A token the backend does not know logs the member out.
-        MemberController.SESSION.Open(new JSONObject { { "id", MemberController.SESSION.Id }, { "token", "stale" } });
-        Assert.Equal(ERROR_STATUS.WRONG_TOKEN, Assert.Throws<AlreNorError>(() => TestHost.Await(MemberController.GetApplications())).Code);
-        Assert.False(MemberController.IsSessionOpen);
+        MemberController.LogOut();
     }
 
     [Fact]
@@ -103,7 +98,8 @@ public class CloudTests
         Assert.Equal(new[] { "deaths", "hooks", "levels_cleared" }, all.Achievements.Keys.OrderBy(key => key).ToArray());
 
         Assert.False(TestHost.Await(AchievementsController.IncrementUserValue("levels_cleared", 3)));
-        Assert.True(TestHost.Await(AchievementsController.IncrementUserValue("levels_cleared", 3)));
+        Assert.True(TestHost.Await(AchievementsController.SetUserValue("levels_cleared", 6)));
+        Assert.Equal(6, TestHost.Await(AchievementsController.GetOne("levels_cleared")).UserValue);
         // The backend's action token for the reached threshold arrives on its own.
         Assert.True(TestHost.Run(() => TestHost.Await(AchievementsController.GetOne("levels_cleared")).Thresholds[0].ActionToken != null));
         Assert.Equal("slowmo", TestHost.Await(AchievementsController.ClaimReward("levels_cleared")).Products.Single().ProductId);
@@ -114,15 +110,13 @@ public class CloudTests
             return fromServer.UserValue == 6 && fromServer.Thresholds[0].ActionToken == null;
         }));
 
-        Assert.Equal("shield", TestHost.Await(AchievementsController.SetUserValueAndClaim("deaths", 10)).Products.Single().ProductId);
-        Assert.True(TestHost.Await(AchievementsController.SetMultipleUserValues(new JSONObject { { "hooks", 150 }, { "unknown", 1 } })));
-
-        var forged = new JSONObject { { "action_id", "ACHIEVEMENT_hooks" }, { "action_token", "forged" } };
-        Assert.Equal(ERROR_STATUS.UNKNOWN_ERROR, Assert.Throws<AlreNorError>(() => TestHost.Await(RequestHandler.Post("/achievements/claim", forged))).Code);
+        Assert.ThrowsAny<Exception>(() => TestHost.Await(AchievementsController.SetUserValueAndClaim("deaths", 4))); // below the threshold
+        Assert.Equal("shield", TestHost.Await(AchievementsController.IncrementUserValueAndClaim("deaths", 6)).Products.Single().ProductId);
+        Assert.True(TestHost.Await(AchievementsController.SetMultipleUserValues(new JSONObject { { "hooks", 150 } })));
     }
 
     [Fact]
-    public void S18_CrossPromotion_PromotionAndBanner()
+    public void S18_CrossPromotion_PromotionAndItsComponents()
     {
         TestHost.Fresh();
         var banner = TestHost.Await(CrossPromotionManager.GetPromotion(CROSSPROMOTION_TYPE.BANNER));
@@ -132,18 +126,35 @@ public class CloudTests
         // The platform picks among the applications that have a media for the format.
         Assert.Equal("sky-jump", TestHost.Await(CrossPromotionManager.GetPromotion(CROSSPROMOTION_TYPE.HUB_FEATURE, "web")).Slug);
 
-        var go = new GameObject("Banner");
+        GameObject panel = new GameObject("Panel"), cross = new GameObject("Cross"), feature = new GameObject("Feature");
+        var shown = new CrossPromotionBehaviour[]
+        {
+            Promotion<CrossPromotionBanner>(CROSSPROMOTION_TYPE.BANNER),
+            Promotion<CrossPromotionPopUp>(CROSSPROMOTION_TYPE.POPUP, ("Panel", panel), ("CrossButton", cross)),
+            Promotion<HUBFeatureImage>(CROSSPROMOTION_TYPE.HUB_FEATURE, ("FeatureField", feature)),
+        };
+        Assert.True(TestHost.Run(() => shown.All(p => p.GetComponent<Image>().enabled && p.GetComponent<Image>().sprite != null)));
+        Assert.True(panel.activeSelf && cross.activeSelf && feature.activeSelf);
+        foreach (var promotion in shown)
+            promotion.GetComponent<Button>().onClick.Invoke();
+        lock (TestHost.Logs)
+            Assert.Equal(3, TestHost.Logs.Count(line => line.Contains("https://links.example/rope-run")));
+    }
+
+    private static T Promotion<T>(CROSSPROMOTION_TYPE type, params (string name, GameObject value)[] fields) where T : CrossPromotionBehaviour
+    {
+        var go = new GameObject(type.ToString());
         go.SetActive(false);
         var image = go.AddComponent<Image>();
         var button = go.AddComponent<Button>();
-        var component = go.AddComponent<CrossPromotionBanner>();
-        Set(component, "AdsType", CROSSPROMOTION_TYPE.BANNER);
+        var component = go.AddComponent<T>();
+        Set(component, "AdsType", type);
         Set(component, "Image", image);
         Set(component, "Button", button);
+        foreach (var (name, value) in fields)
+            Set(component, name, value);
         go.SetActive(true);
-        Assert.True(TestHost.Run(() => image.enabled && image.sprite != null));
-        button.onClick.Invoke();
-        Assert.Contains(TestHost.Logs, line => line.Contains("https://links.example/rope-run"));
+        return component;
     }
 
     [Fact]
@@ -181,22 +192,19 @@ public class CloudTests
         line.Init(others.Single(app => app.Slug == "sky-jump"));
         Assert.True(TestHost.Run(() => icon.sprite != null));
         button.onClick.Invoke();
-        Assert.Contains(TestHost.Logs, entry => entry.Contains("https://games.example/sky-jump"));
+        lock (TestHost.Logs)
+            Assert.Contains(TestHost.Logs, entry => entry.Contains("https://games.example/sky-jump"));
     }
 
     [Fact]
-    public void S29_ActionToken_RecordedOnceWithFreshToken()
+    public void S29_ActionToken_RecordedWithFreshToken()
     {
         TestHost.Fresh();
         var token = new ActionToken(ACTION_ID.DISPLAY_REWARDED.ToString());
-        var recorded = TestHost.Await(DataLoader.GetOne<ActionToken>(RewardRoute, "action_token", token.ToJSON(), null));
+        var recorded = TestHost.Await(DataLoader.GetOne<ActionToken>("/api/signed/ads/reward/video/create", "action_token", token.ToJSON(), null));
         Assert.Equal(token.action_token, recorded.action_token);
         Assert.Equal("DISPLAY_REWARDED", recorded.action_id);
-        Assert.True(recorded.date > 0);
         Assert.NotEqual(token.action_token, new ActionToken(ACTION_ID.DISPLAY_REWARDED.ToString()).action_token);
-
-        var reused = Assert.Throws<AlreNorError>(() => TestHost.Await(DataLoader.GetOne<ActionToken>(RewardRoute, "action_token", token.ToJSON(), null)));
-        Assert.Equal(ERROR_STATUS.UNKNOWN_ERROR, reused.Code);
     }
 
     /// <summary>

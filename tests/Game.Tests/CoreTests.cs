@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using AlreNor.Libs.JSON;
 using AlreNor.Services.DevTools;
@@ -51,7 +52,10 @@ public class CoreTests
         string url = "file://" + png;
         string diskCopy = UnityEngine.Application.streamingAssetsPath + "/medias/" + png.Replace(".png", ".json");
 
+        // A failed download does not hold up the queue.
+        var failed = Media.GetSprite(url.Replace("img", "missing"));
         Sprite first = TestHost.Await(Media.GetSprite(url + "?v=1"));
+        Assert.ThrowsAny<Exception>(() => TestHost.Await(failed));
         Assert.Equal(1, first.texture.width);
         Assert.True(File.Exists(diskCopy));
         Assert.Same(first, Media.GetLocalSprite(url + "?v=1"));
@@ -61,6 +65,10 @@ public class CoreTests
         Media.RemoveImage(url);
         Assert.False(File.Exists(diskCopy));
         Assert.Null(Media.GetLocalSprite(url));
+
+        File.WriteAllText(png.Replace("img.png", "v1.json"), "{\"a\":1}");
+        Assert.Equal(1, TestHost.Await(Media.GetJSONFile(url.Replace("img.png", "v1.json")))["a"].AsInt);
+        Assert.NotNull(TestHost.Await(Media.GetAssetBundle(url.Replace("img.png", "v1.json"))));
     }
 
     [Fact]
@@ -129,15 +137,15 @@ public class CoreTests
     public void S10_WebRequest_GetAndPostWithFile()
     {
         TestHost.Fresh();
-        string path = Path.Combine(UnityEngine.Application.persistentDataPath, "get.json");
-        File.WriteAllText(path, "{\"ok\":true}");
-        Assert.True(TestHost.Await(WebRequest.GetRequest("file://" + path))["ok"].AsBool);
+        // A member posts a file as a new application's icon, then gets it back from the backend.
+        string admin = "http://127.0.0.1:3000/api/admin/", slug = "s10-" + Guid.NewGuid().ToString("N");
+        JSONNode member = TestHost.Await(WebRequest.PostRequest(admin + "member/login", new JSONObject { { "mail", "dev@studio.example" }, { "password", "secret" } }))["data"];
+        JSONObject App() => new JSONObject { { "device", "editor" }, { "id", member["id"] }, { "token", member["token"] }, { "slug", slug }, { "orgSlug", "peldelix" } };
+        Assert.Equal(1, TestHost.Await(WebRequest.PostRequest(admin + "application/create", App()))["status"].AsInt);
 
-        var file = new FormFile(new byte[] { 1, 2, 3 }, "data.json");
-        JSONNode answer = TestHost.Await(WebRequest.PostRequest("http://127.0.0.1:3000/api/public/user/create/anonymous",
-            new JSONObject { { "deviceId", "device-s10" } }, 10, file));
-        Assert.Equal(1, answer["status"].AsInt);
-        Assert.NotNull(answer["data"]["token"].AsString);
+        var file = new FormFile(Encoding.UTF8.GetBytes("{\"ok\":true}"), "icon.json");
+        JSONNode answer = TestHost.Await(WebRequest.PostRequest(admin + "application/update", App(), 10, file));
+        Assert.True(TestHost.Await(WebRequest.GetRequest(answer["data"]["application"]["icon_url"]))["ok"].AsBool);
     }
 
     private class TestPattern : PatternController
@@ -183,7 +191,8 @@ public class CoreTests
         Set(stage, "LevelDefinitions", ListOf(New("LevelDefinition", ("ToStage", 9), ("Patterns", selections))));
         Set(stage, "DebugLevel", New("DebugLevel"));
         var score = new ScoreLaw();
-        IList weights = ListOf(New("ProbabiltyDefinition", ("Difficulty", 1), ("Weight", 1)));
+        // Difficulty 2 has no patterns, and its weight 0 must never pick it.
+        IList weights = ListOf(New("ProbabiltyDefinition", ("Difficulty", 2), ("Weight", 0)), New("ProbabiltyDefinition", ("Difficulty", 1), ("Weight", 1)));
         Set(score, "DifficultyLevels", ListOf(New("ProbabilitiesDefinition", ("MaxValue", 100f), ("Probabilities", weights))));
         Set(score, "DebugProbability", New("DebugProbability"));
         var spawner = new GameObject("Spawner").AddComponent<PatternSpawnerManager>();
@@ -199,9 +208,10 @@ public class CoreTests
         spawner.Reset();
         Assert.Empty(spawner.SpawnedPatterns);
         Set(spawner, "selectedLaw", LAW_TYPE.RANDOM_PROBA);
-        PatternController pattern = TestHost.Await(spawner.SpawnPattern(new Dictionary<string, object> { { "score", 5f } }));
-        Assert.Equal(Vector3.zero, pattern.transform.position);
-        Assert.Single(spawner.SpawnedPatterns);
+        for (int i = 0; i < 20; i++)
+            TestHost.Await(spawner.SpawnPattern(new Dictionary<string, object> { { "score", 5f } }));
+        Assert.Equal(Vector3.zero, spawner.SpawnedPatterns[0].transform.position);
+        Assert.Equal(20, spawner.SpawnedPatterns.Count);
     }
 
     private class Coin : PoolObject
@@ -209,6 +219,8 @@ public class CoreTests
         public override void AfterSpawn() { }
         public override void BeforeDespawn() { }
     }
+
+    private class Gem : Coin { }
 
     [Fact]
     public void S15_PoolingManager_ReusesByTypeAndKey()
@@ -221,6 +233,7 @@ public class CoreTests
 
         StandIn.Step(Frame);
         Assert.NotSame(first, PoolingManager.Instance.Spawn(prefab, "silver"));
+        Assert.NotSame(first, PoolingManager.Instance.Spawn(new GameObject("Gem").AddComponent<Gem>(), "gold"));
         Assert.Same(first, PoolingManager.Instance.Spawn(prefab, "gold"));
     }
 

@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using AlreNor;
 using AlreNor.Libs.JSON;
 using AlreNor.Services.CustomUserData;
+using AlreNor.Services.DevTools.Cache;
 using AlreNor.Services.DevTools.Event;
+using AlreNor.Services.ExternalServices.Ads;
 using AlreNor.Services.GamingCloud;
 using AlreNor.Services.MetaGame;
 using AlreNor.Services.MetaGame.Achievements;
@@ -49,18 +52,16 @@ public class MetaGameTests
         Assert.Equal(id, TestHost.Await(Account.GetProfile()).Id);
 
         // The session is kept across restarts; no account is created.
-        for (int launch = 0; launch < 2; launch++)
-        {
-            Flush();
-            TestHost.Restart();
-            TestHost.Await(SDK.Init());
-            Assert.Equal(device, Session.Instance.DeviceId);
-            Assert.Equal(id, Session.Instance.Id);
-        }
+        Flush();
+        TestHost.Restart();
+        TestHost.Await(SDK.Init());
+        Assert.Equal(device, Session.Instance.DeviceId);
+        Assert.Equal(id, Session.Instance.Id);
         Assert.Equal(id, TestHost.Await(Account.GetProfile()).Id);
 
-        // ClearCache keeps the session.
+        // ClearCache keeps only the session.
         SDK.ClearCache();
+        Assert.Null(DataCache.GetOne<WorkspaceSettings>(WorkspaceSettings.CACHE_KEY));
         TestHost.Restart();
         Assert.Equal(id, Session.Instance.Id);
         Assert.Equal(id, TestHost.Await(Account.ReloadMyself()).Id);
@@ -113,8 +114,22 @@ public class MetaGameTests
         var shield = boosters.Products["shield"];
         TestHost.Await(ShopController.BuyUnique(shield, CURRENCY.SOFT));
         Assert.Equal(1, shield.Quantity);
+
+        // UpdateProducts merges into the held catalogue; the starting inventory sets its quantities again.
+        Func<string, string, ShopProduct> owned = (category, product) =>
+            new ShopProduct(new JSONObject { { "category_id", category }, { "product_id", product }, { "quantity", 9 } });
+        var updated = TestHost.Await(ShopController.UpdateProducts(new List<ShopProduct> { owned("skins", "skin_red"), owned("boosters", "slowmo") }));
+        Assert.Same(slowmo, updated[1]);
+        Assert.Equal(9, slowmo.Quantity);
         TestHost.Await(ShopController.LoadStartingInventory());
         Assert.Equal(3, slowmo.Quantity);
+
+        // "skins" keeps one product active (the others go off), "boosters" any number.
+        TestHost.Await(ShopController.ActivateProduct(updated[0]));
+        Assert.False(blue.Activated);
+        TestHost.Await(ShopController.ActivateProduct(slowmo));
+        TestHost.Await(ShopController.ActivateProduct(shield));
+        Assert.True(slowmo.Activated);
 
         // A sync merges into the held catalogue; after a restart the cache answers at once.
         var synced = TestHost.Await(ShopController.SyncCatalogue());
@@ -131,41 +146,49 @@ public class MetaGameTests
     public void S23_ShopAdmin_CategoriesProductsAssetsAndPacks()
     {
         TestHost.Fresh();
-        TestHost.Await(SDK.Init()); // asset changes reach the player's catalogue too
-        try // a member session outlives Fresh()
-        {
-            TestHost.Await(MemberController.Login("dev@studio.example", "secret"));
-            string id = "hats_" + Guid.NewGuid().ToString("N").Substring(0, 6);
+        TestHost.Await(SDK.Init()); // selects the application; asset changes reach the player's catalogue too
+        TestHost.Await(MemberController.Login("dev@studio.example", "secret"));
+        string id = "hats_" + Guid.NewGuid().ToString("N").Substring(0, 6);
 
-            Assert.Equal("Hats", TestHost.Await(ShopAdmin.CreateCategory(new JSONObject { { "category_id", id }, { "name", "Hats" } })).Name);
-            TestHost.Await(ShopAdmin.UpdateCategory(new JSONObject { { "category_id", id }, { "name", "Caps" } }));
-            Assert.Equal("Caps", TestHost.Await(ShopAdmin.GetCategory(id)).Name);
+        TestHost.Await(ShopAdmin.GetCatalogue()); // held from here: the changes below are merged into it
+        TestHost.Await(ShopAdmin.CreateCategory(new JSONObject { { "category_id", id }, { "name", "Hats" } }));
+        Assert.Equal("Hats", TestHost.Await(ShopAdmin.GetCategory(id)).Name);
+        TestHost.Await(ShopAdmin.UpdateCategory(new JSONObject { { "category_id", id }, { "name", "Caps" } }));
+        Assert.Equal("Caps", TestHost.Await(ShopAdmin.GetCategory(id)).Name);
 
-            var prices = new JSONObject { { "soft", 40 } };
-            TestHost.Await(ShopAdmin.CreateProduct(new JSONObject { { "category_id", id }, { "product_id", "cap" }, { "prices", prices } }, null));
-            prices["soft"] = 45;
-            TestHost.Await(ShopAdmin.UpdateProduct(new JSONObject { { "category_id", id }, { "product_id", "cap" }, { "prices", prices } }, null));
-            var cap = TestHost.Await(ShopAdmin.GetProduct(id, "cap"));
-            Assert.Equal(45, cap.GetPrice(CURRENCY.SOFT));
-            Assert.ThrowsAny<Exception>(() => cap.GetPrice(CURRENCY.PREMIUM));
+        var prices = new JSONObject { { "soft", 40 } };
+        TestHost.Await(ShopAdmin.CreateProduct(new JSONObject { { "category_id", id }, { "product_id", "cap" }, { "prices", prices } }, null));
+        prices["soft"] = 45;
+        TestHost.Await(ShopAdmin.UpdateProduct(new JSONObject { { "category_id", id }, { "product_id", "cap" }, { "prices", prices } }, null));
+        var cap = TestHost.Await(ShopAdmin.GetProduct(id, "cap"));
+        Assert.Equal(45, cap.GetPrice(CURRENCY.SOFT));
+        Assert.ThrowsAny<Exception>(() => cap.GetPrice(CURRENCY.PREMIUM));
 
-            Assert.NotNull(TestHost.Await(ShopAdmin.AddAsset(cap, "preview", "image", null)).GetAsset("preview"));
-            Assert.Null(TestHost.Await(ShopAdmin.RemoveAsset(cap, "preview")).GetAsset("preview"));
+        Assert.NotNull(TestHost.Await(ShopAdmin.AddAsset(cap, "preview", "image", null)).GetAsset("preview"));
+        Assert.Equal("video", (string)TestHost.Await(ShopAdmin.UpdateAsset(cap, "preview", "video", null)).GetAsset("preview").ToJSON()["source_type"]);
+        Assert.Null(TestHost.Await(ShopAdmin.RemoveAsset(cap, "preview")).GetAsset("preview"));
 
-            var content = new JSONArray { new JSONObject { { "category_id", id }, { "product_id", "cap" }, { "quantity", 2 } } };
-            var pack = TestHost.Await(ShopAdmin.CreateProductPack(new JSONObject { { "category_id", "product_packs" }, { "product_id", id }, { "content", content } }, null));
-            Assert.Equal("cap", pack.Content.Single().ProductId);
-        }
-        finally
-        {
-            MemberController.LogOut();
-        }
+        Func<int, JSONObject> pack = quantity => new JSONObject { { "category_id", "product_packs" }, { "product_id", id },
+            { "content", new JSONArray { new JSONObject { { "category_id", id }, { "product_id", "cap" }, { "quantity", quantity } } } } };
+        Assert.Equal("cap", TestHost.Await(ShopAdmin.CreateProductPack(pack(2), null)).Content.Single().ProductId);
+        Assert.Equal(3, TestHost.Await(ShopAdmin.UpdateProductPack(pack(3), null)).Content.Single().Quantity);
+        MemberController.LogOut();
     }
 
     [Fact]
     public void S25_PageTemplate_MenuGameEndGameHome()
     {
         TestHost.Fresh();
+        var iap = UserDataSaver.AddModule<IapSave>("iap");
+        var mopub = Node("MoPub");
+        mopub.SetActive(false);
+        var provider = mopub.AddComponent<MoPubProvider>();
+        var ids = new PlateformIds();
+        typeof(PlateformIds).GetField("isActive", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(ids, true);
+        typeof(MoPubProvider).GetField("android", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(provider, ids);
+        mopub.SetActive(true);
+        AdsCenter.Init();
+
         var pager = Node("Pages").AddComponent<PageManager>();
         pager.Menu = Add<MenuController>("Menu", pager);
         pager.Game = Add<GameController>("Game", pager);
@@ -173,15 +196,19 @@ public class MetaGameTests
         Assert.True(TestHost.Run(() => !pager.Game.gameObject.activeSelf && !pager.EndGame.gameObject.activeSelf));
         Assert.Equal(PAGE_STATUS.MENU, pager.Status);
 
-        // Round two needs a new "death" subscription: the end screen drops the pool.
+        // Home shows a ready interstitial, unless the NoAds module is set (round two).
         for (int round = 0; round < 2; round++)
         {
             pager.Menu.Play();
             Assert.True(TestHost.Run(() => pager.Status == PAGE_STATUS.GAME && pager.Game.gameObject.activeSelf && !pager.Menu.gameObject.activeSelf));
             pager.Game.StartLose();
             Assert.True(TestHost.Run(() => pager.Status == PAGE_STATUS.ENDGAME && pager.EndGame.gameObject.activeSelf && !pager.Game.gameObject.activeSelf));
+            Assert.True(TestHost.Run(() => provider.IsInterstitialReady));
+            iap.NoAds = round == 1;
             pager.EndGame.Home();
             Assert.True(TestHost.Run(() => pager.Status == PAGE_STATUS.MENU && pager.Menu.gameObject.activeSelf && !pager.EndGame.gameObject.activeSelf));
+            lock (TestHost.Logs)
+                Assert.Equal(1, TestHost.Logs.Count(l => l.StartsWith("Analytics.CustomEvent PRINT_ADS") && l.Contains("Interstitial")));
         }
     }
 
@@ -217,8 +244,9 @@ public class MetaGameTests
         setters.AchievementSetterPrefab = setterPrefab.gameObject;
 
         CustomAchievementComponent[] entries = null;
-        Assert.True(TestHost.Run(() => (entries = list.AchievementsContainer.GetComponentsInChildren<CustomAchievementComponent>()).Length == 3
-            && entries.All(e => e.GetComponent<Button>() != null)));
+        Func<bool> listed = () => (entries = list.AchievementsContainer.GetComponentsInChildren<CustomAchievementComponent>()).Length == 3
+            && entries.All(e => e.GetComponent<Button>() != null); // each entry's Start adds its Button
+        Assert.True(TestHost.Run(listed));
         var climber = entries.Single(e => e.Name.text == "Climber");
         Assert.Equal("0 / 5", climber.ProgressBar.GetComponent<ProgressBarComponent>().ProgressText.text);
 
@@ -239,8 +267,9 @@ public class MetaGameTests
 
         // Reopening the list shows the reached threshold, which the popup claims.
         list.Init();
-        TestHost.Run(() => false, 0.1f);
-        climber = list.AchievementsContainer.GetComponentsInChildren<CustomAchievementComponent>().Single(e => e.Name.text == "Climber");
+        Assert.True(TestHost.Run(listed));
+        climber = entries.Single(e => e.Name.text == "Climber");
+        Assert.Equal("5 / 5", climber.ProgressBar.GetComponent<ProgressBarComponent>().ProgressText.text);
         climber.GetComponent<Button>().onClick.Invoke();
         popup.ClaimButton.onClick.Invoke();
         Assert.True(TestHost.Run(() => !popup.gameObject.activeSelf));
@@ -301,25 +330,5 @@ public class MetaGameTests
         bar.Init(new Progressor());
         Assert.Equal(0.75f, bar.ProgressContent.fillAmount);
         Assert.Equal("3 / 4", bar.ProgressText.text);
-    }
-
-    [Fact]
-    public void UserDataModules_CacheAndRestoreAcrossRestart()
-    {
-        TestHost.Fresh();
-        UserDataSaver.AddModule<IapSave>("iap").NoAds = true;
-        UserDataSaver.SetString("name", "Ada");
-        UserDataSaver.SetInt("level", 4);
-        UserDataSaver.DeleteGlobalData("name");
-        UserDataSaver.Cache();
-        Flush();
-        TestHost.Restart();
-
-        Assert.Null(UserDataSaver.GetModule<IapSave>("iap"));
-        Assert.True(UserDataSaver.AddModule<IapSave>("iap").NoAds);
-        Assert.Equal(4, UserDataSaver.GetInt("level"));
-        Assert.False(UserDataSaver.GlobalDataHasKey("name"));
-        UserDataSaver.Reset("iap");
-        Assert.False(UserDataSaver.GetModule<IapSave>("iap").NoAds);
     }
 }

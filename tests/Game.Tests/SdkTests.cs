@@ -1,21 +1,17 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using AlreNor.Libs.JSON;
 using AlreNor.Services.CustomUserData;
-using AlreNor.Services.DevTools;
 using AlreNor.Services.DevTools.Cache;
 using AlreNor.Services.DevTools.Language;
 using AlreNor.Services.DevTools.Request;
 using AlreNor.Services.ExternalServices.Analytics;
-using AlreNor.Services.GameTools.PatternSpawner;
 using AlreNor.Services.GamingCloud;
 using AlreNor.Services.MetaGame;
 using AlreNor.Services.MetaGame.Achievements;
 using AlreNor.Tools.Facebook;
-using RSG;
 using UnityEngine;
 using Xunit;
 
@@ -44,8 +40,10 @@ public class SdkTests
         Assert.Equal(ERROR_STATUS.WRONG_TOKEN, error.Code);
         Assert.False(Session.Instance.IsOpen);
 
-        // The same for a member: admin calls log out.
-        MemberController.SESSION.Open(new JSONObject { { "id", "nobody" }, { "token", "stale" } });
+        // The same for a member: admin calls send its session, and a stale token logs out.
+        TestHost.Await(MemberController.Create(Guid.NewGuid().ToString("N") + "@studio.example", "pw", "Ann", "Lee"));
+        TestHost.Await(RequestHandler.PostAsAdmin("/admin/member/get/applications", null, false));
+        MemberController.SESSION.Open(new JSONObject { { "id", MemberController.SESSION.Id }, { "token", "stale" } });
         error = Assert.IsType<AlreNorError>(Record.Exception(() => TestHost.Await(RequestHandler.PostAsAdmin("/admin/application/get"))));
         Assert.Equal(ERROR_STATUS.WRONG_TOKEN, error.Code);
         Assert.False(MemberController.IsSessionOpen);
@@ -71,11 +69,11 @@ public class SdkTests
     [Fact]
     public void RequestHandler_RejectsWhenInitFails()
     {
-        // Nothing listens on this loopback address, so the SDK cannot create its account.
-        File.WriteAllText(Path.Combine(StandIn.StreamingAssetsPath, "workspace_settings.json"),
-            "[{\"environment\": \"LOCAL\", \"localIP\": \"127.0.0.2\", \"requestTimeout\": 2}]");
+        // Without the application file neither kind of request can be set up.
+        File.Delete(Path.Combine(StandIn.StreamingAssetsPath, "application.json"));
 
-        Assert.IsNotType<TimeoutException>(Record.Exception(() => TestHost.Await(RequestHandler.Post("/user/get/profile"))));
+        Assert.IsNotType<TimeoutException>(Assert.ThrowsAny<Exception>(() => TestHost.Await(RequestHandler.Post("/user/get/profile"))));
+        Assert.IsNotType<TimeoutException>(Assert.ThrowsAny<Exception>(() => TestHost.Await(RequestHandler.PostAsAdmin("/admin/member/login", null, true, true))));
     }
 
     [Fact]
@@ -83,6 +81,7 @@ public class SdkTests
     {
         UserDataSaver.SetInt("coins", 5);
         UserDataSaver.SetString("name", "Ada");
+        UserDataSaver.AddModule<IapSave>("iap").NoAds = true;
         UserDataSaver.Cache();
         TestHost.Run(() => false, 0.1f);
 
@@ -90,6 +89,7 @@ public class SdkTests
         Assert.Equal(5, UserDataSaver.GetInt("coins"));
         Assert.Equal("Ada", UserDataSaver.GetString("name"));
         Assert.Equal(3, UserDataSaver.GetInt("missing", 3));
+        Assert.True(UserDataSaver.AddModule<IapSave>("iap").NoAds);
 
         TestHost.Await(UserDataSaver.Push());
         UserDataSaver.SetInt("coins", 9);
@@ -109,6 +109,12 @@ public class SdkTests
         Assert.Equal("Jouer", LocalizedTranslate.GetLocalized("menu_play_title", "fr"));
         Assert.Equal("Play", LocalizedTranslate.GetLocalized("menu_play_title", "de"));
         Assert.Equal("unknown_key", LocalizedTranslate.GetLocalized("unknown_key", "fr"));
+
+        // Without a route, the local file.
+        TestHost.Restart();
+        File.WriteAllText(Path.Combine(StandIn.StreamingAssetsPath, "translations.json"), "{\"quit\": {\"en\": \"Quit\"}}");
+        LocalizedTranslate.Init(null, "translations.json");
+        Assert.True(TestHost.Run(() => LocalizedTranslate.GetLocalized("quit", "en") == "Quit"));
     }
 
     [Fact]
@@ -168,32 +174,6 @@ public class SdkTests
     }
 
     [Fact]
-    public void ScoreLaw_GivesEachEntryExactlyItsWeight()
-    {
-        var level = Create("ProbabilitiesDefinition");
-        var probabilities = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(Type("ProbabiltyDefinition")));
-        foreach (var (difficulty, weight) in new[] { (1, 0), (2, 1) })
-        {
-            var entry = Create("ProbabiltyDefinition");
-            Set(entry, "Difficulty", difficulty);
-            Set(entry, "Weight", weight);
-            probabilities.Add(entry);
-        }
-        Set(level, "Probabilities", probabilities);
-        var levels = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(level.GetType()));
-        levels.Add(level);
-        var law = new ScoreLaw();
-        Set(law, "DifficultyLevels", levels);
-        Set(law, "DebugProbability", Create("DebugProbability"));
-
-        var picker = new RecordingPicker();
-        for (int i = 0; i < 20; i++)
-            law.GetRandomPattern(picker, new Dictionary<string, object> { { PatternSpawnerManager.SCORE_KEY, 0f } });
-
-        Assert.All(picker.Difficulties, d => Assert.Equal(2, d));
-    }
-
-    [Fact]
     public void Achievements_SetMultipleSkipsUnknownKeysAndSavesItsOwnFile()
     {
         var all = TestHost.Await(AchievementsSDK.GetAll(false));
@@ -203,49 +183,5 @@ public class SdkTests
 
         Assert.True(File.Exists(Path.Combine(StandIn.StreamingAssetsPath, "achievements.json")));
         Assert.False(File.Exists(Path.Combine(StandIn.StreamingAssetsPath, "shop_catalogue.json")));
-    }
-
-    [Fact]
-    public void Media_QueueMovesOnAfterAFailedDownload()
-    {
-        var png = Path.Combine(StandIn.PersistentDataPath, "icon.png");
-        File.WriteAllBytes(png, new byte[] { 137, 80, 78, 71, 13, 10, 26, 10, 0, 0, 0, 13, 73, 72, 68, 82, 0, 0, 0, 2, 0, 0, 0, 3 });
-
-        var failed = Media.GetSprite(new Uri(Path.Combine(StandIn.PersistentDataPath, "missing.png")).AbsoluteUri);
-        var sprite = TestHost.Await(Media.GetSprite(new Uri(png).AbsoluteUri));
-
-        Assert.Equal(2, sprite.texture.width);
-        Assert.ThrowsAny<Exception>(() => TestHost.Await(failed));
-    }
-
-    private static Type Type(string name)
-    {
-        return typeof(ScoreLaw).Assembly.GetType("AlreNor.Services.GameTools.PatternSpawner." + name);
-    }
-
-    private static object Create(string name)
-    {
-        return Activator.CreateInstance(Type(name), true);
-    }
-
-    private static void Set(object target, string field, object value)
-    {
-        target.GetType().GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(target, value);
-    }
-
-    private class RecordingPicker : IPatternPicker
-    {
-        public readonly List<int> Difficulties = new List<int>();
-
-        public IPromise<PatternController> GetRandomPattern(Dictionary<string, object> parameters, PatternController last = null)
-        {
-            Difficulties.Add((int)parameters[PatternSpawnerManager.DIFFICULTY_KEY]);
-            return Promise<PatternController>.Resolved(null);
-        }
-
-        public IPromise<PatternController> GetSpecificPattern(Dictionary<string, object> parameters)
-        {
-            return Promise<PatternController>.Resolved(null);
-        }
     }
 }

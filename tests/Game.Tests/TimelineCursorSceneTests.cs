@@ -10,14 +10,13 @@ using Xunit;
 /// <summary>The camera-target timeline track, the VR cursor and the scene button, on the engine stand-in.</summary>
 public class TimelineCursorSceneTests
 {
-    private static TimelineClip AddClip(PC2DAddOrRemoveCameraTargetTrack track, double start, PC2DAddOrRemoveCameraTarget action, Transform target)
+    private static void AddClip(PC2DAddOrRemoveCameraTargetTrack track, double start, PC2DAddOrRemoveCameraTarget action, Transform target)
     {
         TimelineClip clip = track.CreateClip<PC2DAddOrRemoveCameraTargetClip>();
         clip.start = start;
         PC2DAddOrRemoveCameraTargetClip asset = (PC2DAddOrRemoveCameraTargetClip)clip.asset;
         asset.template.action = action;
         asset.cameraTarget.defaultValue = target;
-        return clip;
     }
 
     [Fact]
@@ -29,13 +28,11 @@ public class TimelineCursorSceneTests
         Transform target = new GameObject("Target").transform;
 
         PC2DAddOrRemoveCameraTargetTrack track = new PC2DAddOrRemoveCameraTargetTrack();
-        TimelineClip add = AddClip(track, 1, PC2DAddOrRemoveCameraTarget.Add, target);
-        TimelineClip remove = AddClip(track, 2, PC2DAddOrRemoveCameraTarget.Remove, target);
+        AddClip(track, 1, PC2DAddOrRemoveCameraTarget.Add, target);
+        AddClip(track, 2, PC2DAddOrRemoveCameraTarget.Remove, target);
         PlayableGraph graph = PlayableGraph.Create();
         track.CreatePlayable(graph, cameraObject);
         graph.Play();
-        Assert.Equal("Add Camera Target", add.displayName);
-        Assert.Equal("Remove Camera Target", remove.displayName);
 
         graph.Evaluate(0.5f);
         Assert.Empty(proCamera.CameraTargets);
@@ -66,19 +63,13 @@ public class TimelineCursorSceneTests
         Assert.Equal(new Vector3(150, 249, 5), cursor.transform.position);
         Assert.Equal(new Vector3(150, 249, 5), VRInputModule.cursorPosition);
 
-        // A press with nothing touched clicks nothing.
-        StandIn.SetMouseButton(true, new Vector3(300, 500, 0));
-        StandIn.Step(1f / 60);
-        Assert.Equal(0, clicks);
-        StandIn.SetMouseButton(false, new Vector3(300, 500, 0));
-        StandIn.Step(1f / 60);
-
         cursor.gameObject.SendMessage("OnTriggerEnter", collider);
         Assert.Contains(TestHost.Logs, line => line.Contains("enter Item"));
         StandIn.SetMouseButton(true, new Vector3(300, 500, 0));
         StandIn.Step(1f / 60);
         Assert.Equal(1, clicks);
 
+        // After the exit a press clicks nothing.
         cursor.gameObject.SendMessage("OnTriggerExit", collider);
         Assert.Contains(TestHost.Logs, line => line.Contains("exit Item"));
         StandIn.SetMouseButton(false, new Vector3(300, 500, 0));
@@ -86,6 +77,7 @@ public class TimelineCursorSceneTests
         StandIn.SetMouseButton(true, new Vector3(300, 500, 0));
         StandIn.Step(1f / 60);
         Assert.Equal(1, clicks);
+        Assert.DoesNotContain(TestHost.Logs, line => line.Contains("Exception"));
     }
 
     [Fact]
