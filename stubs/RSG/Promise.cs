@@ -99,18 +99,7 @@ namespace RSG
         public IPromise Finally(Action onComplete)
         {
             Promise result = new Promise();
-            OnSettled(() => Run(result, onComplete), ex =>
-            {
-                try
-                {
-                    onComplete();
-                }
-                catch (Exception thrown)
-                {
-                    ex = thrown;
-                }
-                result.Reject(ex);
-            });
+            OnSettled(() => Run(result, onComplete), ex => result.Reject(RunAfterRejection(onComplete, ex)));
             return result;
         }
 
@@ -145,6 +134,20 @@ namespace RSG
             {
                 result.Reject(ex);
             }
+        }
+
+        /// <summary>Runs onComplete after a rejection; answers what to reject with: what it throws, else ex.</summary>
+        internal static Exception RunAfterRejection(Action onComplete, Exception ex)
+        {
+            try
+            {
+                onComplete();
+            }
+            catch (Exception thrown)
+            {
+                return thrown;
+            }
+            return ex;
         }
 
         internal static void PropagateUnhandledException(object sender, Exception ex)

@@ -153,18 +153,7 @@ namespace RSG
             {
                 onComplete();
                 return v;
-            }), ex =>
-            {
-                try
-                {
-                    onComplete();
-                }
-                catch (Exception thrown)
-                {
-                    ex = thrown;
-                }
-                result.Reject(ex);
-            });
+            }), ex => result.Reject(Promise.RunAfterRejection(onComplete, ex)));
             return result;
         }
 
