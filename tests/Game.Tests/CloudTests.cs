@@ -98,6 +98,8 @@ public class CloudTests
         Assert.Equal(new[] { "deaths", "hooks", "levels_cleared" }, all.Achievements.Keys.OrderBy(key => key).ToArray());
 
         Assert.False(TestHost.Await(AchievementsController.IncrementUserValue("levels_cleared", 3)));
+        // The value goes to the backend on its own; the set below must reach it after the increment.
+        Assert.True(TestHost.Run(() => TestHost.Await(AchievementsController.GetAll(true)).Achievements["levels_cleared"].UserValue == 3));
         Assert.True(TestHost.Await(AchievementsController.SetUserValue("levels_cleared", 6)));
         Assert.Equal(6, TestHost.Await(AchievementsController.GetOne("levels_cleared")).UserValue);
         // The backend's action token for the reached threshold arrives on its own.
