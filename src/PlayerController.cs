@@ -123,6 +123,7 @@ public class PlayerController : MonoBehaviour {
             Spawn();
 
             ProCamera2D.Instance.AddCameraTarget(_t);
+            camera.orthographicSize = initialCameraZoom;
             forwardFocus.LeftFocus = initialForwardFocus;
             forwardFocus.RightFocus = initialForwardFocus;
             forwardFocus.TransitionSmoothness = initialForwardFocusSmoothness;
@@ -374,8 +375,8 @@ public class PlayerController : MonoBehaviour {
                     }
                 }
             }
-            Spawn();
             GameManager.Instance.analyticsManager.SendRespawn(GameManager.Instance.uiManager.progressBar.fillAmount);
+            Spawn();
         };
 
         if (!countDeath) {

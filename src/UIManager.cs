@@ -70,7 +70,8 @@ public class UIManager : MonoBehaviour
     }
 
     /// <summary>
-    /// A rewarded video, then the next level when it was watched to the end.
+    /// A rewarded video, then, when it was watched to the end, the skipped level's end event and the
+    /// next level.
     /// </summary>
     public void Skip()
     {
@@ -78,6 +79,7 @@ public class UIManager : MonoBehaviour
         {
             if (rewarded)
             {
+                GameManager.Instance.analyticsManager.SendEnd(true);
                 NextLevel();
             }
         });

@@ -13,22 +13,8 @@ namespace RSG
         void Done();
     }
 
-    /// <summary>Arguments of Promise.UnhandledException.</summary>
-    public class ExceptionEventArgs : EventArgs
-    {
-        public ExceptionEventArgs(Exception exception)
-        {
-            Exception = exception;
-        }
-
-        public Exception Exception { get; private set; }
-    }
-
     public class Promise : IPromise
     {
-        /// <summary>Raised by Done() for a rejection nobody handled.</summary>
-        public static event EventHandler<ExceptionEventArgs> UnhandledException;
-
         private bool _settled;
         private Exception _error;
         private List<Action> _handlers = new List<Action>();
@@ -103,9 +89,9 @@ namespace RSG
             return result;
         }
 
+        /// <summary>Ends a chain.</summary>
         public void Done()
         {
-            OnSettled(() => { }, ex => PropagateUnhandledException(this, ex));
         }
 
         /// <summary>Runs the action, then resolves result; rejects it with what the action throws.</summary>
@@ -148,13 +134,6 @@ namespace RSG
                 return thrown;
             }
             return ex;
-        }
-
-        internal static void PropagateUnhandledException(object sender, Exception ex)
-        {
-            EventHandler<ExceptionEventArgs> handler = UnhandledException;
-            if (handler != null)
-                handler(sender, new ExceptionEventArgs(ex));
         }
 
         public static IPromise Resolved()

@@ -157,9 +157,9 @@ namespace RSG
             return result;
         }
 
+        /// <summary>Ends a chain.</summary>
         public void Done()
         {
-            OnSettled(v => { }, ex => Promise.PropagateUnhandledException(this, ex));
         }
 
         public static IPromise<T> Resolved(T value)

@@ -26,7 +26,6 @@ namespace Server
         private readonly JsonObject _state;
         private readonly Dictionary<string, byte[]> _files = new Dictionary<string, byte[]>();
         private readonly Dictionary<string, Func<Call, JsonObject>> _routes = new Dictionary<string, Func<Call, JsonObject>>();
-        private HttpListener _listener;
 
         /// <summary>
         /// Loads seed.json (beside this assembly); every later change stays in memory.
@@ -44,16 +43,10 @@ namespace Server
 
         public void Start()
         {
-            _listener = new HttpListener();
-            _listener.Prefixes.Add(Prefix);
-            _listener.Start();
-            var listener = _listener;
+            var listener = new HttpListener();
+            listener.Prefixes.Add(Prefix);
+            listener.Start();
             new Thread(() => Listen(listener)) { IsBackground = true }.Start();
-        }
-
-        public void Stop()
-        {
-            _listener.Close();
         }
 
         #region Transport

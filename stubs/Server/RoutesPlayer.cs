@@ -246,17 +246,18 @@ namespace Server
         }
 
         /// <summary>
-        /// Uses up one of the product.
+        /// Uses up the quantity asked (one when none is given) of the product.
         /// </summary>
         private JsonObject Use(Call c)
         {
             string categoryId = c.S("category_id"), productId = c.S("product_id");
+            int quantity = c.F["quantity"] == null ? 1 : c.I("quantity");
             JsonObject owned = Obj(Owned(c.Player, c.App, categoryId), productId);
-            if (Int(owned["quantity"]) < 1)
+            if (Int(owned["quantity"]) < quantity)
             {
-                throw new ApiError(UNKNOWN_ERROR, "No " + productId + " left.");
+                throw new ApiError(UNKNOWN_ERROR, "Not enough " + productId + " left.");
             }
-            owned["quantity"] = Int(owned["quantity"]) - 1;
+            owned["quantity"] = Int(owned["quantity"]) - quantity;
             return new JsonObject { ["product"] = ProductView(c.App, categoryId, productId, c.Player) };
         }
 

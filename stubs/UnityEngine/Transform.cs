@@ -26,14 +26,9 @@ namespace UnityEngine
             set { localPosition = ReferenceEquals(_parent, null) ? value : value - _parent.position; }
         }
 
-        /// <summary>The rotated y axis; rotation is around z only (2D).</summary>
+        /// <summary>Turns the y axis to the given direction; rotation is around z only (2D).</summary>
         public Vector3 up
         {
-            get
-            {
-                Quaternion q = rotation;
-                return new Vector3(2f * (q.x * q.y - q.w * q.z), 1f - 2f * (q.x * q.x + q.z * q.z), 2f * (q.y * q.z + q.w * q.x));
-            }
             set { rotation = Quaternion.AroundZ((float)Math.Atan2(-value.x, value.y)); }
         }
 

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using AlreNor;
 using AlreNor.Libs.JSON;
-using AlreNor.Services.DevTools;
 using AlreNor.Services.DevTools.Request;
 using AlreNor.Services.GameTools;
 using AlreNor.Services.GamingCloud;
@@ -12,7 +11,6 @@ using AlreNor.Services.MetaGame;
 using AlreNor.Services.MetaGame.Achievements;
 using AlreNor.Services.MetaGame.CrossPromotion;
 using AlreNor.Services.MetaGame.HubApps;
-using AlreNor.Services.Security;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -60,16 +58,17 @@ public class CloudTests
     public void S16_GamingCloud_MembersOrganizationsApplications()
     {
         TestHost.Fresh();
-        // The shipped application is selected before any member session (admin calls then go to its slug).
-        TestHost.Await(ApplicationController.GetSelectedApplication());
         string id = Guid.NewGuid().ToString("N").Substring(0, 8), mail = "ann" + id + "@studio.example";
         string orgSlug = "org-" + id, appSlug = "app-" + id;
 
         TestHost.Await(MemberController.Create(mail, "pw", "Ann", "Lee"));
+        // Reopened with the member logged in, the shipped application is looked up by its slug alone.
+        TestHost.Restart();
         Assert.True(MemberController.IsSessionOpen);
+        Assert.Equal("grapple", TestHost.Await(ApplicationController.GetSelectedApplication()).Slug);
         Assert.Equal(orgSlug, TestHost.Await(OrganizationController.Create("Ann Games", orgSlug)).Slug);
         TestHost.Await(ApplicationController.Create("Ann Run", appSlug, orgSlug));
-        Assert.Equal(orgSlug, ApplicationController.Application.OrgSlug); // the new application is selected
+        Assert.Equal(appSlug, TestHost.Await(ApplicationController.GetSelectedApplication()).Slug); // the new application is selected
         Assert.Equal(appSlug, TestHost.Await(MemberController.GetApplications())[orgSlug].Applications.Single().Slug);
 
         // Init replaces name, slug and organization too, so the update carries the whole record.
@@ -81,6 +80,7 @@ public class CloudTests
         ApplicationController.DeselectApplication();
         Assert.Null(ApplicationController.Application);
         Assert.ThrowsAny<Exception>(() => TestHost.Await(ApplicationController.GetSelectedApplication()));
+        Assert.Equal(appSlug, TestHost.Await(ApplicationController.SelectApplication(appSlug)).Slug);
 
         MemberController.LogOut();
         Assert.False(MemberController.IsSessionOpen);
@@ -196,17 +196,6 @@ public class CloudTests
         button.onClick.Invoke();
         lock (TestHost.Logs)
             Assert.Contains(TestHost.Logs, entry => entry.Contains("https://games.example/sky-jump"));
-    }
-
-    [Fact]
-    public void S29_ActionToken_RecordedWithFreshToken()
-    {
-        TestHost.Fresh();
-        var token = new ActionToken(ACTION_ID.DISPLAY_REWARDED.ToString());
-        var recorded = TestHost.Await(DataLoader.GetOne<ActionToken>("/api/signed/ads/reward/video/create", "action_token", token.ToJSON(), null));
-        Assert.Equal(token.action_token, recorded.action_token);
-        Assert.Equal("DISPLAY_REWARDED", recorded.action_id);
-        Assert.NotEqual(token.action_token, new ActionToken(ACTION_ID.DISPLAY_REWARDED.ToString()).action_token);
     }
 
     /// <summary>

@@ -41,6 +41,15 @@ public class CoreTests
             PatchingApplier.RegisterPatch(version, () => ran.Add(version));
         PatchingApplier.Apply();
         Assert.Equal(new[] { "0.9.5", "0.10.0", "1.1.0" }, ran);
+
+        // A first install saves its version too, so the upgrade after it runs what is newer.
+        TestHost.Fresh();
+        PatchingApplier.Apply();
+        TestHost.Restart();
+        StandIn.Version = "1.2.0";
+        PatchingApplier.RegisterPatch("1.1.0", () => ran.Add("upgrade"));
+        PatchingApplier.Apply();
+        Assert.Equal("upgrade", ran[ran.Count - 1]);
     }
 
     [Fact]
@@ -184,7 +193,8 @@ public class CoreTests
         prefab.EndObject.SetParent(prefab.transform);
         prefab.EndObject.localPosition = new Vector3(10, 0, 0);
         var picker = new DifficultyPicker();
-        Set(picker, "Difficulties", ListOf(New("PatternControllerLevelList", ("Tag", 1), ("Patterns", new List<PatternController> { prefab }))));
+        var patterns = new List<PatternController> { prefab };
+        Set(picker, "Difficulties", ListOf(New("PatternControllerLevelList", ("Tag", 1), ("Patterns", patterns))));
         Set(picker, "DebugPattern", New("DebugPatternSelection"));
         var stage = new StageLaw();
         IList selections = ListOf(New("PatternSelection", ("Difficulty", 1)), New("PatternSelection", ("Difficulty", 1)));
@@ -208,10 +218,17 @@ public class CoreTests
         spawner.Reset();
         Assert.Empty(spawner.SpawnedPatterns);
         Set(spawner, "selectedLaw", LAW_TYPE.RANDOM_PROBA);
+        // Each pattern enters where the last one leaves: nothing entering only Low follows one leaving only High.
+        prefab.exitPositions = HeightPosition.High;
+        var low = new GameObject("Low").AddComponent<TestPattern>();
+        low.entryPositions = low.exitPositions = HeightPosition.Low;
+        patterns.Add(low);
         for (int i = 0; i < 20; i++)
             TestHost.Await(spawner.SpawnPattern(new Dictionary<string, object> { { "score", 5f } }));
         Assert.Equal(Vector3.zero, spawner.SpawnedPatterns[0].transform.position);
         Assert.Equal(20, spawner.SpawnedPatterns.Count);
+        for (int i = 1; i < 20; i++)
+            Assert.False(spawner.SpawnedPatterns[i - 1].exitPositions == HeightPosition.High && spawner.SpawnedPatterns[i].entryPositions == HeightPosition.Low);
     }
 
     private class Coin : PoolObject

@@ -1,5 +1,9 @@
 using System.Linq;
+using AlreNor.Services.DevTools;
+using AlreNor.Services.DevTools.Request;
 using AlreNor.Services.ExternalServices.Ads;
+using AlreNor.Services.MetaGame;
+using AlreNor.Services.Security;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -131,6 +135,7 @@ public class GameTests
         Frames(0.2f);
         Assert.Equal(Vector3.zero, player.transform.position);
         Assert.Equal(2, Count("Analytics.CustomEvent stage respawn:1"));
+        Assert.Equal(1, Count("Analytics.CustomEvent stage respawn:1 {value=1}")); // the progress at the death
 
         for (int i = 2; i < player.nbOfDeathBeforeSkip; i++)
         {
@@ -182,6 +187,7 @@ public class GameTests
         Assert.True(TestHost.Run(() => Levels.currentLevel == 2 && PlayerController.player != player));
         Assert.Equal(Scenes.FinishX[1], PlayerController.player.finishLine.transform.position.x);
         Assert.Contains(TestHost.Logs, l => l.StartsWith("Analytics.CustomEvent PRINT_ADS") && l.Contains("Rewarded"));
+        Assert.Contains(TestHost.Logs, l => l.StartsWith("Analytics.CustomEvent END_GAME") && l.Contains("progression01=1") && l.Contains("status=fail"));
     }
 
     [Fact]
@@ -210,6 +216,7 @@ public class GameTests
         Assert.False(UI.endGameCanvas.activeSelf);
         Assert.False(UI.levelClearedText.gameObject.activeSelf);
         Assert.Equal("2", GameObject.Find("LevelText").GetComponent<TextMeshProUGUI>().text);
+        Assert.Equal(PlayerController.initialCameraZoom, PlayerController.camera.orthographicSize);
         Assert.Equal(-5f, Levels.cameraBoundariesSetter.bounds.LeftBoundary);
         Assert.Equal(Scenes.FinishX[1] + 5f, Levels.cameraBoundariesSetter.bounds.RightBoundary);
         Assert.Equal(6f, Levels.cameraBoundariesSetter.bounds.TopBoundary);
@@ -276,6 +283,7 @@ public class GameTests
         Assert.True(TestHost.Run(() => answered != null));
         Assert.True(answered);
         Assert.Contains(TestHost.Logs, l => l.StartsWith("Analytics.CustomEvent rate popup shown"));
+        Assert.True(TestHost.Run(() => TestHost.Logs.Any(l => l != null && l.EndsWith("market://details?id=com.peldelix.grapple"))));
 
         // Once rated, even a forced popup answers false.
         answered = null;
@@ -335,6 +343,20 @@ public class GameTests
         Assert.True(MoPubAndroid.IsBannerShown("YOUR_AD_UNIT_ID"));
         center.HideBanner();
         Assert.False(MoPubAndroid.IsBannerShown("YOUR_AD_UNIT_ID"));
+    }
+
+    [Fact]
+    public void S29_ActionToken_RecordedWithFreshToken()
+    {
+        TestHost.Fresh();
+        Boot(false);
+        ActionToken first = TestHost.Await(AdsCenter.Instance.DisplayRewarded());
+        Assert.True(TestHost.Run(() => AdsCenter.Instance.IsRewardedReady));
+        ActionToken second = TestHost.Await(AdsCenter.Instance.DisplayRewarded());
+        Assert.NotEqual(first.action_token, second.action_token);
+        Assert.True(TestHost.Run(() => Session.Instance.IsOpen && TestHost.RecordedActionTokens(Session.Instance.Id).Count == 2));
+        Assert.Contains(first.action_token, TestHost.RecordedActionTokens(Session.Instance.Id));
+        Assert.Throws<AlreNorError>(() => TestHost.Await(DataLoader.GetOne<ActionToken>("/api/signed/ads/reward/video/create", "action_token", first.ToJSON())));
     }
 
     [Fact]
@@ -401,7 +423,8 @@ public class GameTests
         player._rb.velocity = new Vector2(5f, -20f);
         bumper.SendMessage("OnCollisionEnter2D", new Collision2D(player.gameObject));
         Assert.Equal(new Vector2(2f, 12f), player._rb.velocity);
-        // Something without a body only plays the bounce.
+        // Something without a body only plays the bounce: nothing throws (the stand-in would log it).
         bumper.SendMessage("OnCollisionEnter2D", new Collision2D(GameObject.Find("Finish")));
+        Assert.Equal(0, Count("Exception:"));
     }
 }

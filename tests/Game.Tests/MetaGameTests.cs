@@ -13,6 +13,7 @@ using AlreNor.Services.MetaGame;
 using AlreNor.Services.MetaGame.Achievements;
 using AlreNor.Services.MetaGame.Money;
 using AlreNor.Services.MetaGame.Shop;
+using AlreNor.Services.MetaGame.Shop.Model;
 using AlreNor.Services.UI.Model;
 using AlreNor.Services.UI.Unity;
 using AlreNor.Template;
@@ -87,6 +88,7 @@ public class MetaGameTests
         int confirmed = TestHost.Await(MoneyController.GetWallet(CURRENCY.SOFT)).Balance;
         Assert.Equal(confirmed - 10, TestHost.Await(MoneyController.MockPayment(CURRENCY.SOFT, 10)).Balance);
         Assert.Equal(7, TestHost.Await(MoneyController.SetWalletBalance(CURRENCY.COINS, 7)).Balance);
+        Assert.ThrowsAny<Exception>(() => TestHost.Await(MoneyController.Pay(CURRENCY.COINS, 8)));
         Assert.Equal(7, TestHost.Await(MoneyController.GetWallets())[CURRENCY.COINS].Balance);
     }
 
@@ -106,6 +108,9 @@ public class MetaGameTests
         Assert.Equal(70, TestHost.Await(MoneyController.GetWallet(CURRENCY.SOFT)).Balance);
         TestHost.Await(ShopController.UseProduct(slowmo, 2));
         Assert.Equal(2, slowmo.Quantity);
+        // The server uses as many, once the request reaches it.
+        Assert.True(TestHost.Run(() => TestHost.Await(ShopController.SyncCatalogue()).Catalogue["boosters"].Products["slowmo"].Quantity == 2));
+        slowmo = boosters.Products["slowmo"]; // the sync rebuilt the category's products
 
         var blue = catalogue.Catalogue["skins"].Products["skin_blue"];
         TestHost.Await(ShopController.ActivateProduct(blue));
@@ -114,6 +119,9 @@ public class MetaGameTests
         var shield = boosters.Products["shield"];
         TestHost.Await(ShopController.BuyUnique(shield, CURRENCY.SOFT));
         Assert.Equal(1, shield.Quantity);
+        var red = catalogue.Catalogue["skins"].Products["skin_red"];
+        Assert.ThrowsAny<Exception>(() => TestHost.Await(ShopController.Buy(red, CURRENCY.SOFT))); // 150 with 20 left
+        Assert.Equal(0, red.Quantity);
 
         // UpdateProducts merges into the held catalogue; the starting inventory sets its quantities again.
         Func<string, string, ShopProduct> owned = (category, product) =>
@@ -146,7 +154,6 @@ public class MetaGameTests
     public void S23_ShopAdmin_CategoriesProductsAssetsAndPacks()
     {
         TestHost.Fresh();
-        TestHost.Await(SDK.Init()); // selects the application; asset changes reach the player's catalogue too
         TestHost.Await(MemberController.Login("dev@studio.example", "secret"));
         string id = "hats_" + Guid.NewGuid().ToString("N").Substring(0, 6);
 
@@ -172,6 +179,7 @@ public class MetaGameTests
             { "content", new JSONArray { new JSONObject { { "category_id", id }, { "product_id", "cap" }, { "quantity", quantity } } } } };
         Assert.Equal("cap", TestHost.Await(ShopAdmin.CreateProductPack(pack(2), null)).Content.Single().ProductId);
         Assert.Equal(3, TestHost.Await(ShopAdmin.UpdateProductPack(pack(3), null)).Content.Single().Quantity);
+        Assert.Equal(3, ((ShopProductPack)TestHost.Await(ShopAdmin.GetProduct("product_packs", id))).Content.Single().Quantity);
         MemberController.LogOut();
     }
 

@@ -115,6 +115,15 @@ public class SdkTests
         File.WriteAllText(Path.Combine(StandIn.StreamingAssetsPath, "translations.json"), "{\"quit\": {\"en\": \"Quit\"}}");
         LocalizedTranslate.Init(null, "translations.json");
         Assert.True(TestHost.Run(() => LocalizedTranslate.GetLocalized("quit", "en") == "Quit"));
+
+        // A route that fails: the local file, and each lookup tries the route again.
+        TestHost.Restart();
+        File.WriteAllText(Path.Combine(StandIn.StreamingAssetsPath, "translations.json"), "{\"quit\": {\"en\": \"Quit\"}}");
+        var later = Path.Combine(StandIn.PersistentDataPath, "later.json");
+        LocalizedTranslate.Init(new Uri(later).AbsoluteUri, "translations.json");
+        Assert.True(TestHost.Run(() => LocalizedTranslate.GetLocalized("quit", "en") == "Quit"));
+        File.WriteAllText(later, "{\"status\": 1, \"data\": {\"quit\": {\"en\": \"Leave\"}}}");
+        Assert.True(TestHost.Run(() => LocalizedTranslate.GetLocalized("quit", "en") == "Leave"));
     }
 
     [Fact]
@@ -142,6 +151,19 @@ public class SdkTests
         GameEvents.EndGame(GAME_TYPE.STAGE, COMPLETION_STATUS.COMPLETE, 0, false, "Saw", 4);
         GameEvents.EndGame(GAME_TYPE.STAGE, COMPLETION_STATUS.COMPLETE, 0, false, "Saw", 4);
         Assert.True(TestHost.Run(() => Logged("Design stage attempt:4 3") && Logged("Design stage retry:4 1")));
+
+        // A level with no ad has no ad time taken off, whatever an earlier level's ad took.
+        GameEvents.StartGame(GAME_TYPE.STAGE, 5);
+        GameEvents.StartRewarded();
+        StandIn.Step(2);
+        GameEvents.CloseRewarded("Skip");
+        GameEvents.EndGame(GAME_TYPE.STAGE, COMPLETION_STATUS.COMPLETE, 0, false, "Saw", 5);
+        GameEvents.StartGame(GAME_TYPE.STAGE, 6);
+        StandIn.Step(1);
+        GameEvents.EndGame(GAME_TYPE.STAGE, COMPLETION_STATUS.COMPLETE, 0, false, "Saw", 6);
+        Assert.True(TestHost.Run(() => Logged("Design stage time no ads:6 ")));
+        Func<string, string> value = name => { lock (TestHost.Logs) return TestHost.Logs.Last(l => l != null && l.StartsWith("GameAnalytics: Design " + name + " ")).Split(' ').Last(); };
+        Assert.Equal(value("stage time:6"), value("stage time no ads:6"));
     }
 
     [Fact]

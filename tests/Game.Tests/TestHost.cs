@@ -108,6 +108,14 @@ public static class TestHost
             throw error;
     }
 
+    /// <summary>The action tokens the backend stand-in in process recorded for a player.</summary>
+    public static List<string> RecordedActionTokens(string playerId)
+    {
+        var state = (System.Text.Json.Nodes.JsonObject)typeof(BackendServer).GetField("_state", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_server);
+        lock (state)
+            return (state["players"]?[playerId]?["action_tokens"] as System.Text.Json.Nodes.JsonObject)?.Select(entry => entry.Key).ToList() ?? new List<string>();
+    }
+
     private static void Setup()
     {
         if (_statics != null)

@@ -76,13 +76,13 @@ namespace AlreNor.Services.DevTools
             var actualVersion = Application.version;
             var savedVersion = GetSavedVersion(initialVersion);
 
+            // Saved before the patches run, so a patch that throws is not retried on the next
+            // launch, and on a first install too, so the next upgrade knows what to patch from.
+            SaveActualVersion();
+
             //If actual version patched, End.
             if (savedVersion == actualVersion)
                 return;
-
-            // Saved before the patches run, so a patch that throws is not retried on the next
-            // launch.
-            SaveActualVersion();
             var requiredVersions = GetNeededVersionsPatch(patches.Keys.ToArray(), savedVersion);
 
             // Versions come out in ascending order, so patches apply oldest first.

@@ -62,7 +62,7 @@ namespace AlreNor.Services.GamingCloud
             string path = (isAdmin ? "/admin" : "") + "/application/get";
             string dataKey = "application";
 
-            return DataLoader.GetOne<Application>(path, dataKey, data, CACHE_KEY, false, FILE_PATH, true, false, false, true, null);
+            return DataLoader.GetOne<Application>(path, dataKey, data, CACHE_KEY, false, FILE_PATH, true, false, true, false, null);
         }
 
         private static IPromise<Application> _initPromise;
@@ -121,6 +121,7 @@ namespace AlreNor.Services.GamingCloud
                 .Then(application =>
                 {
                     Application = application;
+                    _initPromise = Promise<Application>.Resolved(application);
                     return application;
                 });
         }

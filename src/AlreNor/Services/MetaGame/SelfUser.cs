@@ -38,10 +38,15 @@ namespace AlreNor.Services.MetaGame
         }
 
         /// <summary>
-        /// A negative amount takes from the wallet; the balance may go below zero.
+        /// A negative amount takes from the wallet; one that would take the balance below zero
+        /// throws and leaves the wallet unchanged.
         /// </summary>
         public void AddToWallet(CURRENCY currency, int amount)
         {
+            if (_wallets[currency].Balance + amount < 0)
+            {
+                throw new Exception("Not enough " + currency + " in the wallet");
+            }
             SetWalletBalance(currency, _wallets[currency].Balance + amount);
         }
 

@@ -89,6 +89,10 @@ namespace AlreNor.Services.DevTools.Language
                 _translates.Clear();
                 FillDictionary(response.Data);
                 return true;
+            }).Catch(error =>
+            {
+                _backfailed = true;
+                return false;
             });
         }
 

@@ -34,6 +34,7 @@ namespace AlreNor.Services.ExternalServices.Analytics
             // Unscaled time, so play time keeps counting while Time.timeScale is 0.
             gameStarted = Time.unscaledTime;
             sawRewarded = false;
+            adsDelta = 0;
 
             if (skinName != null)
             {
@@ -136,8 +137,8 @@ namespace AlreNor.Services.ExternalServices.Analytics
 
             timeEvent += " no ads";
 
-            // Subtracts the duration of the last rewarded ad, as measured by StartRewarded and
-            // CloseRewarded.
+            // Subtracts the duration of the rewarded ad seen during this game, as measured by
+            // StartRewarded and CloseRewarded.
             AnalyticsCenter.SendEvent(timeEvent + (gameType == GAME_TYPE.STAGE ? ":" + stage : string.Empty), (time - adsDelta));
 
             // Trim strips '(' from both ends only; for example, "((Saw" becomes "Saw". deathItem

@@ -46,7 +46,7 @@ namespace AlreNor.Services.GameTools.PatternSpawner
             if (parameters.ContainsKey(PatternSpawnerManager.POSITION_KEY))
                 patternParameters.Add(PatternSpawnerManager.POSITION_KEY, parameters[PatternSpawnerManager.POSITION_KEY]);
 
-            return patternPicker.GetRandomPattern(patternParameters);
+            return patternPicker.GetRandomPattern(patternParameters, last);
         }
 
 

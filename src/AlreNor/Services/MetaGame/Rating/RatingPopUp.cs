@@ -66,7 +66,8 @@ namespace AlreNor.Services.MetaGame.Rating
                 Object.Destroy(popup);
                 if (answer == MESSAGE_STATE.RATED)
                 {
-                    UnityEngine.Application.OpenURL("market://details?id=" + GamingCloud.ApplicationController.Application?.AndroidAppId);
+                    GamingCloud.ApplicationController.GetSelectedApplication()
+                        .Then(application => UnityEngine.Application.OpenURL("market://details?id=" + application.AndroidAppId));
                 }
 
                 if (answer == MESSAGE_STATE.REMIND)

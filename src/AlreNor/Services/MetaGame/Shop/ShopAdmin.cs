@@ -99,9 +99,9 @@ namespace AlreNor.Services.MetaGame.Shop
 
             return DataLoader.GetOne<ShopProduct>("/admin/shop/product/asset/add", "product", postData, null, true, null, true, false, false, true, file).Then(newProduct => {
                 return ShopSDK.GetCatalogue(true).Then(shopCatalogue => {
-                    // AddProduct is called here without the flag, and its return value, not
-                    // newProduct, is what the later steps use and what is returned.
-                    return shopCatalogue.AddProduct(newProduct);
+                    // AddProduct's return value, not newProduct, is what the later steps use and
+                    // what is returned.
+                    return shopCatalogue.AddProduct(newProduct, true);
                 }).Then(catalogueProduct => {
                     // Only the exact, case-sensitive source type "assetbundle" moves the uploaded
                     // file into the media folder. Other types leave it where it is.
@@ -125,7 +125,7 @@ namespace AlreNor.Services.MetaGame.Shop
 
             return DataLoader.GetOne<ShopProduct>("/admin/shop/product/asset/update", "product", postData, null, true, null, true, false, false, true, file).Then(newProduct => {
                 return ShopSDK.GetCatalogue(true).Then(shopCatalogue => {
-                    return shopCatalogue.AddProduct(newProduct);
+                    return shopCatalogue.AddProduct(newProduct, true);
                 }).Then(catalogueProduct => {
                     if (assetType == "assetbundle") {
                         MoveAssetBundle(file, catalogueProduct, assetId);
@@ -151,7 +151,7 @@ namespace AlreNor.Services.MetaGame.Shop
 
             return DataLoader.GetOne<ShopProduct>("/admin/shop/product/asset/remove", "product", postData, null, true, null, true).Then(newProduct => {
                 return ShopSDK.GetCatalogue(true).Then(shopCatalogue => {
-                    return shopCatalogue.AddProduct(newProduct);
+                    return shopCatalogue.AddProduct(newProduct, true);
                 }).Then(catalogueProduct => {
                     // The local file is deleted only after the server call and the catalogue
                     // update succeed. A rejected request leaves it in place. A null URL, when the

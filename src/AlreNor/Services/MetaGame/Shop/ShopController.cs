@@ -324,6 +324,7 @@ namespace AlreNor.Services.MetaGame.Shop
             var sendParams = new JSONObject();
             sendParams.Add("category_id", shopProduct.CategoryId);
             sendParams.Add("product_id", shopProduct.ProductId);
+            sendParams.Add("quantity", quantity);
 
 			DataLoader.GetOne<ShopProduct>("/shop/product/use", "product", sendParams)
 				.Then(product =>

@@ -484,7 +484,7 @@ namespace AlreNor.Services.MetaGame.Shop
 
 			foreach (string parameter in parameters)
 			{
-				var propInfo = shopProduct.GetType().GetProperty(parameter);
+				var propInfo = typeof(ShopProduct).GetProperty(parameter);
 
 				if (propInfo == null)
 				{
