@@ -83,6 +83,7 @@ namespace AlreNor.Services.DevTools
             //If actual version patched, End.
             if (savedVersion == actualVersion)
                 return;
+
             var requiredVersions = GetNeededVersionsPatch(patches.Keys.ToArray(), savedVersion);
 
             // Versions come out in ascending order, so patches apply oldest first.
