@@ -241,7 +241,7 @@ public static class Scenes
         player.balancingHook = balancingHook;
         player.cameraZoomOnEndGame = 4f;
         player.spawnFX = Child(prefabs, "SpawnFX", Vector3.zero);
-        player.spawnFX.AddComponent<ParticleSystem>();
+        player.spawnFX.AddComponent<ParticleSystem>().main.duration = 0.2f;
         player.confettisPrefab = Child(prefabs, "Confettis", Vector3.zero);
         player.animationController = go.AddComponent<PlayerAnimationController>();
         player.animationController.animator = go.AddComponent<Animator>();

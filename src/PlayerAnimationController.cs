@@ -98,6 +98,9 @@ public class PlayerAnimationController : MonoBehaviour {
         }
 
         switchTime = Time.time;
+        if (state == PlayerState.Hook) {
+            hookTime = Time.time;
+        }
         
         currentState = state;
 

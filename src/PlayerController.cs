@@ -167,7 +167,7 @@ public class PlayerController : MonoBehaviour {
         GameObject fx = Instantiate(spawnFX, startingPos, Quaternion.identity);
         ParticleSystem ps = fx.GetComponent<ParticleSystem>();
         Sequence.Create()
-            .AddDelay(ps.time * timeToSpawn)
+            .AddDelay(ps.main.duration * timeToSpawn)
             .AddAction(() => {
 
                 TrailRenderer trail = _trailRd;

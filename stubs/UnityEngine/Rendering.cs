@@ -52,7 +52,12 @@ namespace UnityEngine
 
     public class ParticleSystem : Component
     {
-        public float time;
+        public MainModule main = new MainModule();
+
+        public class MainModule
+        {
+            public float duration = 5f;
+        }
     }
 
     public class Material : Object

@@ -252,6 +252,13 @@ public class CoreTests
         Assert.NotSame(first, PoolingManager.Instance.Spawn(prefab, "silver"));
         Assert.NotSame(first, PoolingManager.Instance.Spawn(new GameObject("Gem").AddComponent<Gem>(), "gold"));
         Assert.Same(first, PoolingManager.Instance.Spawn(prefab, "gold"));
+
+        // Despawned twice, it is handed out once; the second spawn gets a new object.
+        first.Despawn();
+        first.Despawn();
+        StandIn.Step(Frame);
+        Assert.Same(first, PoolingManager.Instance.Spawn(prefab, "gold"));
+        Assert.NotSame(first, PoolingManager.Instance.Spawn(prefab, "gold"));
     }
 
     [Fact]

@@ -132,7 +132,9 @@ public class GameTests
 
         // Past 100 units from the origin.
         player.transform.position = new Vector3(150f, 0f);
-        Frames(0.2f);
+        Frames(0.1f);
+        Assert.Equal(new Vector3(-1000f, 0f), player.transform.position); // parked while the spawn effect plays
+        Frames(0.1f);
         Assert.Equal(Vector3.zero, player.transform.position);
         Assert.Equal(2, Count("Analytics.CustomEvent stage respawn:1"));
         Assert.Equal(1, Count("Analytics.CustomEvent stage respawn:1 {value=1}")); // the progress at the death

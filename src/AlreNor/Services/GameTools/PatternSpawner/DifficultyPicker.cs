@@ -32,9 +32,8 @@ namespace AlreNor.Services.GameTools.PatternSpawner
             if (!DebugPattern.IsActive && !parameters.ContainsKey(PatternSpawnerManager.DIFFICULTY_KEY))
                 return Promise<PatternController>.Rejected(new SystemException("No " + PatternSpawnerManager.DIFFICULTY_KEY + " key founded."));
 
-            // The difficulty key is required here even in debug mode; missing it throws instead of
-            // rejecting.
-            int difficulty = (int) parameters[PatternSpawnerManager.DIFFICULTY_KEY];
+            // In debug mode the debug difficulty replaces the key, as in GetSpecificPattern.
+            int difficulty = DebugPattern.IsActive ? DebugPattern.DifficultyTag : (int) parameters[PatternSpawnerManager.DIFFICULTY_KEY];
 
             PatternControllerLevelList selected = null;
 
@@ -101,14 +100,8 @@ namespace AlreNor.Services.GameTools.PatternSpawner
                     return Promise<PatternController>.Rejected(new SystemException("No " + PatternSpawnerManager.INDEX_KEY + " key founded."));
             }
 
-            var difficulty = (int)parameters[PatternSpawnerManager.DIFFICULTY_KEY];
-            var index = (int)parameters[PatternSpawnerManager.INDEX_KEY];
-
-            if (DebugPattern.IsActive)
-            {
-                difficulty = DebugPattern.DifficultyTag;
-                index = DebugPattern.PatternIndex;
-            }
+            var difficulty = DebugPattern.IsActive ? DebugPattern.DifficultyTag : (int)parameters[PatternSpawnerManager.DIFFICULTY_KEY];
+            var index = DebugPattern.IsActive ? DebugPattern.PatternIndex : (int)parameters[PatternSpawnerManager.INDEX_KEY];
 
             PatternController result = null;
             foreach (var item in Difficulties)

@@ -29,9 +29,7 @@ namespace AlreNor.Services.GameTools.PatternSpawner
 
             // The boxed value must be a float; an int or double stored under this key throws on
             // unboxing.
-            float score = (float)parameters[PatternSpawnerManager.SCORE_KEY];
-            if (DebugProbability.IsActive)
-                score = DebugProbability.DebugScore;
+            float score = DebugProbability.IsActive ? DebugProbability.DebugScore : (float)parameters[PatternSpawnerManager.SCORE_KEY];
 
             int difficulty = GetRandomDifficulty(score);
 

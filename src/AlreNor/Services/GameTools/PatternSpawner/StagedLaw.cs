@@ -33,20 +33,16 @@ namespace AlreNor.Services.GameTools.PatternSpawner
                     return Promise<PatternController>.Rejected(new Exception("No parameter pattern found."));
             }
 
-            // Even in debug mode both keys are read here, so a missing key still throws
-            // KeyNotFoundException rather than rejecting.
-            int levelIndex = (int)parameters[PatternSpawnerManager.LEVEL_KEY];
+            // In debug mode the debug level replaces the level key, but the pattern key is still read,
+            // so a missing one throws KeyNotFoundException rather than rejecting.
+            int levelIndex = DebugLevel.IsActive ? DebugLevel.LevelIndex : (int)parameters[PatternSpawnerManager.LEVEL_KEY];
             int patternIndex = (int)parameters[PatternSpawnerManager.PATTERN_KEY];
-
-            if (DebugLevel.IsActive)
-                levelIndex = DebugLevel.LevelIndex;
 
             // Level indices past the end clamp to the last level; negative indices are not clamped
             // here.
             if (levelIndex >= LevelDefinitions.Count) levelIndex = LevelDefinitions.Count - 1;
-            // The length comes from the range-matched definition, but the selection below indexes
-            // LevelDefinitions directly, so both must agree for the clamp to be valid.
-            int patternLength = GetCurrentLevelDefinition(levelIndex).Patterns.Count;
+            // The length comes from the same definition the selection below indexes.
+            int patternLength = LevelDefinitions[levelIndex].Patterns.Count;
 
             if (patternIndex >= patternLength) patternIndex = patternLength-1;
             PatternSelection selection = LevelDefinitions[levelIndex].Patterns[patternIndex];

@@ -108,7 +108,7 @@ namespace AlreNor.Services.GameTools.Pooling
             // Only the first prefab assignable to T is used.
             foreach (var poolObject in prefabs)
             {
-                if(type.IsAssignableFrom(poolObject.GetType()))
+                if(poolObject != null && type.IsAssignableFrom(poolObject.GetType()))
                 {
                     return Spawn<T>( poolObject as T, position, rotation, parent);
                 }
@@ -153,7 +153,7 @@ namespace AlreNor.Services.GameTools.Pooling
                     while (pool.Count > 0 && (res == null || res.IsSpawned))
                         res = pool.Dequeue() as T;
                 }
-                if (res != null)
+                if (res != null && !res.IsSpawned)
                 {
                     // Detaching before moving places the object in world space before reparenting
                     // it.
