@@ -91,7 +91,7 @@ namespace AlreNor
         public static IPromise<JSONNode> Ping()
         {
             // The server comes from the workspace settings, so a LOCAL workspace pings this machine.
-            return WorkspaceSettings.Get().Then(settings => WebRequest.PostRequest(settings.ProdServerURL, new JSONObject(), 5000, null));
+            return WorkspaceSettings.Get().Then(settings => WebRequest.PostRequest(settings.ProdServerURL, new JSONObject(), 5, null));
         }
 
         /// <summary>

@@ -66,16 +66,18 @@ public class CloudTests
         TestHost.Restart();
         Assert.True(MemberController.IsSessionOpen);
         Assert.Equal("grapple", TestHost.Await(ApplicationController.GetSelectedApplication()).Slug);
+        Assert.EndsWith("/files/grapple_icon.png", ApplicationController.Application.IconURL); // the server's record, not the file's
         Assert.Equal(orgSlug, TestHost.Await(OrganizationController.Create("Ann Games", orgSlug)).Slug);
         TestHost.Await(ApplicationController.Create("Ann Run", appSlug, orgSlug));
         Assert.Equal(appSlug, TestHost.Await(ApplicationController.GetSelectedApplication()).Slug); // the new application is selected
         Assert.Equal(appSlug, TestHost.Await(MemberController.GetApplications())[orgSlug].Applications.Single().Slug);
 
-        // Init replaces name, slug and organization too, so the update carries the whole record.
         var record = new JSONObject { { "name", "Ann Run" }, { "slug", appSlug }, { "orgSlug", orgSlug }, { "versionNumber", "1.2.3" }, { "buildNumber", 4 } };
         var updated = TestHost.Await(ApplicationController.UpdateApplication(record, null));
         Assert.Equal(appSlug, updated.Slug);
         Assert.Equal(1020304, updated.GetAndroidVersionCode());
+        // A partial update keeps the rest of the record.
+        Assert.Equal("Ann Run", TestHost.Await(ApplicationController.UpdateApplication(new JSONObject { { "buildNumber", 5 } }, null)).Name);
 
         ApplicationController.DeselectApplication();
         Assert.Null(ApplicationController.Application);

@@ -75,6 +75,15 @@ public class CoreTests
         Assert.False(File.Exists(diskCopy));
         Assert.Null(Media.GetLocalSprite(url));
 
+        // Two users' pictures at paths without an extension, below a dotted host, are kept apart.
+        foreach (string user in new[] { "u1", "u2" })
+        {
+            Directory.CreateDirectory(Path.Combine(UnityEngine.Application.persistentDataPath, "cdn.example", user));
+            File.Copy(png, Path.Combine(UnityEngine.Application.persistentDataPath, "cdn.example", user, "picture"));
+        }
+        Sprite u1 = TestHost.Await(Media.DownloadProfilePicture(url.Replace("img.png", "cdn.example/u1/picture")));
+        Assert.NotSame(u1, TestHost.Await(Media.DownloadProfilePicture(url.Replace("img.png", "cdn.example/u2/picture"))));
+
         File.WriteAllText(png.Replace("img.png", "v1.json"), "{\"a\":1}");
         Assert.Equal(1, TestHost.Await(Media.GetJSONFile(url.Replace("img.png", "v1.json")))["a"].AsInt);
         Assert.NotNull(TestHost.Await(Media.GetAssetBundle(url.Replace("img.png", "v1.json"))));
@@ -97,6 +106,12 @@ public class CoreTests
         Assert.True(symbols.ContainsIndependentSymbol("B"));
         Assert.False(symbols.ContainsIndependentSymbol("A"));
         Assert.Equal("MOBILE", symbols.GetDependentSymbol("platform"));
+
+        // One symbol at a time is saved too.
+        symbols.RemoveIndependentSymbol("B");
+        StandIn.Step(Frame);
+        TestHost.Restart();
+        Assert.False(TestHost.Await(SymbolsManager.Get()).ContainsIndependentSymbol("B"));
     }
 
     private class CountingState : State
@@ -155,6 +170,12 @@ public class CoreTests
         var file = new FormFile(Encoding.UTF8.GetBytes("{\"ok\":true}"), "icon.json");
         JSONNode answer = TestHost.Await(WebRequest.PostRequest(admin + "application/update", App(), 10, file));
         Assert.True(TestHost.Await(WebRequest.GetRequest(answer["data"]["application"]["icon_url"]))["ok"].AsBool);
+
+        // A texture given without a name goes as a PNG image.
+        var texture = new Texture2D(1, 1);
+        texture.LoadImage(Convert.FromBase64String(Png));
+        answer = TestHost.Await(WebRequest.PostRequest(admin + "application/update", App(), 10, new FormFile(texture)));
+        Assert.EndsWith(".png", (string)answer["data"]["application"]["icon_url"]);
     }
 
     private class TestPattern : PatternController

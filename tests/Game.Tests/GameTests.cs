@@ -356,6 +356,7 @@ public class GameTests
         Assert.True(TestHost.Run(() => AdsCenter.Instance.IsRewardedReady));
         ActionToken second = TestHost.Await(AdsCenter.Instance.DisplayRewarded());
         Assert.NotEqual(first.action_token, second.action_token);
+        Assert.InRange(first.date, System.DateTimeOffset.UtcNow.ToUnixTimeSeconds() - 60, System.DateTimeOffset.UtcNow.ToUnixTimeSeconds());
         Assert.True(TestHost.Run(() => Session.Instance.IsOpen && TestHost.RecordedActionTokens(Session.Instance.Id).Count == 2));
         Assert.Contains(first.action_token, TestHost.RecordedActionTokens(Session.Instance.Id));
         Assert.Throws<AlreNorError>(() => TestHost.Await(DataLoader.GetOne<ActionToken>("/api/signed/ads/reward/video/create", "action_token", first.ToJSON())));

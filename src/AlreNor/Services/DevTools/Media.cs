@@ -219,6 +219,7 @@ namespace AlreNor.Services.DevTools
                 // the same image can be placed differently depending on which path served it.
                 promise.Resolve(Sprite.Create(tx, new Rect(0, 0, tx.width, tx.height), Vector2.zero));
             }
+            www.Dispose();
         }
 
         public static IPromise<Sprite> DownloadProfilePicture(string url)
@@ -242,9 +243,10 @@ namespace AlreNor.Services.DevTools
 
             //Split the url with the '?' character and return the first part 
             var splitted = url.Split('?');
-            // The path must contain a '.' after the scheme or Remove throws; the last dot is
-            // taken, so "a.b/c" is cut at the host.
-            var mainId = splitted[0].Remove(splitted[0].LastIndexOf('.'));
+            // Only an extension is cut: a dot before the last '/' (as in the host) is kept, so
+            // "a.b/c" stays whole and "a.b/c.png" gives "a.b/c".
+            var dot = splitted[0].LastIndexOf('.');
+            var mainId = dot > splitted[0].LastIndexOf('/') ? splitted[0].Remove(dot) : splitted[0];
             var rest = splitted.Length > 1 ? splitted[1] : string.Empty;
             return RSG.Tuple.Create(mainId, rest);
         }
@@ -325,7 +327,9 @@ namespace AlreNor.Services.DevTools
                                                                  return StreamingAssets.GetAssetBundle(bundlePath + assetName + ".assetbundle");
                                                              }).Then(assetBundle =>
                                                              {
-                                                                 if(!cachedFromInternet)
+                                                                 // While a newer id downloads, a disk bundle (maybe the
+                                                                 // build's older one) is not recorded as that id.
+                                                                 if(!cachedFromInternet && internetPromise == null)
                                                                      CacheAssetBundle(assetKey, assetId, assetBundle);
                                                                  return assetBundle;
                                                              }).Catch(error => internetPromise ?? getFromInternet());

@@ -129,11 +129,13 @@ namespace AlreNor.Services.DevTools
 		public void AddIndependentSymbol( string symbol )
 		{ 
 			AffectIndependentSymbol ( symbol, true );
+			Save ();
 		}
 
 		public void RemoveIndependentSymbol( string symbol )
 		{
 			AffectIndependentSymbol ( symbol, false );
+			Save ();
 		}
 
 		public void AddIndependentSymbols( IEnumerable<string> symbols  )
@@ -153,7 +155,7 @@ namespace AlreNor.Services.DevTools
 		/// </summary>
 		public void AffectIndependentSymbol( string symbol, bool isActive )
 		{
-			// Only this single-symbol path skips Save; the batch method saves once after the loop.
+			// This step does not save; its callers do, the batch method once after the loop.
 			if ( isActive && !_independentSymbols.Contains ( symbol ) )
 			{
 				_independentSymbols.Add ( symbol );

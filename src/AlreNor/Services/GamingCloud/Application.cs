@@ -45,14 +45,15 @@ namespace AlreNor.Services.GamingCloud
             if (json == null)
                 json = new JSONObject();
 
-            this.Name = json["name"];
+            // Here as for the ids below, a missing key keeps the current value.
+            this.Name = (string)json["name"] ?? this.Name;
 
-            this.Slug = json["slug"];
-            this.IconURL = json["icon_url"];
+            this.Slug = (string)json["slug"] ?? this.Slug;
+            this.IconURL = (string)json["icon_url"] ?? this.IconURL;
 
             // A nested organization.slug from the server takes priority over a flat orgSlug, which
             // is the shape ToJSON writes back.
-            this.OrgSlug = json["organization"] != null && json["organization"]["slug"] != null ? json["organization"]["slug"] : json["orgSlug"];
+            this.OrgSlug = json["organization"] != null && json["organization"]["slug"] != null ? json["organization"]["slug"] : (string)json["orgSlug"] ?? this.OrgSlug;
 
             // A missing key keeps the current value, so partial JSON from UpdateApplication does
             // not wipe these fields.
@@ -64,9 +65,9 @@ namespace AlreNor.Services.GamingCloud
             this.VersionNumber = (json["versionNumber"] != null ? json["versionNumber"].AsString : this.VersionNumber ?? "0.0.1");
             this.BuildNumber = (json["buildNumber"] != null ? json["buildNumber"].AsInt : this.BuildNumber);
 
-            // Unlike the fields above, modules are replaced outright, so JSON without "modules"
-            // empties the map.
-            this.ModulesConfig.Clear();
+            // Modules are replaced outright when the JSON has "modules", and kept when it has none.
+            if (json["modules"] != null)
+                this.ModulesConfig.Clear();
 
             foreach (string key in json["modules"].AsObject.Keys)
                 this.ModulesConfig[key] = json["modules"].AsObject[key].AsObject;

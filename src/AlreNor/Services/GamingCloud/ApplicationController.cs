@@ -93,10 +93,10 @@ namespace AlreNor.Services.GamingCloud
                 .Then(json =>
                 {
                     // The file only has to supply the slug; the full record is then fetched from
-                    // the server with it.
+                    // the server with it and replaces the file's.
                     Application = new Application(json);
 
-                    return GetOne(Application.Slug, isAdmin);
+                    return GetOne(Application.Slug, isAdmin).Then(app => Application = app);
                 })
                 .Catch(error =>
                 {

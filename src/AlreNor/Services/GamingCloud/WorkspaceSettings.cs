@@ -28,8 +28,8 @@ namespace AlreNor.Services.GamingCloud
         public WorkspaceSettings()
         {
             this.Environment = ENVIRONMENT.PROTOTYPE;
-            // The default timeout is 5000; its unit is set by whatever reads RequestTimeout.
-            this.RequestTimeout = 5000;
+            // The default timeout is 5 seconds, the unit RequestHandler hands to the web request.
+            this.RequestTimeout = 5;
             this.LocalIP = string.Empty;
             this.CustomSymbols = new List<string>();
         }

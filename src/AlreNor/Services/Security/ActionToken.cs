@@ -37,8 +37,8 @@ namespace AlreNor.Services.Security
             JSONObject json = new JSONObject ();
             json[ "data" ] = data;
             json[ "action_id" ] = actionId;
-            // Stored as a string here, but Init reads "date" with AsInt.
-            json[ "date" ] = DateTime.Now.ToString ();
+            // Unix seconds, the int that Init reads back.
+            json[ "date" ] = ( int )DateTimeOffset.UtcNow.ToUnixTimeSeconds ();
             json[ "action_token" ] = Guid.NewGuid ().ToString ();
             Init ( json );
         }

@@ -37,7 +37,7 @@ namespace AlreNor.Tools.NET
             return promise;
         }
 
-        public static IPromise<JSONNode> PostRequest(string url, JSONObject parameters, int requestTimeout = 5000, FormFile file = null)
+        public static IPromise<JSONNode> PostRequest(string url, JSONObject parameters, int requestTimeout = 5, FormFile file = null)
         {
             WWWForm form = new WWWForm();
 
@@ -71,12 +71,11 @@ namespace AlreNor.Tools.NET
             return promise;
         }
         
-        private static IEnumerator PostRequestCoroutine(string url, WWWForm form, Promise<JSONNode> promise, int requestTimeout = 5000)
+        private static IEnumerator PostRequestCoroutine(string url, WWWForm form, Promise<JSONNode> promise, int requestTimeout = 5)
         {
             using (UnityWebRequest www = UnityWebRequest.Post(url, form))
             {
-                // UnityWebRequest.timeout is in seconds, so the default of 5000 means 5000
-                // seconds.
+                // UnityWebRequest.timeout is in seconds, like requestTimeout.
                 www.timeout = requestTimeout;
                 yield return www.SendWebRequest();
 

@@ -33,9 +33,11 @@ namespace AlreNor.Tools.Unity
                 if (www.isNetworkError)
                 {
                     promise.Reject(new Exception("Cannot find " + filePath + "."));
+                    www.Dispose();
                     yield break;
                 }
                 content = www.downloadHandler.text;
+                www.Dispose();
             }
             else
             {
@@ -68,10 +70,12 @@ namespace AlreNor.Tools.Unity
             if (req.error != null)
             {
                 promise.Reject(new Exception(req.error));
+                req.Dispose();
                 yield break;
             }
             
             promise.Resolve(req.assetBundle);
+            req.Dispose();
         }
 
         public static void WriteFile(string path, string content)

@@ -6,8 +6,11 @@ namespace AlreNor.Services.DevTools.Request
 {
     public class FormFile
     {
+        /// <summary>
+        /// The bytes are PNG, so the default name is "image.png".
+        /// </summary>
         public FormFile(Texture2D texture, string name = null)
-            : this(ImageExtensions.GetBytes(texture), name)
+            : this(ImageExtensions.GetBytes(texture), name ?? "image.png")
         {
         }
 
@@ -19,7 +22,7 @@ namespace AlreNor.Services.DevTools.Request
         {
             Path = path;
             name = name ?? path.Split('/').Last();
-            // GetBytes returns null when reading fails, and that null is stored as Bytes.
+            // GetBytes throws when reading fails, so no FormFile is left without its content.
             Init(GetBytes(Path), name);
         }
 
@@ -60,7 +63,7 @@ namespace AlreNor.Services.DevTools.Request
         }
 
         /// <summary>
-        /// Read errors are logged and swallowed, so callers get null rather than an exception.
+        /// Read errors are logged, then thrown on to the caller.
         /// </summary>
         public static byte[] GetBytes(string path)
         {
@@ -72,6 +75,7 @@ namespace AlreNor.Services.DevTools.Request
             catch (System.Exception e)
             {
                 Debug.Log(e);
+                throw;
             }
             return bytes;
         }

@@ -55,8 +55,8 @@ namespace AlreNor.Services.DevTools.Request
                 if (!data.TryGetValue("RequestTimeout", out string requestTimeout))
                 {
                     // Used when settings give no timeout; the value is passed on to
-                    // UnityWebRequest.timeout.
-                    requestTimeout = "5000";
+                    // UnityWebRequest.timeout, in seconds.
+                    requestTimeout = "5";
                 }
 
                 // The caller's parameters object is mutated when one is given.
@@ -95,7 +95,7 @@ namespace AlreNor.Services.DevTools.Request
                 data.TryGetValue("VersionNumber", out string versionNumber);
                 if (!data.TryGetValue("RequestTimeout", out string requestTimeout))
                 {
-                    requestTimeout = "5000";
+                    requestTimeout = "5";
                 }
 
                 if (parameters == null)
@@ -125,9 +125,9 @@ namespace AlreNor.Services.DevTools.Request
             }
             else
             {
-                // Assumes a failed response carries at least one error; an empty errors list makes
-                // the index throw.
-                if (response.Errors[0] != null && response.Errors[0].Code == ERROR_STATUS.WRONG_TOKEN)
+                // A failed response without errors rejects with an unknown error.
+                var error = response.Errors.Count > 0 ? response.Errors[0] : new AlreNorError(ERROR_STATUS.UNKNOWN_ERROR, "Request failed: " + url);
+                if (error.Code == ERROR_STATUS.WRONG_TOKEN)
                 {
                     if (isAdmin)
                     {
@@ -138,7 +138,7 @@ namespace AlreNor.Services.DevTools.Request
                         Session.Instance.Close();
                     }
                 }
-                promise.Reject(response.Errors[0]);
+                promise.Reject(error);
             }
         }
 
