@@ -37,6 +37,9 @@ public class MoPubManager : MonoBehaviour
 
     private readonly List<Action> _queue = new List<Action>();
 
+    /// <summary>Rewarded ad units whose video has loaded and has not been shown yet.</summary>
+    private static readonly Dictionary<string, bool> LoadedRewarded = new Dictionary<string, bool>();
+
     /// <summary>Queues events for the next Update; makes the manager's object when there is none (or it was destroyed).</summary>
     internal static void Raise(params Action[] raises)
     {
@@ -73,11 +76,21 @@ public class MoPubManager : MonoBehaviour
 
     internal static void RewardedVideoLoaded(string adUnitId)
     {
-        Raise(() => OnRewardedVideoLoadedEvent?.Invoke(adUnitId));
+        Raise(() =>
+        {
+            LoadedRewarded[adUnitId] = true;
+            OnRewardedVideoLoadedEvent?.Invoke(adUnitId);
+        });
     }
 
+    /// <summary>As in MoPub, showing with no video loaded fails to play.</summary>
     internal static void RewardedVideoShown(string adUnitId)
     {
+        if (!LoadedRewarded.Remove(adUnitId))
+        {
+            Raise(() => OnRewardedVideoFailedToPlayEvent?.Invoke(adUnitId, "No video loaded"));
+            return;
+        }
         Raise(() => OnRewardedVideoShownEvent?.Invoke(adUnitId),
             () => OnRewardedVideoReceivedRewardEvent?.Invoke(adUnitId, "reward", 1f),
             () => OnRewardedVideoClosedEvent?.Invoke(adUnitId));

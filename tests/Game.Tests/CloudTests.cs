@@ -117,6 +117,13 @@ public class CloudTests
         Assert.ThrowsAny<Exception>(() => TestHost.Await(AchievementsController.SetUserValueAndClaim("deaths", 4))); // below the threshold
         Assert.Equal("shield", TestHost.Await(AchievementsController.IncrementUserValueAndClaim("deaths", 6)).Products.Single().ProductId);
         Assert.True(TestHost.Await(AchievementsController.SetMultipleUserValues(new JSONObject { { "hooks", 150 } })));
+
+        // Without the backend a claim, a value, or a value with its claim fails instead of passing as done.
+        Assert.True(TestHost.Run(() => TestHost.Await(AchievementsController.GetOne("hooks", true)).Thresholds[0].ActionToken != null));
+        TestHost.Await(TestHost.Await(WorkspaceSettings.Get()).Save(new JSONObject { { "localIP", "127.0.0.2" } })); // nothing listens there
+        Assert.ThrowsAny<Exception>(() => TestHost.Await(AchievementsController.ClaimReward("hooks")));
+        Assert.ThrowsAny<Exception>(() => TestHost.Await(AchievementsController.SetUserValue("levels_cleared", 7)));
+        Assert.ThrowsAny<Exception>(() => TestHost.Await(AchievementsController.IncrementUserValueAndClaim("levels_cleared", 13)));
     }
 
     [Fact]
@@ -129,6 +136,15 @@ public class CloudTests
         Assert.Equal(640, banner.PromotionMedia.Width);
         // The platform picks among the applications that have a media for the format.
         Assert.Equal("sky-jump", TestHost.Await(CrossPromotionManager.GetPromotion(CROSSPROMOTION_TYPE.HUB_FEATURE, "web")).Slug);
+        // An application promoted without an icon is no promotion.
+        TestHost.Await(MemberController.Login("dev@studio.example", "secret"));
+        string slug = "bare-" + Guid.NewGuid().ToString("N").Substring(0, 6);
+        TestHost.Await(RequestHandler.PostAsAdmin("/admin/application/create", new JSONObject { { "name", "Bare" }, { "slug", slug }, { "orgSlug", "peldelix" } }, false));
+        var popup = new JSONObject { { "url", "/files/rope-run_popup.png" }, { "width", 600 }, { "height", 800 } };
+        var bare = new JSONObject { { "links", new JSONObject { { "web", "https://games.example/bare" } } }, { "medias", new JSONObject { { "popup", popup } } } };
+        TestHost.Await(RequestHandler.PostAsAdmin("/admin/application/update", new JSONObject { { "slug", slug }, { "cross_promotion", bare } }, false));
+        MemberController.LogOut();
+        Assert.ThrowsAny<Exception>(() => TestHost.Await(CrossPromotionManager.GetPromotion(CROSSPROMOTION_TYPE.POPUP, "web")));
 
         GameObject panel = new GameObject("Panel"), cross = new GameObject("Cross"), feature = new GameObject("Feature");
         var shown = new CrossPromotionBehaviour[]

@@ -1,9 +1,12 @@
+using System;
 using System.Linq;
+using System.Reflection;
 using AlreNor.Services.DevTools;
 using AlreNor.Services.DevTools.Request;
 using AlreNor.Services.ExternalServices.Ads;
 using AlreNor.Services.MetaGame;
 using AlreNor.Services.Security;
+using RSG;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -343,6 +346,18 @@ public class GameTests
 
         center.DisplayBanner();
         Assert.True(MoPubAndroid.IsBannerShown("YOUR_AD_UNIT_ID"));
+
+        // The player leaves the app through the rewarded ad: the reward still comes when the video closes, and the
+        // banner with it.
+        Assert.True(TestHost.Run(() => center.IsRewardedReady));
+        IPromise<ActionToken> rewarded = center.DisplayRewarded();
+        ((Action<string>)typeof(MoPubManager).GetField("OnRewardedVideoLeavingApplicationEvent", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))("YOUR_AD_UNIT_ID");
+        Assert.NotNull(TestHost.Await(rewarded));
+        Assert.True(MoPubAndroid.IsBannerShown("YOUR_AD_UNIT_ID"));
+        // Right after that close the next video is still loading, so one shown now fails to play: no reward, banner back.
+        Assert.Null(TestHost.Await(UnityEngine.Object.FindObjectOfType<MoPubProvider>().DisplayRewarded()));
+        Assert.True(MoPubAndroid.IsBannerShown("YOUR_AD_UNIT_ID"));
+
         center.HideBanner();
         Assert.False(MoPubAndroid.IsBannerShown("YOUR_AD_UNIT_ID"));
     }

@@ -88,6 +88,10 @@ public class MetaGameTests
         int confirmed = TestHost.Await(MoneyController.GetWallet(CURRENCY.SOFT)).Balance;
         Assert.Equal(confirmed - 10, TestHost.Await(MoneyController.MockPayment(CURRENCY.SOFT, 10)).Balance);
         Assert.Equal(7, TestHost.Await(MoneyController.SetWalletBalance(CURRENCY.COINS, 7)).Balance);
+        // Without the backend an earning or a payment fails, and the wallet stays as it was.
+        TestHost.Await(TestHost.Await(WorkspaceSettings.Get()).Save(new JSONObject { { "localIP", "127.0.0.2" } })); // nothing listens there
+        Assert.ThrowsAny<Exception>(() => TestHost.Await(MoneyController.Earn(CURRENCY.COINS, 5)));
+        Assert.ThrowsAny<Exception>(() => TestHost.Await(MoneyController.Pay(CURRENCY.COINS, 5)));
         Assert.ThrowsAny<Exception>(() => TestHost.Await(MoneyController.Pay(CURRENCY.COINS, 8)));
         Assert.Equal(7, TestHost.Await(MoneyController.GetWallets())[CURRENCY.COINS].Balance);
     }
@@ -129,6 +133,11 @@ public class MetaGameTests
         var updated = TestHost.Await(ShopController.UpdateProducts(new List<ShopProduct> { owned("skins", "skin_red"), owned("boosters", "slowmo") }));
         Assert.Same(slowmo, updated[1]);
         Assert.Equal(9, slowmo.Quantity);
+        TestHost.Await(ShopController.UpdateProducts(new List<ShopProduct> { owned("boosters", "magnet") })); // one it does not hold yet
+        Assert.Null(boosters.Products["magnet"].GetAsset("preview"));
+        // A category sent as its products, whose metadata lacks the category id, is left empty.
+        var hats = new JSONArray { new JSONObject { { "product_id", "cap" }, { "category", new JSONObject { { "name", "Hats" } } } } };
+        Assert.Empty(new ShopCatalogue(new JSONObject { { "hats", hats } }).Catalogue["hats"].Products);
         TestHost.Await(ShopController.LoadStartingInventory());
         Assert.Equal(3, slowmo.Quantity);
 

@@ -148,6 +148,9 @@ public class SdkTests
         TestHost.Run(() => false, 0.1f);
 
         TestHost.Restart();
+        // A purchase reported before any event has started analytics still reaches Tenjin.
+        AnalyticsCenter.SendTransaction("no_ads", "EUR", 1, 2.99, "tx-43");
+        Assert.True(Logged("Tenjin: Transaction no_ads 1 x 2.99 EUR tx-43"));
         GameEvents.EndGame(GAME_TYPE.STAGE, COMPLETION_STATUS.COMPLETE, 0, false, "Saw", 4);
         GameEvents.EndGame(GAME_TYPE.STAGE, COMPLETION_STATUS.COMPLETE, 0, false, "Saw", 4);
         Assert.True(TestHost.Run(() => Logged("Design stage attempt:4 3") && Logged("Design stage retry:4 1")));

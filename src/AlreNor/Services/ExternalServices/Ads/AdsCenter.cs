@@ -300,8 +300,7 @@ namespace AlreNor.Services.ExternalServices.Ads
 
 		public bool IsProviderInitialized()
 		{
-			// Unlike the other members, this does not check _provider for null.
-			return _provider.IsSDKInitialized ();
+			return _provider != null && _provider.IsSDKInitialized ();
 		}
 
 		public GDPRPopup GetGpdrPopup()

@@ -243,7 +243,7 @@ namespace AlreNor.Services.ExternalServices.Ads
 
 		/// <summary>
 		/// The promise resolves from the close handler with the reward GUID, or null when no reward
-		/// was received.
+		/// was received; a video that fails to play resolves it with null.
 		/// </summary>
 		public IPromise<string> DisplayRewarded()
 		{
@@ -572,6 +572,16 @@ namespace AlreNor.Services.ExternalServices.Ads
 			AnalyticsCenter.SendEvent("fail rewarded:" + errorMsg, null, AnalyticsCenter.PROVIDERS.GAME_ANALYTICS);
 
 			EventListenerCenter.Default.SetValueAndForceNotify(AdsCenter.Notif_Rewarded_Error, true);
+
+			// No video played and none will close, so this resolves with null (no reward) and puts
+			// the banner back.
+			rewardedPromise.Resolve(null);
+
+			if (!wasShowingBanner)
+				return;
+
+			DisplayBanner();
+			wasShowingBanner = false;
 		}
 
 		void onRewardedVideoReceivedRewardEvent(string s, string s1, float arg3)
@@ -606,8 +616,8 @@ namespace AlreNor.Services.ExternalServices.Ads
 		void onRewardedVideoLeavingApplicationEvent(string adUnitId)
 		{
 			Debug.Log("onRewardedVideoLeavingApplicationEvent: " + adUnitId);
-			// Leaving the app resolves with null, which callers treat as no reward.
-			rewardedPromise.Resolve(null);
+			// The video is still open: the close handler resolves the promise when it closes.
+			EventListenerCenter.Default.SetValueAndForceNotify(AdsCenter.Notif_Rewarded_LeavingApp, true);
 		}
 
 		void LoadRewarded()

@@ -122,7 +122,11 @@ namespace AlreNor.Services.ExternalServices.Analytics
         {
 
             // Goes to Tenjin directly, whatever providersMask says. The mask only filters the IAP
-            // event below.
+            // event below. Before any event, the instance is built here.
+            if (_instance == null)
+            {
+                Init();
+            }
             _instance.tenjinProvider.TenjinInstance.Transaction(productId, currencyCode, quantity, unitPrice, transactionId, receipt, signature);
 
             Dictionary<string, object> param = new Dictionary<string, object>

@@ -5,7 +5,7 @@ using UnityEngine.Analytics;
 namespace AlreNor.Services.ExternalServices.Analytics
 {
     /// <summary>
-    /// A Unity component rather than a plain provider, because Tenjin is started in Start and
+    /// A Unity component rather than a plain provider, because Tenjin is started in Awake and
     /// reconnected on resume. Its IAnalyticsProvider members do nothing.
     /// </summary>
     public class TenjinProvider : MonoBehaviour, IAnalyticsProvider
@@ -20,10 +20,10 @@ namespace AlreNor.Services.ExternalServices.Analytics
         }
 
         /// <summary>
-        /// Unity calls Start before the component's first Update, not at AddComponent, so
-        /// TenjinInstance is null until then.
+        /// Unity calls Awake at AddComponent, so TenjinInstance is set as soon as the component
+        /// exists.
         /// </summary>
-        private void Start()
+        private void Awake()
         {
             TenjinInstance = Tenjin.getInstance(API_KEY);
 

@@ -73,8 +73,8 @@ namespace AlreNor.Services.MetaGame.Achievements
         }
         
         /// <summary>
-        /// The server request and the local update start together; the returned promise follows
-        /// only the local path, so callers never wait for or see a server failure.
+        /// The server request and the local update start together; the returned promise resolves
+        /// with the local result once the server request is done too, and rejects with its error.
         /// </summary>
         private static IPromise<bool> SendUserValue(string achievementId, int userValue, bool isIncrement)
         {
@@ -84,9 +84,8 @@ namespace AlreNor.Services.MetaGame.Achievements
                 { "value", userValue },
                 { "increment", isIncrement },
             };
-            // This promise is not returned or awaited, so its result and any rejection are dropped
-            // by this method.
-            DataLoader.GetOne<JSONObjectClass>(API_SET, data: data).Then(result =>
+            // Awaited at the end of the local path below, which passes on its rejection.
+            IPromise sent = DataLoader.GetOne<JSONObjectClass>(API_SET, data: data).Then(result =>
             {
                 //We take data from the server to check if other achievements have been unlocked and update them
                 return GetAll().Then(achievementsCatalogue =>
@@ -115,7 +114,7 @@ namespace AlreNor.Services.MetaGame.Achievements
                     // Saved after SendUserValueAndCheckReward so the new value and any generated
                     // token persist.
                     achievementsCatalogue.Save();
-                    return Promise<bool>.Resolved(gotReward);
+                    return sent.Then(() => Promise<bool>.Resolved(gotReward));
                 });
             });
         }
@@ -191,9 +190,10 @@ namespace AlreNor.Services.MetaGame.Achievements
                     return Promise<AchievementReward>.Rejected(new Exception("No reward available"));
                 }
 
-                // Not awaited: the returned reward is built from the local prize, and the server
-                // reward only updates account and inventory on the side.
-                DataLoader.GetOne<AchievementReward>(API_CLAIM, data: data).Then(achievementReward =>
+                // Awaited only at the end: the returned reward is built from the local prize, and
+                // the server reward updates account and inventory on the side; its rejection is
+                // passed on.
+                IPromise<AchievementReward> claimed = DataLoader.GetOne<AchievementReward>(API_CLAIM, data: data).Then(achievementReward =>
                 {
                     //in case the user profile returned is different from the server user profile we check
                     Account.UpdateUserData(achievementReward.User);
@@ -223,7 +223,7 @@ namespace AlreNor.Services.MetaGame.Achievements
                     return shopCatalogue.AddProductQuantity(prize);
                 }).Then(shopProduct =>
                 {
-                    return new AchievementReward(new List<ShopProduct> { shopProduct }, user);
+                    return claimed.Then(granted => new AchievementReward(new List<ShopProduct> { shopProduct }, user));
                 });
             });
         }
@@ -254,9 +254,9 @@ namespace AlreNor.Services.MetaGame.Achievements
                 {"value", userValue},
                 {"increment", increment}
             };
-            // Uses the claim variant of the set endpoint; as in SendUserValue this chain is not
-            // returned, so its errors are dropped.
-            DataLoader.GetOne<JSONObjectClass>(API_SET + "/claim", data: data).Then(result =>
+            // Uses the claim variant of the set endpoint; as in SendUserValue this chain is awaited
+            // at the end of the local path, which passes on its rejection.
+            IPromise<AchievementReward> claimed = DataLoader.GetOne<JSONObjectClass>(API_SET + "/claim", data: data).Then(result =>
             {
                 return GetAll().Then(achievementsCatalogue =>
                 {
@@ -343,7 +343,7 @@ namespace AlreNor.Services.MetaGame.Achievements
                     {
                         var products = new List<ShopProduct>(shopProducts);
                         var achievementReward = new AchievementReward(products, user);
-                        return achievementReward;
+                        return claimed.Then(granted => achievementReward);
                     });
                 });
             });

@@ -62,7 +62,9 @@ namespace AlreNor.Services.MetaGame.CrossPromotion
             {
                 CrossPromotionModel promotion = new CrossPromotionModel(isVideo, adsType);
                 JSONObject application = response.Data["application"].AsObject;
-                promotion.Init(application);
+                // An application without icon, cross promotion or usable link is no promotion.
+                if (!promotion.InitWithCheck(application))
+                    throw new AlreNorError(ERROR_STATUS.UNKNOWN_ERROR, "The promoted application is incomplete.");
 
                 // Indexer assignment would do the same; a newer result for a format replaces the
                 // older one.

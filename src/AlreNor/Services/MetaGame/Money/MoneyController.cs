@@ -33,8 +33,9 @@ namespace AlreNor.Services.MetaGame.Money
 
         public static IPromise<WalletView> Earn(CURRENCY currency, int amount, TransactionSource cause = TransactionSource.NONE)
         {
-            // The local wallet changes first, and the returned promise resolves with that
-            // unconfirmed wallet. The provider call below is not waited on.
+            // The local wallet changes first; the returned promise then waits for the provider and
+            // resolves with the confirmed wallet. A failed or refused call takes the local credit
+            // back and rejects.
             return MockEarning(currency, amount).Then(walletView =>
             {
                 // One timestamp read feeds both the "timestamp" field and the encrypted amount
@@ -48,14 +49,12 @@ namespace AlreNor.Services.MetaGame.Money
                     {"amountKey", Encryption.Encrypt(amount, time)}
                 };
                 
-                _providers[currency].Earn(earnData).Then(transaction =>
+                return _providers[currency].Earn(earnData).Then(transaction =>
                 {
                     // The confirmed balance overwrites the local one and fires the wallet-changed
                     // event a second time.
-                    SetWalletBalance(currency, transaction.Balance);
-                });
-                
-                return walletView;
+                    return SetWalletBalance(currency, transaction.Balance);
+                }).Catch(err => MockEarning(currency, -amount).Then(restored => Promise<WalletView>.Rejected(err)));
             });
         }
 
@@ -72,12 +71,11 @@ namespace AlreNor.Services.MetaGame.Money
                     {"amountKey", Encryption.Encrypt(amount, time)}
                 };
                 
-                _providers[currency].Pay(payData).Then(transaction =>
+                // As in Earn: a failed or refused call gives the local deduction back and rejects.
+                return _providers[currency].Pay(payData).Then(transaction =>
                 {
-                    SetWalletBalance(currency, transaction.Balance);
-                });
-                
-                return walletView;
+                    return SetWalletBalance(currency, transaction.Balance);
+                }).Catch(err => MockEarning(currency, amount).Then(restored => Promise<WalletView>.Rejected(err)));
             });
         }
 

@@ -262,12 +262,13 @@ namespace AlreNor.Services.MetaGame.Shop
             // separate object, so adding "products" below leaves the product's own "category" node
             // untouched.
             JSONObject categoryJSON = JSON.Parse(product["category"].ToString()) as JSONObject;
-            if (categoryJSON == null)
+            // Init takes the category branch only if this metadata has "category_id"; without it
+            // Init would hand the products straight back here, so such metadata is refused too.
+            if (categoryJSON == null || categoryJSON["category_id"] == null)
             {
                 Debug.Log("Failed to parse the category json");
                 return;
             }
-            // Init then takes the category branch only if this metadata has "category_id".
             categoryJSON["products"] = productsArray;
             Init(categoryJSON);
         }
@@ -416,7 +417,7 @@ namespace AlreNor.Services.MetaGame.Shop
 
                 // A null incoming value never overwrites the current one, so a partial category
                 // can be merged without clearing what is already known.
-                if(newValue != null && !(newValue == currentValue))
+                if(newValue != null && !Equals(newValue, currentValue))
                 {
                     wasModified = true;
                     currentProperty.SetValue(this, newValue, null);

@@ -253,16 +253,6 @@ namespace AlreNor.Services.MetaGame.Shop
             sendParams.Add("category_id", shopProduct.CategoryId);
             sendParams.Add("product_id", shopProduct.ProductId);
 
-			DataLoader.GetOne<ShopProduct>("/shop/product/activate", "product", sendParams)
-				.Then(product =>
-				{
-					return ShopSDK.GetCatalogue(false, false, true)
-						.Then(catalogue =>
-						{
-							return catalogue.AddProduct(product);
-                        });
-				});
-
 			IPromise deactivated;
             // A MultiActivations value of 1 lets any number of products in the category stay
             // active, so nothing is deactivated first.
@@ -303,10 +293,20 @@ namespace AlreNor.Services.MetaGame.Shop
                     });
             }
 
-            // The product is only marked active once the deactivation step resolves, so a
-            // rejection above leaves it unchanged.
+            // The product is only marked active, and the server asked to activate it, once the
+            // deactivation step resolves, so a rejection above leaves both unchanged.
             return deactivated.Then(() =>
             {
+				DataLoader.GetOne<ShopProduct>("/shop/product/activate", "product", sendParams)
+					.Then(product =>
+					{
+						return ShopSDK.GetCatalogue(false, false, true)
+							.Then(catalogue =>
+							{
+								return catalogue.AddProduct(product);
+                            });
+					});
+
                 shopProduct.Activated = true;
                 return Promise<ShopProduct>.Resolved(shopProduct);
             });

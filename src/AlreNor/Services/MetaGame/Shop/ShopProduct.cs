@@ -28,12 +28,13 @@ namespace AlreNor.Services.MetaGame.Shop
 		}
 
 		/// <summary>
-		/// Released defaults to true and the lists start empty, so Init can clear and refill them
-		/// in place.
+		/// Released defaults to true and the assets start empty. The lists start empty too, so Init
+		/// can clear and refill them in place.
 		/// </summary>
 		public ShopProduct()
 		{
 			Prices = new ShopProductPrices();
+			Assets = new Dictionary<string, ShopProductAsset>();
 			AchievementIds = new List<string>();
 			Released = true;
 			Tags = new List<string>();
@@ -494,7 +495,7 @@ namespace AlreNor.Services.MetaGame.Shop
 				var newPropValue = propInfo.GetValue(shopProduct, null);
 				var previousPropValue = propInfo.GetValue(this, null);
 
-				if (newPropValue == null || newPropValue == previousPropValue)
+				if (newPropValue == null || Equals(newPropValue, previousPropValue))
 				{
 					continue;
 				}

@@ -104,9 +104,8 @@ namespace AlreNor.Services.ExternalServices.Ads.GDPR
 	    {
 		    if ( animator != null )
 		    {
-				// The literal "Close" is used here, not animatorCloseTrigger. The 1 s wait before
-				// Destroy gives the close animation time to play.
-				animator.SetTrigger ( "Close" );
+				// The 1 s wait before Destroy gives the close animation time to play.
+				animator.SetTrigger ( animatorCloseTrigger );
 				Sequence.Create().AddDelay(1f).AddAction(delegate
 				{
 					Destroy (gameObject);
