@@ -38,7 +38,7 @@ public class MoPubManager : MonoBehaviour
     private readonly List<Action> _queue = new List<Action>();
 
     /// <summary>Rewarded ad units whose video has loaded and has not been shown yet.</summary>
-    private static readonly Dictionary<string, bool> LoadedRewarded = new Dictionary<string, bool>();
+    private static readonly HashSet<string> LoadedRewarded = new HashSet<string>();
 
     /// <summary>Queues events for the next Update; makes the manager's object when there is none (or it was destroyed).</summary>
     internal static void Raise(params Action[] raises)
@@ -78,7 +78,7 @@ public class MoPubManager : MonoBehaviour
     {
         Raise(() =>
         {
-            LoadedRewarded[adUnitId] = true;
+            LoadedRewarded.Add(adUnitId);
             OnRewardedVideoLoadedEvent?.Invoke(adUnitId);
         });
     }
