@@ -66,12 +66,12 @@ namespace AlreNor.Services.DevTools.Request
             // the server sends is accepted.
             Status = (ALRENOR_STATUS)json["status"].AsInt;
             Data = json["data"].AsObject;
-            var errorRoutes = json["errors"].AsArray;
-            if (errorRoutes != null)
+            var errorsJsonArray = json["errors"].AsArray;
+            if (errorsJsonArray != null)
             {
                 // Each array element is cast to JSONObject, so every entry of "errors" must be an
                 // object.
-                foreach (JSONNode errorJson in errorRoutes)
+                foreach (JSONNode errorJson in errorsJsonArray)
                 {
                     Errors.Add(new AlreNorError((JSONObject) errorJson));
                 }
