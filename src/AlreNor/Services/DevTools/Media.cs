@@ -404,8 +404,7 @@ namespace AlreNor.Services.DevTools
             var splited = cleanURL.Split('/');
             var assetId = splited[splited.Length - 1];
             var assetKey = cleanURL.Remove(cleanURL.LastIndexOf('/'));
-            var infos = RSG.Tuple.Create(assetKey, assetId);
-            return infos;
+            return RSG.Tuple.Create(assetKey, assetId);
         }
 
         /// <summary>
