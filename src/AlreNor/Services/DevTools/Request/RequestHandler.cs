@@ -167,7 +167,7 @@ namespace AlreNor.Services.DevTools.Request
                 parameters.Add("token", Session.Instance.Token);
             }
 
-            return parameters.AsObject;
+            return parameters;
         }
 
         private static JSONObject AddAdminParameters(JSONObject parameters)
@@ -179,7 +179,7 @@ namespace AlreNor.Services.DevTools.Request
                 parameters.Add("token", MemberController.SESSION.Token);
             }
 
-            return parameters.AsObject;
+            return parameters;
         }
 
         #endregion
