@@ -330,15 +330,15 @@ namespace AlreNor.Services.MetaGame.Achievements
                     {
                         // One AddProductQuantity per prize; Promise.All rejects if any of them
                         // fails.
-                        List<IPromise<ShopProduct>> pouet = new List<IPromise<ShopProduct>>();
+                        List<IPromise<ShopProduct>> prizePromises = new List<IPromise<ShopProduct>>();
                         foreach (ShopProductRef prize in prizes)
                         {
-                            pouet.Add(shopCatalogue.AddProductQuantity(prize));
+                            prizePromises.Add(shopCatalogue.AddProductQuantity(prize));
                         }
                         
                         // The result keeps the order of prizes, i.e. the order of the thresholds
                         // returned.
-                        return Promise<ShopProduct>.All(pouet);
+                        return Promise<ShopProduct>.All(prizePromises);
                     }).Then(shopProducts =>
                     {
                         var products = new List<ShopProduct>(shopProducts);
