@@ -211,7 +211,7 @@ namespace AlreNor.Services.MetaGame.Achievements
                 ShopCatalogue shopCatalogue = null;
                 var promises = new List<IPromise>
                 {
-                    Account.GetProfile().Then(user1 => { user = user1; }),
+                    Account.GetProfile().Then(profile => { user = profile; }),
                     ShopController.GetCatalogue().Then(catalogue => { shopCatalogue = catalogue; }),
                     GetAll().Then(catalogue => { catalogue.Save(); })
                 };
@@ -321,7 +321,7 @@ namespace AlreNor.Services.MetaGame.Achievements
                     ShopCatalogue shopCatalogue = null;
                     var promises = new List<IPromise>
                     {
-                        Account.GetProfile().Then(user1 => { user = user1; }),
+                        Account.GetProfile().Then(profile => { user = profile; }),
                         ShopController.GetCatalogue().Then(catalogue => { shopCatalogue = catalogue; }),
                         GetAll().Then(catalogue => { catalogue.Save(); })
                     };
