@@ -143,14 +143,14 @@ namespace AlreNor.Services.MetaGame.Achievements
                 // Keys missing from the catalogue are skipped instead of failing the whole batch.
                 foreach (string key in achievementsJson.Keys)
                 {
-                    if (!catalogue.Achievements.TryGetValue(key, out Achievement item))
+                    if (!catalogue.Achievements.TryGetValue(key, out Achievement achievement))
                     {
                         UnityEngine.Debug.Log("Achievement not found with key : "+key);
                         continue;
                     }
                     // The call comes first so every achievement is updated even once hasReward is
                     // already true.
-                    hasReward = item.SendUserValueAndCheckReward(achievementsJson[key].AsInt, false) || hasReward;
+                    hasReward = achievement.SendUserValueAndCheckReward(achievementsJson[key].AsInt, false) || hasReward;
                 }
                 
                 catalogue.Save();
