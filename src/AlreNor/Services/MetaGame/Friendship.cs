@@ -92,9 +92,9 @@ namespace AlreNor.Services.MetaGame
             // An empty list resolves right away with a success response and makes no request.
             if (facebookIds.Count == 0)
             {
-                Promise<APIResponse> propromise = new Promise<APIResponse>();
-                propromise.Resolve(APIResponse.SuccessResponse);
-                return propromise;
+                Promise<APIResponse> promise = new Promise<APIResponse>();
+                promise.Resolve(APIResponse.SuccessResponse);
+                return promise;
             }
 
             const string action_add = "/friendship/add/facebook";
