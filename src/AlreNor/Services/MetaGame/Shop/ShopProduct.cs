@@ -265,10 +265,10 @@ namespace AlreNor.Services.MetaGame.Shop
 		/// <returns>A promise holding the category</returns>
 		public IPromise<ShopCategory> GetCategory(JSONObject fallbackJSON = null)
 		{
-			bool fetch = false;
+			bool isAdmin = false;
 			// Only a missing Category goes to ShopSDK. The resolved category is then stored, so
 			// later calls resolve at once.
-			IPromise<ShopCategory> promise = Category == null ? ShopSDK.GetCategory(CategoryId, fetch, fallbackJSON, this) : Promise<ShopCategory>.Resolved(Category);
+			IPromise<ShopCategory> promise = Category == null ? ShopSDK.GetCategory(CategoryId, isAdmin, fallbackJSON, this) : Promise<ShopCategory>.Resolved(Category);
 
 			return promise.Then<ShopCategory>((newCategory) =>
 			{
