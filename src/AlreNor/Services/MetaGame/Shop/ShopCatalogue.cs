@@ -145,8 +145,8 @@ namespace AlreNor.Services.MetaGame.Shop
                 {
                     // True for a new product and also for an existing one that changed, so both
                     // cases trigger a save.
-                    bool wasNew = category.AddProduct(shopProduct);
-                    if (wasNew)
+                    bool wasModified = category.AddProduct(shopProduct);
+                    if (wasModified)
                     {
                         // Save the catalogue
                         Save(isAdmin);
