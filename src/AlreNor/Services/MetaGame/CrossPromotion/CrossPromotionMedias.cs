@@ -34,23 +34,23 @@ namespace AlreNor.Services.MetaGame.CrossPromotion
         /// </summary>
         public override void Init(JSONObject json)
         {
-            JSONObject banner = json[typeKey].AsObject;
+            JSONObject media = json[typeKey].AsObject;
 
-            URL = banner["url"].AsString;
-            Width = banner["width"].AsInt;
-            Height = banner["height"].AsInt;
+            URL = media["url"].AsString;
+            Width = media["width"].AsInt;
+            Height = media["height"].AsInt;
         }
 
         public override JSONObject ToJSON()
         {
-            JSONObject banner = new JSONObject();
+            JSONObject media = new JSONObject();
             JSONObject result = new JSONObject();
 
-            banner.Add("url", URL);
-            banner.Add("width", Width);
-            banner.Add("height", Height);
+            media.Add("url", URL);
+            media.Add("width", Width);
+            media.Add("height", Height);
 
-            result.Add(typeKey, banner);
+            result.Add(typeKey, media);
             return result;
         }
 
