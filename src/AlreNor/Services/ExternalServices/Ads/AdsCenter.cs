@@ -62,7 +62,7 @@ namespace AlreNor.Services.ExternalServices.Ads
 			_lastTimeInterstitial = enableFirstAds ? -maxDelayBetweenInterstitial : 0;
 			_nbGamesBetweenInterstitial = nbGamesBetweenInterstitial;
 			// Restores the games count from the cache so pacing survives app restarts.
-			_nbGamesCount = ( int )DataCache.GetValue ( NbGamesCountKey, ( JSONNode )0 );
+			_nbGamesCount = DataCache.GetValue ( NbGamesCountKey, 0 );
 			_gdprPopup = gdprPopup;
 			onInitAction = onInit;
 			_provider = MoPubProvider.Instance;
@@ -315,7 +315,7 @@ namespace AlreNor.Services.ExternalServices.Ads
 		private void SetNbGamesCount( int nb )
 		{
 			_nbGamesCount = nb;
-			DataCache.CacheValue ( NbGamesCountKey, ( JSONNode )_nbGamesCount );
+			DataCache.CacheValue ( NbGamesCountKey, _nbGamesCount );
 		}
 
 		#endregion
