@@ -421,14 +421,14 @@ namespace AlreNor.Services.ExternalServices.Ads
 		/// <summary>
 		/// Nothing retries here. The next read of IsInterstitialReady requests again.
 		/// </summary>
-		void onInterstitialFailedEvent(string errorMsg, string s)
+		void onInterstitialFailedEvent(string adUnitId, string error)
 		{
-			Debug.Log("onInterstitialFailedEvent: " + errorMsg);
+			Debug.Log("onInterstitialFailedEvent: " + adUnitId);
 
 			isInterstitialReady = false;
 			loadingInterstitial = false;
 
-			AnalyticsCenter.SendEvent("fail interstitial:" + s, null, AnalyticsCenter.PROVIDERS.GAME_ANALYTICS);
+			AnalyticsCenter.SendEvent("fail interstitial:" + error, null, AnalyticsCenter.PROVIDERS.GAME_ANALYTICS);
 
 			EventListenerCenter.Default.SetValueAndForceNotify(AdsCenter.Notif_Interstitial_LoadFailed, true);
 		}
@@ -489,14 +489,14 @@ namespace AlreNor.Services.ExternalServices.Ads
 
 		#region Banner Callbacks
 
-		void onAdLoadedEvent(string s, float f)
+		void onAdLoadedEvent(string adUnitId, float height)
 		{
-			Debug.Log("onAdLoadedEvent. height: " + f);
+			Debug.Log("onAdLoadedEvent. height: " + height);
 		}
 
-		void onAdFailedEvent(string errorMsg, string s)
+		void onAdFailedEvent(string adUnitId, string error)
 		{
-			Debug.Log("onAdFailedEvent: " + errorMsg);
+			Debug.Log("onAdFailedEvent: " + adUnitId);
 		}
 
 		void onAdClickedEvent(string adUnitId)
