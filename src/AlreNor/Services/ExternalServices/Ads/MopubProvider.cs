@@ -339,8 +339,8 @@ namespace AlreNor.Services.ExternalServices.Ads
 			if (!gdprApplicable.HasValue || (gdprApplicable.Value && MoPubAndroid.ShouldShowConsentDialog) || force)
 			{
 				Debug.Log("GRPD: Showing Popup !");
-				GDPRPopup gDPRPopup = AdsCenter.Instance.GetGpdrPopup();
-				if (gDPRPopup == null)
+				GDPRPopup gdprPopup = AdsCenter.Instance.GetGpdrPopup();
+				if (gdprPopup == null)
 				{
 					Debug.Log("GRPD: Showing Default !");
 					ShowDefaultGDPRPopup(force);
@@ -351,14 +351,14 @@ namespace AlreNor.Services.ExternalServices.Ads
 					Debug.Log("GRPD: Showing Custom !");
 					// The custom popup is parented to the canvas. With zero sizeDelta and
 					// anchoredPosition, a prefab with stretch anchors fills that canvas.
-					GameObject gameObject = GameObject.Instantiate(gDPRPopup.gameObject);
-					gameObject.transform.parent = onCanvas;
-					RectTransform rectTransform = gameObject.GetComponent<RectTransform>();
+					GameObject popupObject = GameObject.Instantiate(gdprPopup.gameObject);
+					popupObject.transform.parent = onCanvas;
+					RectTransform rectTransform = popupObject.GetComponent<RectTransform>();
 
-					gameObject.transform.position = Vector3.zero;
+					popupObject.transform.position = Vector3.zero;
 					rectTransform.sizeDelta = Vector2.zero;
 					rectTransform.anchoredPosition = Vector2.zero;
-					gameObject.transform.localScale = Vector3.one;
+					popupObject.transform.localScale = Vector3.one;
 				}
 			}
 			else
@@ -379,9 +379,9 @@ namespace AlreNor.Services.ExternalServices.Ads
 
 		public void onConsentChanged(MoPubBase.Consent.Status oldValue, MoPubBase.Consent.Status newValue, bool canCollect)
 		{
-			var gDPRConsentType = newValue == MoPubBase.Consent.Status.Consented ?
+			var consentType = newValue == MoPubBase.Consent.Status.Consented ?
 				GDPRConsentType.Accepted : newValue == MoPubBase.Consent.Status.Denied ? GDPRConsentType.Denied : GDPRConsentType.Unknown;
-			AnalyticsCenter.SendGDPRStatusChangedEvent(gDPRConsentType);
+			AnalyticsCenter.SendGDPRStatusChangedEvent(consentType);
 			// Reload both ad types so the next requests run under the new consent.
 			LoadInterstitial();
 			LoadRewarded();
