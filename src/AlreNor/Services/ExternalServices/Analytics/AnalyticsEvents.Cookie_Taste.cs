@@ -258,10 +258,10 @@ namespace AlreNor.Services.ExternalServices.Analytics
             // TryParse and are read separately below.
             foreach (string key in retries.Keys)
             {
-                int val;
-                if (int.TryParse(key, out val))
+                int stage;
+                if (int.TryParse(key, out stage))
                 {
-                    numberOfRetry.Add(val, retries[key]);
+                    numberOfRetry.Add(stage, retries[key]);
                 }
             }
 
