@@ -82,15 +82,15 @@ namespace AlreNor.Services.ExternalServices.Analytics
 				{
 					analyticsdic.Add(k, config[k].AsObject);
 				}
-				JSONObject categoriesJSON = new JSONObject();
+				JSONObject groupsJSON = new JSONObject();
 				// The whole map is written, so the cache keeps the groups of every key, not just
 				// this one.
 				foreach (KeyValuePair<string, int> kvp in Instance.AbGroups)
 				{
-					categoriesJSON.Add(kvp.Key, kvp.Value);
+					groupsJSON.Add(kvp.Key, kvp.Value);
 				}
 				AnalyticsCenter.SendEvent("ABTEST_" + key, analyticsdic, AnalyticsCenter.PROVIDERS.ALL);
-				DataCache.CacheJSONObject(CACHE_KEY_AB_GROUP, categoriesJSON, -1L, TIME_UNIT.Milliseconds, true);
+				DataCache.CacheJSONObject(CACHE_KEY_AB_GROUP, groupsJSON, -1L, TIME_UNIT.Milliseconds, true);
 
 				return Promise<JSONObject>.Resolved(config);
 			});
