@@ -64,9 +64,9 @@ namespace AlreNor.Services.GameTools
                         _temporaryNames = new List<string>();
                     for (int i = 0; i < usernames.Count; i++)
                     {
-                        var tmpNm = usernames[i].AsString;
-                        result.Add(tmpNm);
-                        _temporaryNames.Add(tmpNm);
+                        var username = usernames[i].AsString;
+                        result.Add(username);
+                        _temporaryNames.Add(username);
                     }
                     return result;
                 });
