@@ -112,9 +112,9 @@ namespace AlreNor.Services.GameTools.PatternSpawner
 
             Promise<bool> prm = new Promise<bool>();
 
-            Action tmpAction = null;
+            Action spawnNext = null;
 
-            tmpAction = () =>
+            spawnNext = () =>
             {
                 // The count is captured once, so the loop stops after the clamped level's pattern
                 // count even if the law selects another level.
@@ -133,7 +133,7 @@ namespace AlreNor.Services.GameTools.PatternSpawner
                         // Continuing on the main thread matters because spawning instantiates
                         // Unity objects.
                         i++;
-                        tmpAction();
+                        spawnNext();
                     })
                     .Catch((err) =>
                     {
@@ -141,7 +141,7 @@ namespace AlreNor.Services.GameTools.PatternSpawner
                     });
             };
 
-            tmpAction();
+            spawnNext();
 
             return prm;
         }
