@@ -133,7 +133,7 @@ public class AdsManager : MonoBehaviour
         return prm;
     }
 
-    public void ShowRatePopup(Action<bool> a = null, bool force = false)
+    public void ShowRatePopup(Action<bool> callback = null, bool force = false)
     {
         int currentLevel = GameManager.Instance.levelManager.currentLevel;
         if (!force)
@@ -149,11 +149,11 @@ public class AdsManager : MonoBehaviour
             // The callback waits 1.5 s after the popup resolves before reporting true.
             Sequence.Create().AddDelay(1.5f).AddAction(() =>
             {
-                a?.Invoke(true);
+                callback?.Invoke(true);
             }).Run();
         }).Catch(err =>
         {
-            a?.Invoke(false);
+            callback?.Invoke(false);
         });
     }
 
