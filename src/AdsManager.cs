@@ -161,11 +161,11 @@ public class AdsManager : MonoBehaviour
     {
         Promise<bool> prm = new Promise<bool>();
 
-        AdsCenter.Instance.DisplayRewarded().ThenInMainThread(b =>
+        AdsCenter.Instance.DisplayRewarded().ThenInMainThread(reward =>
         {
             // Any non-null reward counts as a success.
-            prm.Resolve((b != null));
-            if (b != null)
+            prm.Resolve((reward != null));
+            if (reward != null)
             {
                 AnalyticsCenter.PrintAds(AnalyticsCenter.ADS_TYPE.Rewarded, "Skip");
             }
