@@ -9,7 +9,7 @@ public class TextLevelSetter : MonoBehaviour {
     /// Shows currentLevel plus offset, recomputed each time the object is enabled.
     /// </summary>
     private void OnEnable() {
-        int val = GameManager.Instance.levelManager.currentLevel + offset;
-        GetComponent<TextMeshProUGUI>().text = val.ToString();
+        int level = GameManager.Instance.levelManager.currentLevel + offset;
+        GetComponent<TextMeshProUGUI>().text = level.ToString();
     }
 }
