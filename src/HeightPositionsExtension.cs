@@ -13,10 +13,10 @@ public static class HeightPositionsExtension
     {
         List<HeightPosition> result = new List<HeightPosition>();
         int enumValue = (int)type;
-        foreach (int val in new List<int>() {1, 2, 4, 8, 16, 32, 64})
+        foreach (int bit in new List<int>() {1, 2, 4, 8, 16, 32, 64})
         {
-            if ((enumValue & val) != 0)
-                result.Add((HeightPosition)val);
+            if ((enumValue & bit) != 0)
+                result.Add((HeightPosition)bit);
         }
         return result;
     }
