@@ -584,9 +584,9 @@ namespace AlreNor.Services.ExternalServices.Ads
 			wasShowingBanner = false;
 		}
 
-		void onRewardedVideoReceivedRewardEvent(string s, string s1, float arg3)
+		void onRewardedVideoReceivedRewardEvent(string adUnitId, string label, float amount)
 		{
-			Debug.Log("onRewardedVideoReceivedRewardEvent: " + s + " -> " + s1 + " -> " + arg3);
+			Debug.Log("onRewardedVideoReceivedRewardEvent: " + adUnitId + " -> " + label + " -> " + amount);
 			// A new GUID per reward gives each granted reward a distinct token.
 			videoRewarded = Guid.NewGuid().ToString();
 			rewardedReady = false;
